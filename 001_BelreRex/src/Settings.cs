@@ -1,0 +1,26 @@
+using System;
+using CanvasCalcLibrary;
+
+namespace BelreRex
+{
+    public enum CornerType
+    {
+        Rad, Deg,
+    }
+
+    public enum AnswerType
+    {
+        All, Real, Imaginary, Single, Standart
+    }
+
+    public enum FractionType
+    {
+        None, Fraction, Auto,
+    }
+
+    public enum SysSettings
+    {
+        None,
+        UnRepeatable,
+    }
+}
