@@ -134,7 +134,7 @@ namespace BelreRex
         /// <returns>Результат возведения в степень</returns>
         public TNumber Power(TSystem value)
         {
-            Stack st = new Stack();
+            System.Collections.Stack st = new System.Collections.Stack();
             int i, j;
             TNumber a, b, c;
             TSystem t;
@@ -414,7 +414,7 @@ namespace BelreRex
             else
             {
                 int numSys = 0;
-                Stack st = new Stack();
+                System.Collections.Stack st = new System.Collections.Stack();
 
                 for (int i = 0; i < matrix.Length; i++)
                 {

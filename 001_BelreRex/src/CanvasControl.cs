@@ -737,7 +737,7 @@ namespace BelreRex
         {
             this.els[inc].equation = this.els[inc].equation.Split('=', '—')[0];
 
-            Stack previous = new Stack();
+            System.Collections.Stack previous = new System.Collections.Stack();
             int count = 0;
             for (int i = 0; i < this.els.Length; i++)
             {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using SMath.Math;
-using SMath.Math.Matrix;
 using ioman;
 namespace BelreRex
 {
@@ -139,7 +137,7 @@ namespace BelreRex
 			int k = (b - a)*paramByOne;
 			bool minus1 = false, minus2 = false;
 			EquImage par = value[1].arr[0];
-			Stack yarny = new Stack();
+			System.Collections.Stack yarny = new System.Collections.Stack();
 			double yar;
 			bool yarfound = false;
 			string evalend1 = value[0].arr[value[0].arr.Length - 1].equ;

@@ -56,7 +56,7 @@ namespace BelreRex
                                     for (int j = leftMatrixCount, k = 0; j < leftMatrixCount * 2; j++, k++)
                                         tempMatrixPlus[j] = (TMatrix)((TNumber)0d - (TNumber)newMatrixPlus.matrix[k]);
 
-                                    finish[finishNum - 2] += new TSystem(tempMatrixPlus);
+                                    finish[finishNum - 2] += (TNumber)new TSystem(tempMatrixPlus);
 
                                 }
                                 else
@@ -81,7 +81,7 @@ namespace BelreRex
                                         for (int j = leftMatrixCount, k = 0; j < leftMatrixCount * 2; j++, k++)
                                             tempMatrixMinus[j] = (TMatrix)(TNumber)newMatrixMinus.matrix[k];
 
-                                        finish[finishNum - 2] += new TSystem(tempMatrixMinus);
+                                        finish[finishNum - 2] += (TNumber)new TSystem(tempMatrixMinus);
 
                                     }
                                     else
@@ -620,6 +620,11 @@ namespace BelreRex
 
             this.type = type;
             this.rev = rev;
+        }
+
+        public EquImage(TNumber num, EquType type)
+            : this(num, type, 0)
+        {
         }
 
         public EquImage(string equ, TNumber num, EquType type, int rev)

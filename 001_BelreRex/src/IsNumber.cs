@@ -45,7 +45,7 @@ namespace BelreRex
     }
 
     //элементы - Картинка вывода
-    public class Elements : PictureBox
+    public partial class Elements : PictureBox
     {
         //слово Equation (и префикс LinkEquation)
         public string equation;
@@ -562,6 +562,8 @@ namespace BelreRex
 
         private void Borderer(Color value)
         {
+            pen = new Pen[1] { new Pen(clr[0]) };
+            brush = new Brush[1] { new SolidBrush(clr[0]) };
             g.DrawRectangle(new Pen(Color.White),
                 0, 0, bmp.Width - 1, bmp.Height - 1);
             g.DrawRectangle(new Pen(value),

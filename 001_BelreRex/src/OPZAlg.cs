@@ -13,6 +13,11 @@ namespace BelreRex
 			this.arr=arr;
 		}
 
+		public OPZAlg(EquImage value)
+			: this(new EquImage[] { value })
+		{
+		}
+
 		public OPZAlg(OPZAlg value)
 		{
 			arr = value.arr;

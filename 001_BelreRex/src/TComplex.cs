@@ -107,7 +107,7 @@ namespace BelreRex
                             if (k_1 == (n1 - 1)) return (TNumber)sys_result.matrix[0];
                         }
                     }
-                    Stack col_tmp = new Stack();
+                    System.Collections.Stack col_tmp = new System.Collections.Stack();
                     if (LangSelection.ansType_ISO == AnswerType.Действительные)
                     {
                         for (int k_1 = 0; k_1 < sys_result.matrix.Length; k_1++)

@@ -21,6 +21,10 @@ namespace BelreRex
 			: this(value.unit)
 		{
 		}
+		public TMatrix(TComplex value)
+			: this(new TComplex[,] { { value } })
+		{
+		}
 		public static implicit operator TMatrix(double value)
 		{
 			return new TMatrix(value);
@@ -494,7 +498,7 @@ namespace BelreRex
             if (unit.Length == 1) return unit[0,0].ToEI();
 			else
 			{
-                Stack st = new Stack();
+                System.Collections.Stack st = new System.Collections.Stack();
                 for (int i = 0; i < unit.GetLength(0); i++)
 					for (int j = 0; j < unit.GetLength(1); j++)
                     {

@@ -182,6 +182,8 @@ namespace WindowsApplication114
 			//
 			InitializeComponent();
 
+			ioman.LangSelection.FTitle = FTitle;
+			ioman.LangSelection.FVersion = FVersion;
 			ioman.LangSelection.Compilator("ru");
 			ioman.LangSelection.FunctionsChooser("e");
 

@@ -12,6 +12,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Resources;
+using WindowsApplication114;
 
 namespace SMathStudio
 {
@@ -398,15 +399,15 @@ namespace SMathStudio
                     (System.Drawing.Image)(resources.GetObject("resource17")),
                     (System.Drawing.Image)(resources.GetObject("resource42")),
                     null, null, null, true);
-            // The text is read from Form1.fun when this table is built, so a later change there
+            // The text is read from CanvasControl.fun when this table is built, so a later change there
             // appears only after the next rebuild.
-            bdNum[22] = new BB(16, 16, 10, 60, 57, Form1.fun.ToString(), "", "", "", "", false, false, false, false, false,
+            bdNum[22] = new BB(16, 16, 10, 60, 57, BelreRex.CanvasControl.fun.ToString(), "", "", "", "", false, false, false, false, false,
                     null, null, null, null, null, true);
             bdNum[23] = new BB(16, 16, 10, 75, 57, "—", "", "", "", "", false, false, false, false, false,
                     (System.Drawing.Image)(resources.GetObject("resource52")),
                     null, null, null, null, true);
-            // Same for Form1.sep: its value is copied as text at build time.
-            bdNum[24] = new BB(16, 16, 10, 0, 72, Form1.sep.ToString(), "", "", "", "", false, false, false, false, false,
+            // Same for CanvasControl.sep: its value is copied as text at build time.
+            bdNum[24] = new BB(16, 16, 10, 0, 72, BelreRex.CanvasControl.sep.ToString(), "", "", "", "", false, false, false, false, false,
                     null, null, null, null, null, true);
             bdNum[25] = new BB(16, 16, 10, 15, 72, "0", "^{0}", "", "", "", false, false, false, false, false,
                     null,
@@ -911,14 +912,14 @@ namespace SMathStudio
         protected override void OnPaint(PaintEventArgs e)
         {           
             string c="";
-            // The caption comes from Form1.Lang at a fixed index per kind; for any other kind it
+            // The caption comes from LangSelection.LanguageCanvas at a fixed index per kind; for any other kind it
             // stays empty.
-            if (tt == TabsType.Number) c = Form1.Lang[22];
-            else if (tt == TabsType.Matrix) c = Form1.Lang[24];
-            else if (tt == TabsType.Symbols) c = Form1.Lang[23];
-            else if (tt == TabsType.Functions) c = Form1.Lang[25];
-            else if (tt == TabsType.Systems) c = Form1.Lang[26];
-            else if (tt == TabsType.Boolean) c = Form1.Lang[192];
+            if (tt == TabsType.Number) c = ioman.LangSelection.LanguageCanvas[22];
+            else if (tt == TabsType.Matrix) c = ioman.LangSelection.LanguageCanvas[24];
+            else if (tt == TabsType.Symbols) c = ioman.LangSelection.LanguageCanvas[23];
+            else if (tt == TabsType.Functions) c = ioman.LangSelection.LanguageCanvas[25];
+            else if (tt == TabsType.Systems) c = ioman.LangSelection.LanguageCanvas[26];
+            else if (tt == TabsType.Boolean) c = ioman.LangSelection.LanguageCanvas[192];
             // The strip is 12 pixels tall, matching the y offset of the first button row and the Y
             // range the mouse handlers test.
             e.Graphics.FillRectangle(new System.Drawing.SolidBrush(SystemColors.ActiveCaption), 0, 0, base.Width, 12);

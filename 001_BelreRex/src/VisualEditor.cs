@@ -1,0 +1,19 @@
+using System;
+
+namespace BelreRex
+{
+	public partial class Visual
+	{
+		// provisional: the equation editor's layout
+		private void NewVis(EquImage value, int num)
+		{
+			throw new NotImplementedException();
+		}
+
+		// provisional: the equation editor's key handling
+		private void InsertManager(string insert)
+		{
+			throw new NotImplementedException();
+		}
+	}
+}
