@@ -4,12 +4,6 @@ namespace BelreRex
 {
 	public partial class Visual
 	{
-		// provisional: the equation editor's layout
-		private void NewVis(EquImage value, int num)
-		{
-			throw new NotImplementedException();
-		}
-
 		// provisional: the equation editor's key handling
 		private void InsertManager(string insert)
 		{
