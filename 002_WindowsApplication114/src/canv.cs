@@ -90,10 +90,15 @@ namespace EquationCanvas
 			return ok;
 		}
 
-		// provisional: will forward to the public open of CanvasControl
+		/// <summary>
+		/// Opens a sheet file into this window; a freshly opened sheet counts as unchanged.
+		/// </summary>
 		public bool OpenCanvas(string file, bool outside)
 		{
-			throw new NotImplementedException();
+			bool ok = this.cc.OpenFile(file, outside);
+			if (WindowsApplication114.Form1.edited != null && this.posit < WindowsApplication114.Form1.edited.Length)
+				WindowsApplication114.Form1.edited[this.posit] = false;
+			return ok;
 		}
 
 		// отметка "лист изменён" в Form1
