@@ -113,12 +113,12 @@ namespace BelreRex
             }
             width = Math.Max(max_width, (int)g.MeasureString("Х", font).Width) + 2;
             hieght = ps.Y + space_len + 1;
-            //выделение [s0, s1) - как удаляет InsertManager (sl[0] с единицы)
+            //выделение [s0, s1) - как удаляет InsertManager
             int s0 = -1, s1 = -1;
             if (sel[0] != -1 && sel[1] != -1 && sel[0] != sel[1])
             {
-                s0 = (sel[0] - 1) >= 0 ? (sel[0] - 1) : 0;
-                s1 = s0 + (text.Length >= (sel[1] - sel[0] + 1) ? (sel[1] - sel[0] + 1) : (sel[1] - sel[0]));
+                s0 = sel[0];
+                s1 = sel[1];
             }
             bmp = new Bitmap(width, hieght);
             g = Graphics.FromImage(bmp);

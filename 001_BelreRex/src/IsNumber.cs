@@ -207,17 +207,17 @@ namespace BelreRex
             {  //если есть выделенный текст
                 if (sl[0] != -1 && sl[1] != -1 && sl[0] != sl[1])
                 {
-                    //и если EQU имеет символы и положение курсора верено
-                    if (text.Length > 0 && watch > 0)
+                    //и если EQU имеет символы
+                    if (text.Length > 0)
                     {
-                        //удаление выделенной области
-                        int l = text.Length >= (sl[1] - sl[0] + 1) ? (sl[1] - sl[0] + 1) : (sl[1] - sl[0]);
+                        //удаление выделенной области [sl[0], sl[1])
+                        int l = sl[1] - sl[0];
                         if (insert == "CUT" || insert == "COPY")
-                            CanvasControl.clipboard = text.Substring((sl[0] - 1) >= 0 ? (sl[0] - 1) : 0, l);
+                            CanvasControl.clipboard = text.Substring(sl[0], l);
                         if (insert == "CUT" || insert == "DELETE" || insert == "BACK")
                         {
-                            text = text.Remove((sl[0] - 1) >= 0 ? (sl[0] - 1) : 0, l);
-                            watch -= l;
+                            text = text.Remove(sl[0], l);
+                            watch = sl[0];
                         }
                     }
                 }
@@ -254,10 +254,9 @@ namespace BelreRex
                 //если есть выделенный текст
                 if (sl[0] != -1 && sl[1] != -1 && sl[0] != sl[1])
                 {
-                    int l = text.Length >= (sl[1] - sl[0] + 1) ? (sl[1] - sl[0] + 1) : (sl[1] - sl[0]);
                     //удаление выделенной области и запись символа
-                    text = text.Remove((sl[0] - 1) >= 0 ? (sl[0] - 1) : 0, l);
-                    watch -= l;
+                    text = text.Remove(sl[0], sl[1] - sl[0]);
+                    watch = sl[0];
                 }
                 text = text.Insert(watch < 0 ? 0 : watch, insert);
                 watch += insert.Length;
