@@ -1018,7 +1018,7 @@ namespace BelreRex
             for (int i = 0; i < this.els.Length; i++)
             {
                 int index = order[i];
-                if (this.els[order[index]] == null
+                if (this.els[index] == null
                     || this.els[index].et == ElType.Txt
                     || this.els[index].et == ElType.Are
                     || this.els[index].et == ElType.Pic
@@ -1211,7 +1211,7 @@ namespace BelreRex
                     {
                         this.SelArPic(new Point(0, 0), new Point(this.panel1.Size.Width, this.panel1.Size.Height));
                     }
-                    else
+                    else if (this.els[this.picNum].et == ElType.Equ)
                     {
                         this.els[this.picNum].vis.sel = new int[] { 0, this.els[this.picNum].vis.equation.Length - 1 };
                         EndVision vision = this.els[this.picNum].vis.Action(this.els[this.picNum].equation, "");
