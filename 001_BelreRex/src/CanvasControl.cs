@@ -1287,7 +1287,7 @@ namespace BelreRex
                                 }
                                 else
                                 {
-                                    if (!selected && this.els[i].et == ElType.Equ && this.els[i].dec.values != null && this.els[i].dec.values.pars.Length > 0)
+                                    if (!selected && this.els[i].et == ElType.Equ && this.els[i].dec != null && this.els[i].dec.values != null && this.els[i].dec.values.pars.Length > 0)
                                         selected = true;
                                     this.picNum = i;
                                     this.PictureDelete(false);
@@ -1742,7 +1742,7 @@ namespace BelreRex
                     for (int p = 0; p < this.els.Length; p++)
                     {
                         Elements element = this.els[order[p]];
-                        if (inArea)
+                        if (inArea && !outside)
                             element.select = true;
                         if (!outside && !element.select)
                             continue;
