@@ -2049,7 +2049,7 @@ namespace BelreRex
 
                     if (stream != null)
                     {
-                        string[] pathParts = dialog.FileName.Split('\\');
+                        string[] pathParts = dialog.FileName.Split('\\', '/');
                         string lastPart = pathParts[pathParts.Length - 1];
                         string name = lastPart.Remove(lastPart.Length - 4, 4);
                         string folder = dialog.FileName.Remove(dialog.FileName.Length - (4 + name.Length), 4 + name.Length) + "\\" + name + "\\";
