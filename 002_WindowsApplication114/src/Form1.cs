@@ -89,13 +89,10 @@ namespace WindowsApplication114
 		/// <summary>
 		/// Four display colors in this index order: text, highlight text, window background,
 		/// highlight. The settings dialog writes slots 0–3 from comboBox5–8, and the toolbar color
-		/// buttons use the same index numbers 0 and 2 when calling SetColor.
+		/// buttons use the same index numbers 0 and 2 when calling SetColor. It is the sheets'
+		/// own LangSelection.clr, so new elements take these colors.
 		/// </summary>
-		public System.Drawing.Color[] clr=new Color[] 
-		{System.Drawing.SystemColors.WindowText, 
-			 System.Drawing.SystemColors.HighlightText, 
-			 System.Drawing.SystemColors.Window, 
-			 System.Drawing.SystemColors.Highlight  };
+		public System.Drawing.Color[] clr=LangSelection.clr;
 
 
 		/// <summary>
@@ -1182,7 +1179,10 @@ namespace WindowsApplication114
 			{
 				canv ch=(canv) sender;
 				canvasNum = ch.posit;	
+				int count=canvasControl.Length;
 				this.CanvasDelete(null,null);
+				// Cancel in the save prompt keeps the sheet, and so the window.
+				e.Cancel = canvasControl.Length==count;
 			}
 		}
 
