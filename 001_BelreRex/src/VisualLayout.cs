@@ -121,6 +121,7 @@ namespace BelreRex
 					cx[k] = w;
 					w += cw[k] + 4;
 				}
+				w += 2;
 				h = 1;
 				for (int k = 0; k < r; k ++)
 				{
@@ -154,7 +155,6 @@ namespace BelreRex
 				p[2] = new Point(Math.Max(pw - 1 - a[2].bmp.Width, a[1].bmp.Width), ph);
 				p[0] = new Point(Math.Max((pw - a[0].bmp.Width) / 2, 0), ph + Math.Max(a[1].bmp.Height, a[2].bmp.Height));
 				w = Math.Max(pw, Math.Max(p[2].X + a[2].bmp.Width, p[0].X + a[0].bmp.Width));
-				h = 0;
 				center = maxC = (p[0].Y + a[0].bmp.Height) / 2;
 			}
 			else if (v == F[28] && value.rev == 1) // квадратный корень
@@ -199,16 +199,15 @@ namespace BelreRex
 			}
 			else if (v == F[71] && value.rev == 4) // for начало; условие; шаг, тело под ними
 			{
-				int x = Txt(v).Width + 4, s = Txt(";").Width;
+				int x = Txt(v).Width + 4, s = Txt(";").Width, y = 0;
 				center = maxC = Math.Max(Math.Max(a[0].center, a[1].center), Math.Max(a[2].center, Txt(v).Height / 2));
 				for (int k = 0; k < 3; k ++)
 				{
 					p[k] = new Point(x, center - a[k].center);
 					x += a[k].bmp.Width + s;
-					h = Math.Max(h, p[k].Y + a[k].bmp.Height);
+					y = Math.Max(y, p[k].Y + a[k].bmp.Height);
 				}
-				p[3] = new Point(Txt(v).Width + 4, h);
-				h = 0;
+				p[3] = new Point(Txt(v).Width + 4, y);
 			}
 			else if (v == F[44] && value.rev == 2) // неопределенный интеграл
 			{
@@ -294,8 +293,7 @@ namespace BelreRex
 				w = Math.Max(w, p[k].X + a[k].bmp.Width);
 				h = Math.Max(h, p[k].Y + a[k].bmp.Height);
 				els += a[k].els;
-				if (tmp)
-					layer = Math.Max(layer, a[k].layer);
+				layer = Math.Max(layer, a[k].layer); // DrawWizard не поднимает слой mat/sys/line/graph сам
 			}
 			for (int k = n; k < all; k ++)	// скрытые аргументы шаблона
 				foreach (string e in a[k].els.Split('_'))
