@@ -724,7 +724,7 @@ namespace BelreRex
                                 break;
                             }
                         }
-                        if (z == (TComplex)null) throw new Exception(ioman.LangSelection.LanguageCanvas[57]);
+                        if ((object)z == null) throw new Exception(ioman.LangSelection.LanguageCanvas[57]);
                         TComplex cv1 = (TComplex)new TNumber((TNumber)p + (TNumber)2d * (TNumber)z).Power((TNumber)new TDrob(1, 2));
                         TMatrix tm;
                         tm = (TMatrix)((TNumber)0d - (new TNumber(new TMatrix(new TComplex[,]

@@ -1,0 +1,82 @@
+using System;
+using BelreRex;
+using ioman;
+using Xunit;
+
+namespace Tests
+{
+	// Slips in the engine of part 001, each driven through the classes the sheet joins:
+	// Equ for "=", OPZAlg for "—", and definitions through Decision.ParamAdd and ParamWizard.
+	public class Slips
+	{
+		static Slips()
+		{
+			LangSelection.Compilator("ru");
+			LangSelection.FunctionsChooser("e");
+		}
+
+		public Slips()
+		{
+			LangSelection.num_ISO = 4;
+			LangSelection.fraction_ISO = FractionType.None;
+			LangSelection.corner_ISO = CornerType.Rad;
+			LangSelection.ansType_ISO = AnswerType.Standart;
+			LangSelection.sysset_ISO = SysSettings.UnRepeatable;
+		}
+
+		// Engine.Rpn, with ":" as the binary definition operator.
+		static EquImage[] Rpn(string text)
+		{
+			EquImage[] image = Engine.Rpn(text);
+			foreach (EquImage e in image)
+				if (e.equ == ":") { e.type = EquType.Operator; e.rev = 2; }
+			return image;
+		}
+
+		// A sheet read top to bottom: each line ending in ":" is a definition, stored as
+		// CanvasControl.Definition does; any other line is evaluated with op ("=" or "—")
+		// against the definitions above it, as CanvasControl.Calculate does. Returns the last answer.
+		static string Sheet(string op, params string[] lines)
+		{
+			Decision[] dec = new Decision[lines.Length];
+			string answer = null;
+			for (int n = 0; n < lines.Length; n++)
+			{
+				dec[n] = new Decision();
+				EquImage[] image = Rpn(lines[n]);
+				ParamWizard param = Puter(dec, n);
+				if (image[image.Length - 1].equ == ":")
+				{
+					EquFinImage parts = CanvasControl.Localize(image, image.Length - 1);
+					dec[n].param = param;
+					dec[n].ParamAdd(new OPZAlg[] { new OPZAlg(parts.fin1[0].ea), new OPZAlg(parts.fin2[0].ea) }, false);
+				}
+				else
+					answer = op == "=" ? dec[n].Numeric(image, param) : dec[n].Symbolic(image, param);
+			}
+			return answer;
+		}
+
+		// CanvasControl.Puter: copies of the Parametrs of every definition above line n.
+		static ParamWizard Puter(Decision[] dec, int n)
+		{
+			int count = 0;
+			for (int i = 0; i < n; i++)
+				if (dec[i].values != null) count += dec[i].values.pars.Length;
+			ParamWizard wizard = new ParamWizard(new Parametr[count]);
+			int index = 0;
+			for (int i = 0; i < n; i++)
+				if (dec[i].values != null)
+					foreach (Parametr p in dec[i].values.pars)
+						wizard.pars[index++] = new Parametr(p.equ, p.ans, p.var, p.type);
+			return wizard;
+		}
+
+		[Fact]
+		public void QuarticPolyroots()
+		{
+			Assert.Equal("mat{1;2;3;4;4;1}", Engine.Eval("1 @ 10 - 35 @ 50 - 24 5 1 mat/7 polyroots/1"));
+			Assert.Equal("mat{-2;-1;1;2;4;1}", Engine.Eval("1 0 @ 5 - 0 4 5 1 mat/7 polyroots/1"));
+		}
+	}
+}
