@@ -78,5 +78,13 @@ namespace Tests
 			Assert.Equal("mat{1;2;3;4;4;1}", Engine.Eval("1 @ 10 - 35 @ 50 - 24 5 1 mat/7 polyroots/1"));
 			Assert.Equal("mat{-2;-1;1;2;4;1}", Engine.Eval("1 0 @ 5 - 0 4 5 1 mat/7 polyroots/1"));
 		}
+
+		[Fact]
+		public void FunctionArgumentsAreSubstitutedOnce()
+		{
+			Assert.Equal("-2", Sheet("=", "x 5 :", "y 3 :", "x y f/2 x y - :", "y x f/2"));
+			Assert.Equal("2", Sheet("=", "x 5 :", "y 3 :", "x y f/2 x y - :", "x y f/2"));
+			Assert.Equal("y-x", Sheet("—", "x y f/2 x y - :", "y x f/2"));
+		}
 	}
 }

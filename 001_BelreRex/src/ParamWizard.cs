@@ -81,6 +81,7 @@ namespace BelreRex
                                     for (; z < tempParmEqus.Length; z++, y++) tempParmEqus[z] = parms[i].ans[y];
                                     parms[i].ans = tempParmEqus;
                                     k += variables[m].arr.Length - 1;
+                                    break;
                                 }
                             }
                         }
