@@ -86,5 +86,14 @@ namespace Tests
 			Assert.Equal("2", Sheet("=", "x 5 :", "y 3 :", "x y f/2 x y - :", "x y f/2"));
 			Assert.Equal("y-x", Sheet("—", "x y f/2 x y - :", "y x f/2"));
 		}
+
+		[Fact]
+		public void RealAndImaginaryAnswerTypes()
+		{
+			LangSelection.ansType_ISO = AnswerType.Real;
+			Assert.Equal("-2", Engine.Eval("@ 8 - 1 3 / ^"));
+			LangSelection.ansType_ISO = AnswerType.Imaginary;
+			Assert.Equal("sys{1+1.7321*i;1-1.7321*i;2;1}", Engine.Eval("@ 8 - 1 3 / ^"));
+		}
 	}
 }

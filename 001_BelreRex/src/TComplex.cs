@@ -115,16 +115,16 @@ namespace BelreRex
                                 col_tmp.Push(sys_result.matrix[k_1].unit[0, 0].Re);
                         sys_result = new TSystem(new TMatrix[col_tmp.Count]);
                         for (int k_1 = sys_result.matrix.Length - 1; k_1 >= 0; k_1--)
-                            sys_result.matrix[k_1] = (TDrob)col_tmp.Pop();
+                            sys_result.matrix[k_1] = (TInfinity)col_tmp.Pop();
                     }
                     else if (LangSelection.ansType_ISO == AnswerType.Мнимые)
                     {
                         for (int k_1 = 0; k_1 < sys_result.matrix.Length; k_1++)
                             if (sys_result.matrix[k_1].unit[0, 0].Im.ToDouble() != 0)
-                                col_tmp.Push(sys_result.matrix[k_1].unit[0, 0].Im);
+                                col_tmp.Push(sys_result.matrix[k_1]);
                         sys_result = new TSystem(new TMatrix[col_tmp.Count]);
                         for (int k_1 = sys_result.matrix.Length - 1; k_1 >= 0; k_1--)
-                            sys_result.matrix[k_1] = (TDrob)col_tmp.Pop();
+                            sys_result.matrix[k_1] = (TMatrix)col_tmp.Pop();
                     }
                     if (sys_result.matrix.Length == 0) throw new Exception(LangSelection.LanguageCanvas[70]);
                     return sys_result;
