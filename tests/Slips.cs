@@ -95,5 +95,20 @@ namespace Tests
 			LangSelection.ansType_ISO = AnswerType.Imaginary;
 			Assert.Equal("sys{1+1.7321*i;1-1.7321*i;2;1}", Engine.Eval("@ 8 - 1 3 / ^"));
 		}
+
+		[Fact]
+		public void DegreesTouchOnlyAngles()
+		{
+			LangSelection.corner_ISO = CornerType.Deg;
+			Assert.Equal("45", Engine.Eval("1 arcctg/1"));
+			foreach (string f in new[] { "sh", "ch", "th", "cth", "arsh", "arch", "arth", "arcth" })
+			{
+				string x = f == "arch" || f == "arcth" ? "2" : "0.5";
+				LangSelection.corner_ISO = CornerType.Rad;
+				string radians = Engine.Eval(x + " " + f + "/1");
+				LangSelection.corner_ISO = CornerType.Deg;
+				Assert.Equal(radians, Engine.Eval(x + " " + f + "/1"));
+			}
+		}
 	}
 }

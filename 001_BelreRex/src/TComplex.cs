@@ -206,58 +206,50 @@ namespace BelreRex
             return (TNumber)new TComplex((TDrob)0, new TDrob(-1, 2)) * (TNumber)ln.Ln() * (TNumber)val;
         }
         public TNumber ACot()
-        { return Math.PI / 2 - this.ATan(); }
+        { return (LangSelection.corner_ISO == CornerType.Градусы ? 90 : Math.PI / 2) - this.ATan(); }
         public TNumber SinH()
         {
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_x = new TNumber(Math.E).Power(arg);
             return (e_pow_x - (TComplex)(1 / e_pow_x)) / (TNumber)2;
         }
         public TNumber CosH()
         {
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_x = new TNumber(Math.E).Power(arg);
             return (e_pow_x + (TComplex)(1 / e_pow_x)) / (TNumber)2;
         }
         public TNumber TanH()
         {
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_x = new TNumber(Math.E).Power(arg);
             return (e_pow_x - (TComplex)(1 / e_pow_x)) / (e_pow_x + (TComplex)(1 / e_pow_x));
         }
         public TNumber CotH()
         {
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_x = new TNumber(Math.E).Power(arg);
             return (e_pow_x + (TComplex)(1 / e_pow_x)) / (e_pow_x - (TComplex)(1 / e_pow_x));
         }
         public TNumber ASinH()
         {
             TComplex ln = (TComplex)((TNumber)this + new TComplex(this * this + 1).Power(new TDrob(1, 2)));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : (TComplex)1;
-            return (TNumber)ln.Ln() * (TNumber)val;
+            return (TNumber)ln.Ln();
         }
         public TNumber ACosH()
         {
             TComplex ln = (TComplex)((TNumber)this + new TComplex(this * this - 1).Power(new TDrob(1, 2)));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : (TComplex)1;
-            return (TNumber)ln.Ln() * (TNumber)val;
+            return (TNumber)ln.Ln();
         }
         public TNumber ATanH()
         {
             TComplex ln = (TComplex)((1 + this) / (1 - this));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : (TComplex)1;
-            return (TNumber)new TDrob(1, 2) * (TNumber)ln.Ln() * (TNumber)val;
+            return (TNumber)new TDrob(1, 2) * (TNumber)ln.Ln();
         }
         public TNumber ACotH()
         {
             TComplex ln = (TComplex)((this + 1) / (this - 1));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : (TComplex)1;
-            return (TNumber)new TDrob(1, 2) * (TNumber)ln.Ln() * (TNumber)val;
+            return (TNumber)new TDrob(1, 2) * (TNumber)ln.Ln();
         }
         public TDrob Abs()
         {
