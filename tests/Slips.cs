@@ -110,5 +110,12 @@ namespace Tests
 				Assert.Equal(radians, Engine.Eval(x + " " + f + "/1"));
 			}
 		}
+
+		[Fact]
+		public void MatrixToZeroLeavesTheMatrix()
+		{
+			Assert.Equal("mat{1;0;0;1;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^"));
+			Assert.Equal("mat{1;2;3;4;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^", "M"));
+		}
 	}
 }

@@ -209,6 +209,7 @@ namespace BelreRex
 					powrev.unit = new TMatrix(unit).MatDec("obr", 0, 0).unit;
 				else if (powerer.D == 0)
 				{
+					powrev.unit = new TComplex[unit.GetLength(0), unit.GetLength(1)];
 					for (int i = 0; i < unit.GetLength(1); i++)
 						for (int j = 0; j < unit.GetLength(0); j++)
 							if (i == j) powrev.unit[j, i] = 1;
