@@ -117,5 +117,13 @@ namespace Tests
 			Assert.Equal("mat{1;0;0;1;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^"));
 			Assert.Equal("mat{1;2;3;4;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^", "M"));
 		}
+
+		[Fact]
+		public void InfinityCompares()
+		{
+			Assert.Equal("1", Engine.Eval("∞ ∞ ≡"));
+			Assert.Equal("0", Engine.Eval("5 ∞ ≡"));
+			Assert.Equal("1", Engine.Eval("@ ∞ - ∞ ≠"));
+		}
 	}
 }

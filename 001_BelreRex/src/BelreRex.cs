@@ -684,7 +684,7 @@ namespace BelreRex
         }
         static public bool operator ==(TInfinity c1, TInfinity c2)
         {
-            if (c1.num == c2.num && c1.den == c2.den && c1.inf == c2.inf)
+            if (c1.inf == c2.inf && (c1.inf != InfType.val || c1.num == c2.num && c1.den == c2.den))
                 return true;
             else return false;
         }
