@@ -125,5 +125,17 @@ namespace Tests
 			Assert.Equal("0", Engine.Eval("5 ∞ ≡"));
 			Assert.Equal("1", Engine.Eval("@ ∞ - ∞ ≠"));
 		}
+
+		[Fact]
+		public void InfinityPowers()
+		{
+			Assert.Equal("∞", Engine.Eval("@ ∞ - 2 ^"));
+			Assert.Equal("-∞", Engine.Eval("@ ∞ - 3 ^"));
+			Assert.Equal("0", Engine.Eval("0.5 ∞ ^"));
+			Assert.Equal("∞", Engine.Eval("0.5 @ ∞ - ^"));
+			Assert.Equal("∞", Engine.Eval("2 ∞ ^"));
+			Assert.Equal("0", Engine.Eval("2 @ ∞ - ^"));
+			Assert.Equal(LangSelection.LanguageCanvas[11], Assert.Throws<Exception>(() => Engine.Eval("@ 2 - ∞ ^")).Message);
+		}
 	}
 }

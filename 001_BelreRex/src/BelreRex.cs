@@ -713,26 +713,25 @@ namespace BelreRex
                 }
                 else if (inf == InfType._inf)
                 {
-                    if (t.inf == InfType.inf) return new TNumber(InfType.inf);
                     if (t.inf == InfType._inf) return new TNumber((TDouble)0d);
                     if (t.inf == InfType.val)
                     {
                         if (t.num.D == 0) return (TNumber)1d;
-                        else if (t.num.D > 0) return new TNumber(InfType._inf);
-                        else return new TNumber((TDouble)0d);
+                        else if (t.num.D > 0 && t.den.D % 2 == 1) return new TNumber(t.num.D % 2 == 0 ? InfType.inf : InfType._inf);
+                        else if (t.num.D < 0) return new TNumber((TDouble)0d);
                     }
                 }
                 else if (inf == InfType.val)
                 {
                     if (t.inf == InfType.inf)
                     {
-                        if(num.D == 0) return new TNumber((TDouble)0d);
-                        else return new TNumber(InfType.inf);
+                        if (Math.Abs(num.D) < den.D) return new TNumber((TDouble)0d);
+                        else if (num.D > den.D) return new TNumber(InfType.inf);
                     }
                     if (t.inf == InfType._inf)
                     {
-                        if (num.D == 0) return new TNumber(InfType.inf);
-                        else return new TNumber((TDouble)0d);
+                        if (num.D >= 0 && num.D < den.D) return new TNumber(InfType.inf);
+                        else if (Math.Abs(num.D) > den.D) return new TNumber((TDouble)0d);
                     }
                     if (t.inf == InfType.val) return new TNumber(new TDrob(num, den)).Power((TNumber)new TDrob(t.num, t.den));
                 }
