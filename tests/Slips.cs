@@ -137,5 +137,14 @@ namespace Tests
 			Assert.Equal("0", Engine.Eval("2 @ ∞ - ^"));
 			Assert.Equal(LangSelection.LanguageCanvas[11], Assert.Throws<Exception>(() => Engine.Eval("@ 2 - ∞ ^")).Message);
 		}
+
+		[Fact]
+		public void SymbolicFactorialAndCrossProduct()
+		{
+			Assert.Equal("5!", Sheet("—", "5 !"));
+			Assert.Equal("(a+1)!", Sheet("—", "a 1 + !"));
+			Assert.Equal("a†b", Sheet("—", "a b †"));
+			Assert.Equal("a*(b†c)", Sheet("—", "a b c † *"));
+		}
 	}
 }

@@ -920,6 +920,14 @@ namespace BelreRex
 				{
 					finish[finishNum-1]=new FinImage("~"+finish[finishNum-1].equ,false);
 				}
+				else if(value.equ=="!")
+				{
+					finish[finishNum-1]=new FinImage((finish[finishNum-1].scob || finish[finishNum-1].equ.IndexOfAny(new char[]{'/','*','^'})>-1 ? "("+finish[finishNum-1].equ+")" : finish[finishNum-1].equ)+"!",false);
+				}
+				else if(value.equ=="†")
+				{
+					finish[finishNum-2]=new FinImage((finish[finishNum-2].scob ? "("+finish[finishNum-2].equ+")" : finish[finishNum-2].equ)+"†"+(finish[finishNum-1].scob || finish[finishNum-1].equ.IndexOf('*')>-1 ? "("+finish[finishNum-1].equ+")" : finish[finishNum-1].equ),true);
+				}
 				else if(value.equ=="^")
 				{
 					if(finish[finishNum-2].scob || finish[finishNum-2].equ.IndexOfAny(new char[]{'/','*','^'})>-1)
