@@ -146,5 +146,11 @@ namespace Tests
 			Assert.Equal("a†b", Sheet("—", "a b †"));
 			Assert.Equal("a*(b†c)", Sheet("—", "a b c † *"));
 		}
+
+		[Fact]
+		public void A2tOfADefinedNumber()
+		{
+			Assert.Equal("5*(cos{0.9273}+i*sin{0.9273})", Sheet("=", "z 3 4 i * + :", "z a2t/1").Replace(',', '.'));
+		}
 	}
 }

@@ -132,7 +132,7 @@ namespace BelreRex
                 if (image[image.Length - 1].equ == ioman.LangSelection.Functions[45])
                 {
                     EquImage[] im = new EquImage[image.Length];
-                    for (int i = 0; i < image.Length; i++) im[i] = new EquImage(image[i].equ, image[i].type, image[i].rev);
+                    for (int i = 0; i < image.Length; i++) im[i] = new EquImage(image[i].equ, image[i].num, image[i].type, image[i].rev);
                     im[im.Length - 1] = new EquImage("xy2pol", EquType.Function, 1);
                     string[] ans = e.EquDecision(im).Replace(ioman.LangSelection.Functions[41] + "{", "").Replace("}", "").Split(';');
                     return ans[0] + "*(cos{" + ans[1] + "}+" + "i*sin{" + ans[1] + "})";
