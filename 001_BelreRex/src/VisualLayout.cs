@@ -115,13 +115,13 @@ namespace BelreRex
 					ra[k / c] = Math.Max(ra[k / c], a[k].center);
 					rb[k / c] = Math.Max(rb[k / c], a[k].bmp.Height - a[k].center);
 				}
-				w = 6;
+				w = 5;	// шаг столбцов близок к 10 точкам, которыми Drag меряет столбцы
 				for (int k = 0; k < c; k ++)
 				{
 					cx[k] = w;
-					w += cw[k] + 4;
+					w += cw[k] + 2;
 				}
-				w += 2;
+				w += 3;
 				h = 1;
 				for (int k = 0; k < r; k ++)
 				{
