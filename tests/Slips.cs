@@ -1,0 +1,156 @@
+using System;
+using BelreRex;
+using ioman;
+using Xunit;
+
+namespace Tests
+{
+	// Slips in the engine of part 001, each driven through the classes the sheet joins:
+	// Equ for "=", OPZAlg for "—", and definitions through Decision.ParamAdd and ParamWizard.
+	public class Slips
+	{
+		static Slips()
+		{
+			LangSelection.Compilator("ru");
+			LangSelection.FunctionsChooser("e");
+		}
+
+		public Slips()
+		{
+			LangSelection.num_ISO = 4;
+			LangSelection.fraction_ISO = FractionType.None;
+			LangSelection.corner_ISO = CornerType.Rad;
+			LangSelection.ansType_ISO = AnswerType.Standart;
+			LangSelection.sysset_ISO = SysSettings.UnRepeatable;
+		}
+
+		// Engine.Rpn, with ":" as the binary definition operator.
+		static EquImage[] Rpn(string text)
+		{
+			EquImage[] image = Engine.Rpn(text);
+			foreach (EquImage e in image)
+				if (e.equ == ":") { e.type = EquType.Operator; e.rev = 2; }
+			return image;
+		}
+
+		// A sheet read top to bottom: each line ending in ":" is a definition, stored as
+		// CanvasControl.Definition does; any other line is evaluated with op ("=" or "—")
+		// against the definitions above it, as CanvasControl.Calculate does. Returns the last answer.
+		static string Sheet(string op, params string[] lines)
+		{
+			Decision[] dec = new Decision[lines.Length];
+			string answer = null;
+			for (int n = 0; n < lines.Length; n++)
+			{
+				dec[n] = new Decision();
+				EquImage[] image = Rpn(lines[n]);
+				ParamWizard param = Puter(dec, n);
+				if (image[image.Length - 1].equ == ":")
+				{
+					EquFinImage parts = CanvasControl.Localize(image, image.Length - 1);
+					dec[n].param = param;
+					dec[n].ParamAdd(new OPZAlg[] { new OPZAlg(parts.fin1[0].ea), new OPZAlg(parts.fin2[0].ea) }, false);
+				}
+				else
+					answer = op == "=" ? dec[n].Numeric(image, param) : dec[n].Symbolic(image, param);
+			}
+			return answer;
+		}
+
+		// CanvasControl.Puter: copies of the Parametrs of every definition above line n.
+		static ParamWizard Puter(Decision[] dec, int n)
+		{
+			int count = 0;
+			for (int i = 0; i < n; i++)
+				if (dec[i].values != null) count += dec[i].values.pars.Length;
+			ParamWizard wizard = new ParamWizard(new Parametr[count]);
+			int index = 0;
+			for (int i = 0; i < n; i++)
+				if (dec[i].values != null)
+					foreach (Parametr p in dec[i].values.pars)
+						wizard.pars[index++] = new Parametr(p.equ, p.ans, p.var, p.type);
+			return wizard;
+		}
+
+		[Fact]
+		public void QuarticPolyroots()
+		{
+			Assert.Equal("mat{1;2;3;4;4;1}", Engine.Eval("1 @ 10 - 35 @ 50 - 24 5 1 mat/7 polyroots/1"));
+			Assert.Equal("mat{-2;-1;1;2;4;1}", Engine.Eval("1 0 @ 5 - 0 4 5 1 mat/7 polyroots/1"));
+		}
+
+		[Fact]
+		public void FunctionArgumentsAreSubstitutedOnce()
+		{
+			Assert.Equal("-2", Sheet("=", "x 5 :", "y 3 :", "x y f/2 x y - :", "y x f/2"));
+			Assert.Equal("2", Sheet("=", "x 5 :", "y 3 :", "x y f/2 x y - :", "x y f/2"));
+			Assert.Equal("y-x", Sheet("—", "x y f/2 x y - :", "y x f/2"));
+		}
+
+		[Fact]
+		public void RealAndImaginaryAnswerTypes()
+		{
+			LangSelection.ansType_ISO = AnswerType.Real;
+			Assert.Equal("-2", Engine.Eval("@ 8 - 1 3 / ^"));
+			LangSelection.ansType_ISO = AnswerType.Imaginary;
+			Assert.Equal("sys{1+1.7321*i;1-1.7321*i;2;1}", Engine.Eval("@ 8 - 1 3 / ^"));
+		}
+
+		[Fact]
+		public void DegreesTouchOnlyAngles()
+		{
+			LangSelection.corner_ISO = CornerType.Deg;
+			Assert.Equal("45", Engine.Eval("1 arcctg/1"));
+			foreach (string f in new[] { "sh", "ch", "th", "cth", "arsh", "arch", "arth", "arcth" })
+			{
+				string x = f == "arch" || f == "arcth" ? "2" : "0.5";
+				LangSelection.corner_ISO = CornerType.Rad;
+				string radians = Engine.Eval(x + " " + f + "/1");
+				LangSelection.corner_ISO = CornerType.Deg;
+				Assert.Equal(radians, Engine.Eval(x + " " + f + "/1"));
+			}
+		}
+
+		[Fact]
+		public void MatrixToZeroLeavesTheMatrix()
+		{
+			Assert.Equal("mat{1;0;0;1;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^"));
+			Assert.Equal("mat{1;2;3;4;2;2}", Sheet("=", "M 1 2 3 4 2 2 mat/6 :", "M 0 ^", "M"));
+		}
+
+		[Fact]
+		public void InfinityCompares()
+		{
+			Assert.Equal("1", Engine.Eval("∞ ∞ ≡"));
+			Assert.Equal("0", Engine.Eval("5 ∞ ≡"));
+			Assert.Equal("1", Engine.Eval("@ ∞ - ∞ ≠"));
+		}
+
+		[Fact]
+		public void InfinityPowers()
+		{
+			Assert.Equal("∞", Engine.Eval("@ ∞ - 2 ^"));
+			Assert.Equal("-∞", Engine.Eval("@ ∞ - 3 ^"));
+			Assert.Equal("0", Engine.Eval("0.5 ∞ ^"));
+			Assert.Equal("∞", Engine.Eval("0.5 @ ∞ - ^"));
+			Assert.Equal("∞", Engine.Eval("2 ∞ ^"));
+			Assert.Equal("0", Engine.Eval("2 @ ∞ - ^"));
+			Assert.Equal(LangSelection.LanguageCanvas[11], Assert.Throws<Exception>(() => Engine.Eval("@ 2 - ∞ ^")).Message);
+		}
+
+		[Fact]
+		public void SymbolicFactorialAndCrossProduct()
+		{
+			Assert.Equal("5!", Sheet("—", "5 !"));
+			Assert.Equal("(a+1)!", Sheet("—", "a 1 + !"));
+			Assert.Equal("a†b", Sheet("—", "a b †"));
+			Assert.Equal("a*(b†c)", Sheet("—", "a b c † *"));
+		}
+
+		[Fact]
+		public void A2tOfADefinedNumber()
+		{
+			Assert.Equal("5*(cos{0.9273}+i*sin{0.9273})", Sheet("=", "z 3 4 i * + :", "z a2t/1").Replace(',', '.'));
+		}
+	}
+}
