@@ -84,12 +84,14 @@ namespace Tests
 			}
 			string colors = "<CLR0>-16777216</CLR0><CLR2>-1</CLR2>";
 			string page = this.Head()
+				+ "<Element Type=\"Equ\"><String>x:5</String><X>18</X><Y>0</Y><FontSize>10</FontSize>" + colors + "</Element>"
 				+ "<Element Type=\"Txt\"><String>see page two</String><b>True</b><a>page2.sm</a><X>45</X><Y>18</Y><FontSize>12</FontSize>" + colors + "</Element>"
 				+ "<Element Type=\"Are\"><Collapse>True</Collapse>" + colors + "<BottomY>63</BottomY><Quantity>2</Quantity><Y>54</Y>"
 				+ "<Element Type=\"Txt\"><String>inside</String><X>45</X><Y>54</Y><AlterX>45</AlterX><AlterY>27</AlterY><FontSize>10</FontSize>" + colors + "</Element>"
 				+ "<Element Type=\"Pic\"><value>" + Hex(picture) + "</value><X>324</X><Y>54</Y><AlterX>324</AlterX><AlterY>9</AlterY>" + colors + "</Element>"
 				+ "</Element>"
 				+ "<Element Type=\"Txt\"><String>below</String><X>45</X><Y>72</Y><FontSize>10</FontSize>" + colors + "</Element>"
+				+ "<Element Type=\"Equ\"><String>x+1=6</String><X>180</X><Y>72</Y><FontSize>10</FontSize>" + colors + "</Element>"
 				+ "</Page>";
 			string file = Path.Combine(this.dir, "a.sm");
 			File.WriteAllText(file, page);
@@ -99,17 +101,19 @@ namespace Tests
 			Assert.Equal(this.dir + Path.DirectorySeparatorChar, this.cc.localpath);
 
 			Elements[] els = this.cc.els;
-			Assert.Equal(6, els.Length);
-			Assert.True(els[0].txt.bold);
-			Assert.Equal("page2.sm", els[0].link);
-			Assert.Equal(new Point(45, 18), els[0].Location);
-			Assert.True(els[1].are.top && els[1].are.plus);
-			Assert.Equal(63, els[1].are.down);
-			Assert.False(els[2].Visible);
-			Assert.Equal(new Point(45, 27), els[2].aloc);
-			Assert.Equal(Color.Red.ToArgb(), ((Bitmap)els[3].Image).GetPixel(3 + 5, 3 + 3).ToArgb());
-			Assert.False(els[4].are.top || els[4].Visible);
-			Assert.Equal("below", els[5].equation);
+			Assert.Equal(8, els.Length);
+			Assert.Equal("x:5", els[0].equation);
+			Assert.True(els[1].txt.bold);
+			Assert.Equal("page2.sm", els[1].link);
+			Assert.Equal(new Point(45, 18), els[1].Location);
+			Assert.True(els[2].are.top && els[2].are.plus);
+			Assert.Equal(63, els[2].are.down);
+			Assert.False(els[3].Visible);
+			Assert.Equal(new Point(45, 27), els[3].aloc);
+			Assert.Equal(Color.Red.ToArgb(), ((Bitmap)els[4].Image).GetPixel(3 + 5, 3 + 3).ToArgb());
+			Assert.False(els[5].are.top || els[5].Visible);
+			Assert.Equal("below", els[6].equation);
+			Assert.True(els[7].dec.sync);
 
 			string saved = Path.Combine(this.dir, "b.sm");
 			Assert.True(this.cc.SaveToXML(saved, true));
