@@ -123,6 +123,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void OlderTextFormatOpensThroughTheLegacyReader()
+		{
+			string file = Path.Combine(this.dir, "old.sm");
+			File.WriteAllText(file, "0.49\u0003txt\u0016hello\u001618\u001627\u001610\u0016-16777216\u00160\u0016-1\u00160\u0003");
+			Assert.True(this.cc.OpenFile(file, true));
+			Assert.Equal("hello", this.cc.els[0].equation);
+			Assert.Equal(new Point(18, 27), this.cc.els[0].Location);
+		}
+
+		[Fact]
 		public void AreaBoxCollapsesAndExpandsWithItsElements()
 		{
 			this.OpenTexts("inside@18,36", "below@18,108");

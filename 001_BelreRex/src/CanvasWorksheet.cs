@@ -220,7 +220,8 @@ namespace BelreRex
                 for (int i = 0; i < inner.Length; i++)
                 {
                     Elements element = this.els[inner[i]];
-                    element.Location = new Point(element.Location.X, head.Location.Y + element.aloc.Y);
+                    Point alter = element.aloc;
+                    element.Location = new Point(element.Location.X, head.Location.Y + alter.Y);
                     element.aloc = new Point(-1, -1);
                     element.Show();
                 }
@@ -279,8 +280,6 @@ namespace BelreRex
 
             int fontSize = LangSelection.fontsize_ISO;
             Color[] colors = LangSelection.clr;
-            this.hScrollBar1.Refresh();
-            this.vScrollBar1.Refresh();
 
             // a whole sheet starts at the top left, a paste at the cross
             if (outside)
