@@ -1083,7 +1083,7 @@ namespace WindowsApplication114
 		private void Adviser() // показывает, есть ли открытые файлы (случай, когда все файлы удалены)
 		{
 			if (canvasControl.Length==0) this.menuItem54.MenuItems.Add(mih);
-			else this.menuItem54.MenuItems.Remove(mih);
+			else if (this.menuItem54.MenuItems.Contains(mih)) this.menuItem54.MenuItems.Remove(mih);
 		}
 
 		/// <summary>
