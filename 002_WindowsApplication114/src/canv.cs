@@ -31,6 +31,7 @@ namespace EquationCanvas
 		{
 			this.cc = new BelreRex.CanvasControl();
 			this.cc.Location = new Point(0, 0);
+			this.cc.Size = this.ClientSize;
 			this.Controls.Add(this.cc);
 		}
 
