@@ -1,8 +1,9 @@
 /*
  * Sheet window: an MDI child of Form1 that holds one BelreRex.CanvasControl and passes Form1's
  * calls on to it. It also turns the keys it receives into the command strings that
- * CanvasControl.Insert understands. Whatever reaches the sheet through Insert, SetColor or
- * SetSize marks it edited in Form1.edited[posit], and a successful SaveCanvas clears that mark.
+ * CanvasControl.Insert understands. Whatever reaches the sheet through Insert (but "RECALC"),
+ * SetColor or SetSize marks it edited in Form1.edited[posit], and a successful SaveCanvas clears
+ * that mark.
  * The save prompt on closing belongs to Form1, so this window never asks anything itself.
  */
 using System;
@@ -55,7 +56,7 @@ namespace EquationCanvas
 		public void Insert(string value)
 		{
 			this.cc.Insert(value);
-			this.MarkEdited();
+			if (value != "RECALC") this.MarkEdited();
 		}
 
 		public void ExportHTML()
