@@ -952,18 +952,18 @@ namespace WindowsApplication114
 		}
 
 		/// <summary>
-		/// Finds the clicked entry by reference in mi, checks only that entry, makes its sheet
-		/// active and brings its window to the front.
+		/// Finds the clicked entry in mi by its place in the menu (under a maximized sheet Mono
+		/// shows and clicks a copy of the menu), checks only that entry and activates its sheet.
 		/// </summary>
 		private void mi_Click(object sender, System.EventArgs e)
 		{
 			MenuItem item = (MenuItem) sender;
 			for (int i=0; i<mi.Length; i++)
-				if (mi[i] == item)
+				if (mi[i].Index == item.Index)
 				{
 					mi[i].Checked=true;
 					canvasNum = i; 
-					canvasControl[canvasNum].BringToFront();
+					canvasControl[canvasNum].Activate();
 				}
 				else mi[i].Checked=false;
 			Adviser();
