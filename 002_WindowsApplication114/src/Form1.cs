@@ -881,7 +881,8 @@ namespace WindowsApplication114
 
 		/// <summary>
 		/// Deletes the active sheet. If it has unsaved changes the user is asked first: Yes saves
-		/// through Save and then continues as No, and Cancel leaves everything unchanged. The guard
+		/// through Save and then continues as No (as Cancel if the Save As was cancelled), and
+		/// Cancel leaves everything unchanged. The guard
 		/// makes the call a no-op when there are no sheets or canvasNum is out of range.
 		/// </summary>
 		private void CanvasDelete(object sender, System.EventArgs e)
@@ -895,7 +896,7 @@ namespace WindowsApplication114
 				if (res==System.Windows.Forms.DialogResult.Yes)
 				{
 					Save(null, null);
-					res = System.Windows.Forms.DialogResult.No;
+					res = edited[canvasNum] ? System.Windows.Forms.DialogResult.Cancel : System.Windows.Forms.DialogResult.No;
 				}
 				if (res==System.Windows.Forms.DialogResult.No)
 				{
