@@ -56,7 +56,7 @@ namespace SMathStudio
 			set
 			{
 				text = value;
-				Invalidate();
+				Painter(0, 0, Enabled, 0);
 			}
 		}
 		
