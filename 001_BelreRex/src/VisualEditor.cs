@@ -43,10 +43,30 @@ namespace BelreRex
 
 			insert = insert.Replace("@", "");
 			bool selected = this.sel[0] > -1 && this.sel[0] <= this.sel[1] && this.sel[1] < t.Length;
+			int s0 = 0, s1 = 0;	// выделенный текст - целыми структурами (скобки, функции, операторы)
+			if (selected)
+			{
+				int a = this.sel[0], b = this.sel[1];
+				for (int k = a; k <= b; k++)
+				{
+					int from = lo[k];
+					if ((t[from] == "(" || t[from] == "{") && from > 0 && this.Func(t, from - 1))
+						from--;
+					if (from < a)
+					{
+						a = from;
+						k = a - 1;
+					}
+					else
+						b = Math.Max(b, hi[k]);
+				}
+				s0 = start[a];
+				s1 = End(t, start, b);
+			}
 			if (insert == "" || insert == "COPY")
 			{
 				if (selected && insert == "COPY")
-					CanvasControl.clipboard = text.Substring(start[this.sel[0]], End(t, start, this.sel[1]) - start[this.sel[0]]);
+					CanvasControl.clipboard = text.Substring(s0, s1 - s0);
 			}
 			else if (insert == "LEFT" || insert == "RIGHT")
 				c = this.Step(text, c, insert == "LEFT" ? -1 : 1);
@@ -56,7 +76,6 @@ namespace BelreRex
 			{
 				if (selected)
 				{	// выделение удаляется (CUT - в буфер), ввод идёт на место выделения
-					int s0 = start[this.sel[0]], s1 = End(t, start, this.sel[1]);
 					if (insert == "CUT")
 						CanvasControl.clipboard = text.Substring(s0, s1 - s0);
 					c = s0;
@@ -95,6 +114,8 @@ namespace BelreRex
 			string[] t = this.Scan(text, out start, out lo, out hi);
 			int[] w = this.Place(t, start, lo, hi, c);
 			int h = (w[0] > -1 && t[w[0]] == "#") ? start[w[0]] : -1;	// курсор на пустом месте #
+			if (insert == "")
+				return text;
 			string[] fn = LangSelection.Functions;
 			string sep = Convert.ToString(0.5).TrimStart('0').TrimEnd('5');
 			insert = insert.Replace(".", sep).Replace(",", sep);
@@ -210,7 +231,9 @@ namespace BelreRex
 				return text;
 			}
 
-			// символы и числа, вставляемый текст
+			// символы и числа, вставляемый текст (без ответа: = и — только на верхнем уровне)
+			if (insert.IndexOfAny(new char[] {'=', '—'}) > 0)
+				insert = insert.Substring(0, insert.IndexOfAny(new char[] {'=', '—'}));
 			if (insert.Length > 1 && text != "#" && this.StringModifier(insert).Length > 1)
 				insert = "{" + insert + "}";
 			if (h > -1)
@@ -340,40 +363,57 @@ namespace BelreRex
 			return (best == -1) ? c : End(t, start, best);
 		}
 
-		// расставляет # на месте недостающих операндов и $ на месте недостающего оператора
+		// приводит текст к виду, который понимает Action: # на месте недостающих операндов, $ на месте
+		// недостающего оператора, скобки парами, ; только в скобках функции, = и — только вне скобок
 		private string Repair(string text, ref int c)
 		{
-			if (text == "")
-			{
-				c = 0;
-				return "#";
-			}
 			int[] start, lo, hi;
 			string[] t = this.Scan(text, out start, out lo, out hi);
+			bool[] call = new bool[t.Length + 1];	// открытые скобки: скобки функции?
+			string[] shut = new string[t.Length + 1];	// и их закрывающие скобки
 			string res = "", prev = "";
-			int at = 0;	// новая позиция курсора
-			bool expect = true;	// ждём операнд
+			int at = 0, depth = 0;	// at - новая позиция курсора
+			bool expect = true, name = false;	// ждём операнд; предыдущая лексема - имя функции
 			for (int k = 0; k <= t.Length; k++)
 			{
-				if (k < t.Length && t[k] == "@")
-					continue;
 				string s = (k < t.Length) ? t[k] : "", add = "";
-				bool name = k < t.Length && this.Func(t, k) && char.IsLetter(s[0]);
-				if (k == t.Length || s == ")" || s == "}" || s == ";" || s == "!")
+				if (s == "@" || k < t.Length && s == "" || (s == ")" || s == "}") && depth == 0)
+					continue;	// скрытый операнд, пустой текст, лишняя закрывающая скобка
+				if (this.Plain(s) && s.Length > 1 && s.Replace("#", "") != "")
+					s = s.Replace("#", "");	// # не слипается с набранным
+				else if (s == ";" && (depth == 0 || !call[depth - 1]) || (s == "=" || s == "—") && depth > 0)
+					s = "$";
+				if (k == t.Length)
+				{	// незакрытые скобки закрываются
+					for (; depth > 0; depth--)
+					{
+						add += (expect ? "#" : "") + shut[depth - 1];
+						expect = false;
+					}
+					res += add + (expect ? "#" : "");
+					break;
+				}
+				if (s == ")" || s == "}" || s == ";" || s == "!")
 					add = expect ? "#" : "";
 				else if (binary.IndexOf(s) > -1)
 					add = (expect && !(s == "-" && (prev == "" || unary.IndexOf(prev) > -1))) ? "#" : "";
 				else
 					add = expect ? "" : "$";
-				res += add;
-				if (add != "" && (k == t.Length ? text.Length : start[k]) < c)
+				res += add + s;
+				if (add != "" && start[k] < c)
 					at++;
-				if (k == t.Length)
-					break;
-				res += s;
-				if (start[k] < c)
-					at += Math.Min(s.Length, c - start[k]);
-				expect = !(s == ")" || s == "}" || s == "!" || !name && this.Operand(t, k) || !name && this.Func(t, k));
+				for (int j = 0; j < t[k].Length && start[k] + j < c; j++)
+					if (s.Length == t[k].Length || t[k][j] != '#')
+						at++;
+				if (s == "(" || s == "{")
+				{
+					call[depth] = name;
+					shut[depth++] = (s == "(") ? ")" : "}";
+				}
+				if (s == ")" || s == "}")
+					depth--;
+				name = this.Func(t, k) && char.IsLetter(s[0]);
+				expect = !(s == ")" || s == "}" || s == "!" || !name && this.Plain(s));
 				prev = s;
 			}
 			c = at;
@@ -519,7 +559,10 @@ namespace BelreRex
 			}
 			if (this.Operand(t, k))
 				return start[k] + Math.Min(Math.Max(w[1] + 1, 0), End(t, start, k) - start[k]);
-			return (w[1] == -1) ? start[lo[k]] : End(t, start, hi[k]);
+			if (w[1] > -1)
+				return End(t, start, hi[k]);
+			k = lo[k];
+			return start[(k > 0 && (t[k] == "(" || t[k] == "{") && this.Func(t, k - 1)) ? k - 1 : k];
 		}
 
 		// наименьшая видимая структура, которая кончается (last) или начинается лексемой k
@@ -649,7 +692,7 @@ namespace BelreRex
 			n++;
 			string[] now = insert.Substring(insert.IndexOf('{') + 1).TrimEnd('}').Split(';');
 			int m = now.Length, rows = Count(now[m - 2]), cols = (t[f] == LangSelection.Functions[40]) ? Count(now[m - 1]) : 1;
-			int rows0 = Count(old[n - 2]), cols0 = (t[f] == LangSelection.Functions[40]) ? Count(old[n - 1]) : 1;
+			int rows0 = (n > 2) ? Count(old[n - 2]) : 0, cols0 = (t[f] == LangSelection.Functions[40]) ? Count(old[n - 1]) : 1;
 			string res = t[f] + "{";
 			for (int i = 0; i < rows; i++)
 				for (int j = 0; j < cols; j++)
