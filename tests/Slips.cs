@@ -152,5 +152,14 @@ namespace Tests
 		{
 			Assert.Equal("5*(cos{0.9273}+i*sin{0.9273})", Sheet("=", "z 3 4 i * + :", "z a2t/1").Replace(',', '.'));
 		}
+
+		[Fact]
+		public void IntegerArgumentsIgnoreTheDigitsShown()
+		{
+			LangSelection.num_ISO = 1;
+			Assert.StartsWith("200_199_", Sheet("=", "x 0 10 0 10 200 200 0 1 graph/9"));
+			Assert.Equal("1", Engine.Eval("100 identity/1 100 100 el/3"));
+			Assert.Equal("1", Engine.Eval("100 identity/1 100 row/2 rows/1"));
+		}
 	}
 }

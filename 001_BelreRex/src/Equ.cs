@@ -237,22 +237,22 @@ namespace BelreRex
                                                                                                                                                                         finish[finishNum - 1] = finish[finishNum - 1].Arg();
                                                                                                                                                                     else
                                                                                                                                                                         if (value.equ == LangSelection.Functions[37] && value.rev == 3)
-                                                                                                                                                                            finish[finishNum - 3] = finish[finishNum - 3].VMinor(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                            finish[finishNum - 3] = finish[finishNum - 3].VMinor(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                         else
                                                                                                                                                                             if (value.equ == LangSelection.Functions[38] && value.rev == 3)
-                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].Minor(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].Minor(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                             else
                                                                                                                                                                                 if (value.equ == LangSelection.Functions[39] && value.rev == 3/*alg*/)
-                                                                                                                                                                                    finish[finishNum - 3] = finish[finishNum - 3].Alg(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                    finish[finishNum - 3] = finish[finishNum - 3].Alg(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                 else
                                                                                                                                                                                     if (value.equ == LangSelection.Functions[46] && value.rev == 2)
-                                                                                                                                                                                        finish[finishNum - 2] = finish[finishNum - 2].Row(Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                        finish[finishNum - 2] = finish[finishNum - 2].Row(Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                     else
                                                                                                                                                                                         if (value.equ == LangSelection.Functions[47] && value.rev == 2)
-                                                                                                                                                                                            finish[finishNum - 2] = finish[finishNum - 2].Col(Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                            finish[finishNum - 2] = finish[finishNum - 2].Col(Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                         else
                                                                                                                                                                                             if (value.equ == LangSelection.Functions[48] && value.rev == 3)
-                                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].El(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].El(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                             else
                                                                                                                                                                                                 if (value.equ == LangSelection.Functions[49] && value.rev == 1)
                                                                                                                                                                                                     finish[finishNum - 1] = finish[finishNum - 1].Rows();
@@ -506,8 +506,8 @@ namespace BelreRex
                     throw new Exception(exc.Message);
                 }
 
-            int n = Convert.ToInt16(finish[finishNum - 3].ToString());
-            int m = Convert.ToInt16(finish[finishNum - 4].ToString());
+            int n = Convert.ToInt16(finish[finishNum - 3].ToDouble());
+            int m = Convert.ToInt16(finish[finishNum - 4].ToDouble());
 
             double startG = finish[finishNum - 8].ToDouble();
             double finishG = finish[finishNum - 7].ToDouble();
