@@ -161,5 +161,13 @@ namespace Tests
 			Assert.Equal("1", Engine.Eval("100 identity/1 100 100 el/3"));
 			Assert.Equal("1", Engine.Eval("100 identity/1 100 row/2 rows/1"));
 		}
+
+		[Fact]
+		public void GraphSkipsAnEmptyToken()
+		{
+			EquImage[] image = Engine.Rpn("x 0 10 0 10 200 200 # 1 graph/9");
+			image[7] = null;
+			Assert.StartsWith("200_199_", new Equ().GraphicsDecision(image));
+		}
 	}
 }

@@ -455,12 +455,11 @@ namespace BelreRex
             for (i = 0; i < image.Length - 1; i++)
                 try
                 {
-                    if (image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
+                    if (image[i] == null || image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
                         image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == (char)166) ||
-                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166) ||
-                        image[i] == null)
+                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166))
                     {
-                        finish[finishNum++] = image[i].num;
+                        finish[finishNum++] = image[i] == null ? null : image[i].num;
                         continue;
                     }
 
