@@ -169,5 +169,12 @@ namespace Tests
 			image[7] = null;
 			Assert.StartsWith("200_199_", new Equ().GraphicsDecision(image));
 		}
+
+		[Fact]
+		public void SymbolicInfinityFolds()
+		{
+			Assert.Equal("∞", Sheet("—", "a ∞ :", "a 1 +"));
+			Assert.Equal("-∞", Sheet("—", "a @ ∞ - :", "a 1 +"));
+		}
 	}
 }

@@ -1764,6 +1764,8 @@ namespace BelreRex
                 case EquVar.TSystem:
                     TSystem z5 = (TSystem)this.obj;
                     return z5.ToEI();
+                case EquVar.TInfinity:
+                    return new EquImage[] { new EquImage(this, EquType.Operand, 0) };
                 default: throw new Exception(ioman.LangSelection.LanguageCanvas[6]);
             }
         }
