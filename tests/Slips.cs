@@ -176,5 +176,11 @@ namespace Tests
 			Assert.Equal("∞", Sheet("—", "a ∞ :", "a 1 +"));
 			Assert.Equal("-∞", Sheet("—", "a @ ∞ - :", "a 1 +"));
 		}
+
+		[Fact]
+		public void SolveListsARootOnce()
+		{
+			Assert.Equal("1.1916", Sheet("=", "x sqr/1 x - 0.1 + x solve/2").Replace(',', '.'));
+		}
 	}
 }

@@ -173,7 +173,7 @@ namespace BelreRex
 								if(double.IsNaN(x0) || Math.Abs(x0 - xnext) < poch) break;
 							}
 							
-							if(double.IsNaN(x0) || x0 == x1 - (double)1/paramByOne) continue;
+							if(double.IsNaN(x0) || x0 == x1 - (double)1/paramByOne) { minus2 = minus1; continue; }
 							bool yarqwe = true;
 							for(int j = 0; j < yarny.ToArray().Length; j++)
 							if((double)yarny.ToArray()[j] == x0)
