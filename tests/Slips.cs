@@ -34,8 +34,9 @@ namespace Tests
 		}
 
 		// A sheet read top to bottom: each line ending in ":" is a definition, stored as
-		// CanvasControl.Definition does; any other line is evaluated with op ("=" or "—")
-		// against the definitions above it, as CanvasControl.Calculate does. Returns the last answer.
+		// CanvasControl.Definition does; any other line is evaluated against the definitions
+		// above it, as CanvasControl.Calculate does: with "=", and the last line with op ("=" or "—").
+		// Returns the last answer.
 		static string Sheet(string op, params string[] lines)
 		{
 			Decision[] dec = new Decision[lines.Length];
@@ -52,7 +53,7 @@ namespace Tests
 					dec[n].ParamAdd(new OPZAlg[] { new OPZAlg(parts.fin1[0].ea), new OPZAlg(parts.fin2[0].ea) }, false);
 				}
 				else
-					answer = op == "=" ? dec[n].Numeric(image, param) : dec[n].Symbolic(image, param);
+					answer = op == "—" && n == lines.Length - 1 ? dec[n].Symbolic(image, param) : dec[n].Numeric(image, param);
 			}
 			return answer;
 		}
@@ -181,6 +182,13 @@ namespace Tests
 		public void SolveListsARootOnce()
 		{
 			Assert.Equal("1.1916", Sheet("=", "x sqr/1 x - 0.1 + x solve/2").Replace(',', '.'));
+		}
+
+		[Fact]
+		public void EvaluationLeavesTheTokensAlone()
+		{
+			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y"));
+			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y 0 1 0 1 2 2 0 1 graph/9", "y"));
 		}
 	}
 }

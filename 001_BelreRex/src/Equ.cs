@@ -377,7 +377,8 @@ namespace BelreRex
         //метод вычисляет значение выражения и выводит его в виде результата
         public TNumber Equs(EquImage[] value)
         {
-            image = value;
+            image = new EquImage[value.Length];
+            for (int j = 0; j < value.Length; j++) image[j] = new EquImage(value[j]);
             finish = new TNumber[image.Length];
             finishNum = 0;
 
@@ -445,7 +446,8 @@ namespace BelreRex
         //Значения для одного x разделяются символом '¦', значения для разных x - символом '_'.
         public string GraphicsDecision(EquImage[] value)
         {
-            image = value;
+            image = new EquImage[value.Length];
+            for (int j = 0; j < value.Length; j++) image[j] = value[j] == null ? null : new EquImage(value[j]);
             finish = new TNumber[image.Length];
 
             String result = "";
