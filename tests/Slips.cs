@@ -190,5 +190,25 @@ namespace Tests
 			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y"));
 			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y 0 1 0 1 2 2 0 1 graph/9", "y"));
 		}
+
+		[Fact]
+		public void BitmapSizesMatchTheData()
+		{
+			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "slips-bitmap.bmp");
+			using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(5, 7))
+			{
+				for (int x = 0; x < 5; x++)
+					for (int y = 0; y < 7; y++)
+						picture.SetPixel(x, y, System.Drawing.Color.FromArgb(x * 50, y * 30, 200));
+				BitmapSaver.SaveBitmapToFile(picture, file);
+			}
+			byte[] bytes = System.IO.File.ReadAllBytes(file);
+			Assert.Equal(54 + 7 * 16, bytes.Length);
+			Assert.Equal(bytes.Length, BitConverter.ToInt32(bytes, 2));
+			Assert.Equal(bytes.Length - 54, BitConverter.ToInt32(bytes, 34));
+			using (System.Drawing.Bitmap back = new System.Drawing.Bitmap(file))
+				Assert.Equal(System.Drawing.Color.FromArgb(200, 180, 200).ToArgb(), back.GetPixel(4, 6).ToArgb());
+			System.IO.File.Delete(file);
+		}
 	}
 }

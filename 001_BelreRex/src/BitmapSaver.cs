@@ -20,7 +20,7 @@ namespace BelreRex
             //В зоне данных хранятся строки изображения, каждая строка дополнена в конце так, 
             //что заканчивается на границе двойного слова (то есть кратно 4 байтам). 
             //Зона выделения памяти 
-            int nAllocationZone = 54 + ((picture.Height) * (3 * (picture.Width) + 3) & ~3);
+            int nAllocationZone = 54 + (picture.Height) * ((3 * (picture.Width) + 3) & ~3);
 
             byte[] pbBitmap = new byte[(nAllocationZone)];
 
