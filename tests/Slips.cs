@@ -176,6 +176,7 @@ namespace Tests
 		{
 			Assert.Equal("∞", Sheet("—", "a ∞ :", "a 1 +"));
 			Assert.Equal("-∞", Sheet("—", "a @ ∞ - :", "a 1 +"));
+			Assert.Equal("1+∞*i", Sheet("—", "a ∞ i * :", "a 1 +"));
 		}
 
 		[Fact]

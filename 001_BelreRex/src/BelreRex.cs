@@ -847,6 +847,7 @@ namespace BelreRex
 
         public EquImage[] ToEI()
         {
+            if (inf != InfType.val) return new TNumber(this).ToEI();
             return new TDrob(num, den).ToEI();
         }
 
