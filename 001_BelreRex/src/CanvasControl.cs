@@ -1018,7 +1018,7 @@ namespace BelreRex
             for (int i = 0; i < this.els.Length; i++)
             {
                 int index = order[i];
-                if (this.els[order[index]] == null
+                if (this.els[index] == null
                     || this.els[index].et == ElType.Txt
                     || this.els[index].et == ElType.Are
                     || this.els[index].et == ElType.Pic
@@ -1211,7 +1211,7 @@ namespace BelreRex
                     {
                         this.SelArPic(new Point(0, 0), new Point(this.panel1.Size.Width, this.panel1.Size.Height));
                     }
-                    else
+                    else if (this.els[this.picNum].et == ElType.Equ)
                     {
                         this.els[this.picNum].vis.sel = new int[] { 0, this.els[this.picNum].vis.equation.Length - 1 };
                         EndVision vision = this.els[this.picNum].vis.Action(this.els[this.picNum].equation, "");
@@ -1287,7 +1287,7 @@ namespace BelreRex
                                 }
                                 else
                                 {
-                                    if (!selected && this.els[i].et == ElType.Equ && this.els[i].dec.values != null && this.els[i].dec.values.pars.Length > 0)
+                                    if (!selected && this.els[i].et == ElType.Equ && this.els[i].dec != null && this.els[i].dec.values != null && this.els[i].dec.values.pars.Length > 0)
                                         selected = true;
                                     this.picNum = i;
                                     this.PictureDelete(false);
@@ -1742,7 +1742,7 @@ namespace BelreRex
                     for (int p = 0; p < this.els.Length; p++)
                     {
                         Elements element = this.els[order[p]];
-                        if (inArea)
+                        if (inArea && !outside)
                             element.select = true;
                         if (!outside && !element.select)
                             continue;
@@ -2049,7 +2049,7 @@ namespace BelreRex
 
                     if (stream != null)
                     {
-                        string[] pathParts = dialog.FileName.Split('\\');
+                        string[] pathParts = dialog.FileName.Split('\\', '/');
                         string lastPart = pathParts[pathParts.Length - 1];
                         string name = lastPart.Remove(lastPart.Length - 4, 4);
                         string folder = dialog.FileName.Remove(dialog.FileName.Length - (4 + name.Length), 4 + name.Length) + "\\" + name + "\\";

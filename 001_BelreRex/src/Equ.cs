@@ -237,22 +237,22 @@ namespace BelreRex
                                                                                                                                                                         finish[finishNum - 1] = finish[finishNum - 1].Arg();
                                                                                                                                                                     else
                                                                                                                                                                         if (value.equ == LangSelection.Functions[37] && value.rev == 3)
-                                                                                                                                                                            finish[finishNum - 3] = finish[finishNum - 3].VMinor(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                            finish[finishNum - 3] = finish[finishNum - 3].VMinor(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                         else
                                                                                                                                                                             if (value.equ == LangSelection.Functions[38] && value.rev == 3)
-                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].Minor(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].Minor(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                             else
                                                                                                                                                                                 if (value.equ == LangSelection.Functions[39] && value.rev == 3/*alg*/)
-                                                                                                                                                                                    finish[finishNum - 3] = finish[finishNum - 3].Alg(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                    finish[finishNum - 3] = finish[finishNum - 3].Alg(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                 else
                                                                                                                                                                                     if (value.equ == LangSelection.Functions[46] && value.rev == 2)
-                                                                                                                                                                                        finish[finishNum - 2] = finish[finishNum - 2].Row(Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                        finish[finishNum - 2] = finish[finishNum - 2].Row(Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                     else
                                                                                                                                                                                         if (value.equ == LangSelection.Functions[47] && value.rev == 2)
-                                                                                                                                                                                            finish[finishNum - 2] = finish[finishNum - 2].Col(Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                            finish[finishNum - 2] = finish[finishNum - 2].Col(Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                         else
                                                                                                                                                                                             if (value.equ == LangSelection.Functions[48] && value.rev == 3)
-                                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].El(Convert.ToInt16(finish[finishNum - 2].ToString()), Convert.ToInt16(finish[finishNum - 1].ToString()));
+                                                                                                                                                                                                finish[finishNum - 3] = finish[finishNum - 3].El(Convert.ToInt16(finish[finishNum - 2].ToDouble()), Convert.ToInt16(finish[finishNum - 1].ToDouble()));
                                                                                                                                                                                             else
                                                                                                                                                                                                 if (value.equ == LangSelection.Functions[49] && value.rev == 1)
                                                                                                                                                                                                     finish[finishNum - 1] = finish[finishNum - 1].Rows();
@@ -377,7 +377,8 @@ namespace BelreRex
         //метод вычисляет значение выражения и выводит его в виде результата
         public TNumber Equs(EquImage[] value)
         {
-            image = value;
+            image = new EquImage[value.Length];
+            for (int j = 0; j < value.Length; j++) image[j] = new EquImage(value[j]);
             finish = new TNumber[image.Length];
             finishNum = 0;
 
@@ -445,7 +446,8 @@ namespace BelreRex
         //Значения для одного x разделяются символом '¦', значения для разных x - символом '_'.
         public string GraphicsDecision(EquImage[] value)
         {
-            image = value;
+            image = new EquImage[value.Length];
+            for (int j = 0; j < value.Length; j++) image[j] = value[j] == null ? null : new EquImage(value[j]);
             finish = new TNumber[image.Length];
 
             String result = "";
@@ -455,12 +457,11 @@ namespace BelreRex
             for (i = 0; i < image.Length - 1; i++)
                 try
                 {
-                    if (image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
+                    if (image[i] == null || image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
                         image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == (char)166) ||
-                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166) ||
-                        image[i] == null)
+                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166))
                     {
-                        finish[finishNum++] = image[i].num;
+                        finish[finishNum++] = image[i] == null ? null : image[i].num;
                         continue;
                     }
 
@@ -506,8 +507,8 @@ namespace BelreRex
                     throw new Exception(exc.Message);
                 }
 
-            int n = Convert.ToInt16(finish[finishNum - 3].ToString());
-            int m = Convert.ToInt16(finish[finishNum - 4].ToString());
+            int n = Convert.ToInt16(finish[finishNum - 3].ToDouble());
+            int m = Convert.ToInt16(finish[finishNum - 4].ToDouble());
 
             double startG = finish[finishNum - 8].ToDouble();
             double finishG = finish[finishNum - 7].ToDouble();
