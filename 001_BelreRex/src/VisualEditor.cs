@@ -110,12 +110,12 @@ namespace BelreRex
 		// вставка строки в позицию курсора: символ, оператор, функция, шаблон, ответ
 		private string Put(string text, string insert, ref int c)
 		{
+			if (insert == "")
+				return text;
 			int[] start, lo, hi;
 			string[] t = this.Scan(text, out start, out lo, out hi);
 			int[] w = this.Place(t, start, lo, hi, c);
 			int h = (w[0] > -1 && t[w[0]] == "#") ? start[w[0]] : -1;	// курсор на пустом месте #
-			if (insert == "")
-				return text;
 			string[] fn = LangSelection.Functions;
 			string sep = Convert.ToString(0.5).TrimStart('0').TrimEnd('5');
 			insert = insert.Replace(".", sep).Replace(",", sep);
@@ -334,7 +334,7 @@ namespace BelreRex
 					if (this.Func(t, k) && start[k] < n && n <= End(t, start, k))
 						name = true;
 				int[] v = this.Place(t, start, lo, hi, n);
-				if (!name && (v[0] != w[0] || v[1] != w[1]))
+				if (!name && (v[0] != w[0] || v[1] != w[1]) && this.Shown(t, v[0]))
 					return n;
 			}
 			return c;
@@ -348,7 +348,7 @@ namespace BelreRex
 			MemEqu now = this.equ[this.watch[0]];
 			int best = -1, dy = 0, dx = 0;
 			for (int k = 0; k < t.Length; k++)
-				if (this.Operand(t, k) && t[k] != "@" && this.equ[k] != null)
+				if (this.Operand(t, k) && t[k] != "@" && this.equ[k] != null && this.equ[k].visible)
 				{
 					MemEqu e = this.equ[k];
 					int y = up ? now.absY - e.absY - e.height : e.absY - now.absY - now.height;
@@ -361,6 +361,12 @@ namespace BelreRex
 					}
 				}
 			return (best == -1) ? c : End(t, start, best);
+		}
+
+		// лексема видна в прошлой раскладке (скрытые аргументы графика курсор обходит)
+		private bool Shown(string[] t, int k)
+		{
+			return k < 0 || this.equ == null || this.equ.Length != t.Length + 1 || this.equ[k] == null || this.equ[k].visible;
 		}
 
 		// приводит текст к виду, который понимает Action: # на месте недостающих операндов, $ на месте
