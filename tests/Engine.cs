@@ -62,6 +62,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ImaginaryNumbersReadAsNumbers()
+		{
+			Assert.Equal("5+5*i", Eval("1 2i + 3 i - *"));
+		}
+
+		[Fact]
 		public void RootAndPlusMinusDoNotRecurse()
 		{
 			Assert.Equal("2", Eval("4 sqr/1"));

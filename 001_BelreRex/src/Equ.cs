@@ -406,7 +406,7 @@ namespace BelreRex
 
                             }
 
-                            finish[finishNum++] = new TNumber(image[i].equ == "i" ? new TNumber(new TComplex(0, 1))
+                            finish[finishNum++] = new TNumber(image[i].equ.EndsWith("i") ? new TNumber(new TComplex(0, image[i].equ == "i" ? 1 : Convert.ToDouble(image[i].equ.TrimEnd('i'))))
                                                                                   : Convert.ToDouble(image[i].equ));
 
                         }
