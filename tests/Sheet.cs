@@ -227,5 +227,29 @@ namespace Tests
 			first.Dispose();
 			second.Dispose();
 		}
+
+		[Fact]
+		public void TypedEquationsEvaluateOnTheSheet()
+		{
+			canv sheet = new canv();
+			sheet.ScrollLength = 17;
+			sheet.Show();
+			foreach (string key in new[] { "a:3\r", "a^2", "RIGHT", "=\r", "2+3*4=\r", "1/3", "RIGHT", "+1/6", "RIGHT", "=\r",
+				"diff(x^3", "RIGHT", ";x", "RIGHT", "RIGHT", "—\r", "sum(i;i;1;10", "RIGHT", "=\r" })
+				if (key == "RIGHT")
+					sheet.Insert(key);
+				else
+					foreach (char c in key)
+						sheet.Insert(c.ToString());
+			string file = Path.Combine(this.dir, "typed.sm");
+			Assert.True(sheet.SaveCanvas(file, true));
+			string saved = File.ReadAllText(file);
+			sheet.Dispose();
+			Assert.Contains("=9</String>", saved);
+			Assert.Contains("=14</String>", saved);
+			Assert.Contains("=0.5</String>", saved);
+			Assert.Contains("=55</String>", saved);
+			Assert.Contains("—3*{x}^{2}</String>", saved);
+		}
 	}
 }
