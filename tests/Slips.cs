@@ -34,8 +34,9 @@ namespace Tests
 		}
 
 		// A sheet read top to bottom: each line ending in ":" is a definition, stored as
-		// CanvasControl.Definition does; any other line is evaluated with op ("=" or "—")
-		// against the definitions above it, as CanvasControl.Calculate does. Returns the last answer.
+		// CanvasControl.Definition does; any other line is evaluated against the definitions
+		// above it, as CanvasControl.Calculate does: with "=", and the last line with op ("=" or "—").
+		// Returns the last answer.
 		static string Sheet(string op, params string[] lines)
 		{
 			Decision[] dec = new Decision[lines.Length];
@@ -52,7 +53,7 @@ namespace Tests
 					dec[n].ParamAdd(new OPZAlg[] { new OPZAlg(parts.fin1[0].ea), new OPZAlg(parts.fin2[0].ea) }, false);
 				}
 				else
-					answer = op == "=" ? dec[n].Numeric(image, param) : dec[n].Symbolic(image, param);
+					answer = op == "—" && n == lines.Length - 1 ? dec[n].Symbolic(image, param) : dec[n].Numeric(image, param);
 			}
 			return answer;
 		}
@@ -151,6 +152,64 @@ namespace Tests
 		public void A2tOfADefinedNumber()
 		{
 			Assert.Equal("5*(cos{0.9273}+i*sin{0.9273})", Sheet("=", "z 3 4 i * + :", "z a2t/1").Replace(',', '.'));
+		}
+
+		[Fact]
+		public void IntegerArgumentsIgnoreTheDigitsShown()
+		{
+			LangSelection.num_ISO = 1;
+			Assert.StartsWith("200_199_", Sheet("=", "x 0 10 0 10 200 200 0 1 graph/9"));
+			Assert.Equal("1", Engine.Eval("100 identity/1 100 100 el/3"));
+			Assert.Equal("1", Engine.Eval("100 identity/1 100 row/2 rows/1"));
+		}
+
+		[Fact]
+		public void GraphSkipsAnEmptyToken()
+		{
+			EquImage[] image = Engine.Rpn("x 0 10 0 10 200 200 # 1 graph/9");
+			image[7] = null;
+			Assert.StartsWith("200_199_", new Equ().GraphicsDecision(image));
+		}
+
+		[Fact]
+		public void SymbolicInfinityFolds()
+		{
+			Assert.Equal("∞", Sheet("—", "a ∞ :", "a 1 +"));
+			Assert.Equal("-∞", Sheet("—", "a @ ∞ - :", "a 1 +"));
+			Assert.Equal("1+∞*i", Sheet("—", "a ∞ i * :", "a 1 +"));
+		}
+
+		[Fact]
+		public void SolveListsARootOnce()
+		{
+			Assert.Equal("1.1916", Sheet("=", "x sqr/1 x - 0.1 + x solve/2").Replace(',', '.'));
+		}
+
+		[Fact]
+		public void EvaluationLeavesTheTokensAlone()
+		{
+			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y"));
+			Assert.Equal("{e}^{x}", Sheet("—", "y e x ^ :", "y 0 1 0 1 2 2 0 1 graph/9", "y"));
+		}
+
+		[Fact]
+		public void BitmapSizesMatchTheData()
+		{
+			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "slips-bitmap.bmp");
+			using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(5, 7))
+			{
+				for (int x = 0; x < 5; x++)
+					for (int y = 0; y < 7; y++)
+						picture.SetPixel(x, y, System.Drawing.Color.FromArgb(x * 50, y * 30, 200));
+				BitmapSaver.SaveBitmapToFile(picture, file);
+			}
+			byte[] bytes = System.IO.File.ReadAllBytes(file);
+			Assert.Equal(54 + 7 * 16, bytes.Length);
+			Assert.Equal(bytes.Length, BitConverter.ToInt32(bytes, 2));
+			Assert.Equal(bytes.Length - 54, BitConverter.ToInt32(bytes, 34));
+			using (System.Drawing.Bitmap back = new System.Drawing.Bitmap(file))
+				Assert.Equal(System.Drawing.Color.FromArgb(200, 180, 200).ToArgb(), back.GetPixel(4, 6).ToArgb());
+			System.IO.File.Delete(file);
 		}
 	}
 }
