@@ -21,6 +21,10 @@ namespace Tests
 		Form1 form;
 		string dir = Path.Combine(Path.GetTempPath(), "main-tests-" + Guid.NewGuid().ToString("N"));
 		Color[] colors = (Color[])LangSelection.clr.Clone();
+		int digits = LangSelection.num_ISO;
+		FractionType fraction = LangSelection.fraction_ISO;
+		CornerType corner = LangSelection.corner_ISO;
+		AnswerType answer = LangSelection.ansType_ISO;
 
 		public MainWindow()
 		{
@@ -40,6 +44,10 @@ namespace Tests
 				for (int i = 0; i < Form1.edited.Length; i++) Form1.edited[i] = false;
 			this.form.Dispose();
 			Array.Copy(this.colors, LangSelection.clr, 4);
+			LangSelection.num_ISO = this.digits;
+			LangSelection.fraction_ISO = this.fraction;
+			LangSelection.corner_ISO = this.corner;
+			LangSelection.ansType_ISO = this.answer;
 			Directory.Delete(this.dir, true);
 		}
 
@@ -162,7 +170,6 @@ namespace Tests
 		[Fact]
 		public void SettingsOkAppliesEverywhereAndCancelChangesNothing()
 		{
-			int digits = LangSelection.num_ISO;
 			Action<Form> fill = delegate
 			{
 				this.form.sett.numericUpDown1.Value = 7;
@@ -171,7 +178,7 @@ namespace Tests
 			};
 			Answer("Настройки", "Отмена", null, fill);
 			this.Click("menuItem2");
-			Assert.Equal(digits, LangSelection.num_ISO);
+			Assert.Equal(this.digits, LangSelection.num_ISO);
 
 			Answer("Настройки", "OK", null, fill);
 			this.Click("menuItem2");
@@ -181,7 +188,35 @@ namespace Tests
 			this.form.Insert("INSERTTEXT");
 			Assert.Equal(Color.Red, this.Sheet(0).els[0].txt.clr[0]);
 			Assert.Equal(Color.Green, this.Sheet(0).els[0].txt.clr[2]);
-			LangSelection.num_ISO = digits;
+		}
+
+		// the answers on the active sheet after Settings OK with fill
+		string[] Settle(Action<Settings> fill)
+		{
+			Answer("Настройки", "OK", null, f => fill((Settings)f));
+			this.Click("menuItem2");
+			Elements[] els = this.Sheet(Form1.canvasNum).els;
+			string[] answers = new string[els.Length];
+			for (int i = 0; i < els.Length; i++)
+				answers[i] = els[i].equation.Substring(els[i].equation.IndexOf('=') + 1).Replace(',', '.');
+			return answers;
+		}
+
+		[Fact]
+		public void SettingsShowInTheAnswers()
+		{
+			foreach (string key in new[] { "1/3", "RIGHT", "=", "\r", "sin(90", "RIGHT", "=", "\r", "4^1/2", "RIGHT", "RIGHT", "=", "\r", "2/3", "RIGHT", "=", "\r" })
+				if (key == "RIGHT" || key == "\r")
+					this.form.Insert(key);
+				else
+					Type(key);
+			Assert.Equal("0.3333|0.894|sys{2;-2;2;1}|0.6667", string.Join("|", this.Settle(s =>
+				{ s.numericUpDown1.Value = 4; s.comboBox2.SelectedIndex = 0; s.comboBox4.SelectedIndex = 0; s.comboBox1.SelectedIndex = 0; })));
+			Assert.Equal("0.33|1|sys{2;-2;2;1}|0.67", string.Join("|", this.Settle(s =>
+				{ s.numericUpDown1.Value = 2; s.comboBox4.SelectedIndex = 1; s.comboBox1.SelectedIndex = 1; })));
+			Assert.Equal("{1}/{3}|1|2|{2}/{3}", string.Join("|", this.Settle(s => { s.comboBox2.SelectedIndex = 1; s.comboBox1.SelectedIndex = 3; })));
+			Assert.Equal("{1}/{3}|1|#|{2}/{3}", string.Join("|", this.Settle(s => { s.comboBox2.SelectedIndex = 2; s.comboBox1.SelectedIndex = 2; })));
+			Assert.Equal("2", this.Settle(s => s.comboBox1.SelectedIndex = 4)[2]);
 		}
 
 		[Fact]
@@ -218,6 +253,12 @@ namespace Tests
 
 			this.Tool(0);
 			Assert.Equal(3, Form1.canvasControl.Length);
+			Type("2+3");
+			this.Tool(6);
+			this.Tool(6);
+			Assert.Equal("2", this.Sheet(2).els[0].equation);
+			this.Tool(7);
+			Assert.Equal("2+#", this.Sheet(2).els[0].equation);
 		}
 
 		[Fact]
