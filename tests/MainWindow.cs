@@ -17,7 +17,7 @@ namespace Tests
 	public class MainWindow : IDisposable
 	{
 		const BindingFlags Own = BindingFlags.NonPublic | BindingFlags.Instance;
-		const string Caption = "SMath Studio PC (beta)";
+		static string Caption { get { return ioman.LangSelection.FTitle; } }
 		Form1 form;
 		string dir = Path.Combine(Path.GetTempPath(), "main-tests-" + Guid.NewGuid().ToString("N"));
 		Color[] colors = (Color[])LangSelection.clr.Clone();
@@ -34,6 +34,9 @@ namespace Tests
 			Form1.canvasNum = 0;
 			Directory.CreateDirectory(this.dir);
 			this.form = new Form1(new string[0]);
+			// the file dialogs start here, whatever folder Mono remembers from earlier use
+			this.Field<OpenFileDialog>("openFileDialog1").InitialDirectory = this.dir;
+			this.Field<SaveFileDialog>("saveFileDialog1").InitialDirectory = this.dir;
 			this.form.Show();
 			Application.DoEvents();
 		}
