@@ -8,16 +8,9 @@ namespace Tests
 	// The equation editor as the sheet drives it: every key goes through Action(strng, key).
 	public class Editor
 	{
-		static Editor()
-		{
-			LangSelection.Compilator("ru");
-			LangSelection.FunctionsChooser("e");
-		}
-
 		public Editor()
 		{
-			LangSelection.num_ISO = 4;
-			LangSelection.fraction_ISO = FractionType.None;
+			Engine.Defaults();
 		}
 
 		static Visual Keys(string text, params string[] keys)

@@ -15,18 +15,9 @@ namespace Tests
 			public string Corner { get { return this.inside; } }
 		}
 
-		static Layout()
-		{
-			LangSelection.Compilator("ru");
-			LangSelection.FunctionsChooser("e");
-		}
-
 		public Layout()
 		{
-			LangSelection.num_ISO = 4;
-			LangSelection.fraction_ISO = FractionType.None;
-			LangSelection.corner_ISO = CornerType.Rad;
-			LangSelection.ansType_ISO = AnswerType.Standart;
+			Engine.Defaults();
 		}
 
 		static string Rpn(Visual vis)

@@ -9,28 +9,9 @@ namespace Tests
 	// Equ for "=", OPZAlg for "—", and definitions through Decision.ParamAdd and ParamWizard.
 	public class Slips
 	{
-		static Slips()
-		{
-			LangSelection.Compilator("ru");
-			LangSelection.FunctionsChooser("e");
-		}
-
 		public Slips()
 		{
-			LangSelection.num_ISO = 4;
-			LangSelection.fraction_ISO = FractionType.None;
-			LangSelection.corner_ISO = CornerType.Rad;
-			LangSelection.ansType_ISO = AnswerType.Standart;
-			LangSelection.sysset_ISO = SysSettings.UnRepeatable;
-		}
-
-		// Engine.Rpn, with ":" as the binary definition operator.
-		static EquImage[] Rpn(string text)
-		{
-			EquImage[] image = Engine.Rpn(text);
-			foreach (EquImage e in image)
-				if (e.equ == ":") { e.type = EquType.Operator; e.rev = 2; }
-			return image;
+			Engine.Defaults();
 		}
 
 		// A sheet read top to bottom: each line ending in ":" is a definition, stored as
@@ -44,7 +25,7 @@ namespace Tests
 			for (int n = 0; n < lines.Length; n++)
 			{
 				dec[n] = new Decision();
-				EquImage[] image = Rpn(lines[n]);
+				EquImage[] image = Engine.Rpn(lines[n]);
 				ParamWizard param = Puter(dec, n);
 				if (image[image.Length - 1].equ == ":")
 				{
