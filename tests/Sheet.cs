@@ -251,5 +251,27 @@ namespace Tests
 			Assert.Contains("=55</String>", saved);
 			Assert.Contains("—3*{x}^{2}</String>", saved);
 		}
+
+		[Fact]
+		public void ARecalculatedAnswerPutsACaretOnlyInTheElementBeingEdited()
+		{
+			canv sheet = new canv();
+			sheet.ScrollLength = 17;
+			sheet.Show();
+			foreach (string key in new[] { "5/6", "RIGHT", "=", "\r", "2/3", "RIGHT", "=" })
+				if (key == "RIGHT")
+					sheet.Insert(key);
+				else
+					foreach (char c in key)
+						sheet.Insert(c.ToString());
+			Elements[] els = ((CanvasControl)sheet.Controls[0]).els;
+			LangSelection.num_ISO = 2;
+			sheet.Insert("RECALC");
+			Engine.Defaults();
+			Assert.Equal("5/{6}=0.83|2/{3}=0.67", (els[0].equation + "|" + els[1].equation).Replace(',', '.'));
+			Assert.Equal(new[] { -1, -1 }, els[0].vis.watch);
+			Assert.NotEqual(-1, els[1].vis.watch[0]);
+			sheet.Dispose();
+		}
 	}
 }

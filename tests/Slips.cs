@@ -121,12 +121,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SymbolicFactorialAndCrossProduct()
+		public void SymbolicFactorialCrossProductAndNot()
 		{
 			Assert.Equal("5!", Sheet("—", "5 !"));
 			Assert.Equal("(a+1)!", Sheet("—", "a 1 + !"));
 			Assert.Equal("a†b", Sheet("—", "a b †"));
 			Assert.Equal("a*(b†c)", Sheet("—", "a b c † *"));
+			Assert.Equal("~(a+1)", Sheet("—", "a 1 + ~"));
+			Assert.Equal("~a", Sheet("—", "a ~"));
 		}
 
 		[Fact]

@@ -837,6 +837,8 @@ namespace BelreRex
                 if (this.els[inc].equation + value != this.els[inc].vis.strng)
                 {
                     vision = this.els[inc].vis.Action(this.els[inc].equation, value);
+                    if (!ingrid)
+                        vision = this.els[inc].vis.Init(vision.equ);
                 }
                 else
                 {

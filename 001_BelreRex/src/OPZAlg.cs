@@ -918,7 +918,7 @@ namespace BelreRex
 				}
 				else if(value.equ=="~")
 				{
-					finish[finishNum-1]=new FinImage("~"+finish[finishNum-1].equ,false);
+					finish[finishNum-1]=new FinImage("~"+(finish[finishNum-1].scob || finish[finishNum-1].equ.IndexOfAny(new char[]{'/','*','^'})>-1 ? "("+finish[finishNum-1].equ+")" : finish[finishNum-1].equ),false);
 				}
 				else if(value.equ=="!")
 				{
