@@ -233,7 +233,9 @@ namespace Tests
 			CanvasControl sheet = this.Sheet(1);
 
 			this.form.Insert("SELECTALL");
+			this.Field<ToolBar>("toolBar1").Focus();
 			this.Tool(4);
+			Assert.True(Form1.canvasControl[1].Focused);	// keys go to the sheet again
 			this.Tool(3);
 			Assert.Null(sheet.els[0]);
 			this.Tool(5);

@@ -1413,6 +1413,9 @@ namespace WindowsApplication114
 					this.contextMenu1.Show(this,new Point(MousePosition.X-this.Location.X-3,MousePosition.Y-this.Location.Y-40));
 					break;
 			}
+			// the keys go back to the sheet: under Mono a clicked ToolBar keeps the focus
+			if (this.ActiveMdiChild!=null)
+				this.ActiveMdiChild.Focus();
 		}
 
 		/// <summary>
