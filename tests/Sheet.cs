@@ -15,8 +15,7 @@ namespace Tests
 	{
 		static Sheet()
 		{
-			LangSelection.Compilator("ru");
-			LangSelection.FunctionsChooser("e");
+			Engine.Defaults();
 		}
 
 		Form host = new Form();
@@ -71,6 +70,21 @@ namespace Tests
 			MethodInfo up = typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
 			down.Invoke(element, new object[] { e });
 			up.Invoke(element, new object[] { e });
+		}
+
+		// a shown sheet window with keys typed in: "RIGHT" as the arrow key, the rest one character at a time
+		static canv Window(params string[] keys)
+		{
+			canv sheet = new canv();
+			sheet.ScrollLength = 17;
+			sheet.Show();
+			foreach (string key in keys)
+				if (key == "RIGHT")
+					sheet.Insert(key);
+				else
+					foreach (char c in key)
+						sheet.Insert(c.ToString());
+			return sheet;
 		}
 
 		[Fact]
@@ -206,9 +220,7 @@ namespace Tests
 		[Fact]
 		public void SheetWindowTypesSavesAndOpens()
 		{
-			canv first = new canv();
-			first.ScrollLength = 17;
-			first.Show();
+			canv first = Window();
 			first.Insert("INSERTTEXT");
 			first.Insert("two words");
 			first.Insert("SELECTALL");
@@ -217,9 +229,7 @@ namespace Tests
 			Assert.True(first.SaveCanvas(file, true));
 			Assert.Contains("<String>two words!</String>", File.ReadAllText(file));
 
-			canv second = new canv();
-			second.ScrollLength = 17;
-			second.Show();
+			canv second = Window();
 			Assert.True(second.OpenCanvas(file, true));
 			string again = Path.Combine(this.dir, "w2.sm");
 			Assert.True(second.SaveCanvas(again, true));
@@ -231,16 +241,8 @@ namespace Tests
 		[Fact]
 		public void TypedEquationsEvaluateOnTheSheet()
 		{
-			canv sheet = new canv();
-			sheet.ScrollLength = 17;
-			sheet.Show();
-			foreach (string key in new[] { "a:3\r", "a^2", "RIGHT", "=\r", "2+3*4=\r", "1/3", "RIGHT", "+1/6", "RIGHT", "=\r",
-				"diff(x^3", "RIGHT", ";x", "RIGHT", "RIGHT", "—\r", "sum(i;i;1;10", "RIGHT", "=\r" })
-				if (key == "RIGHT")
-					sheet.Insert(key);
-				else
-					foreach (char c in key)
-						sheet.Insert(c.ToString());
+			canv sheet = Window("a:3\r", "a^2", "RIGHT", "=\r", "2+3*4=\r", "1/3", "RIGHT", "+1/6", "RIGHT", "=\r",
+				"diff(x^3", "RIGHT", ";x", "RIGHT", "RIGHT", "—\r", "sum(i;i;1;10", "RIGHT", "=\r");
 			string file = Path.Combine(this.dir, "typed.sm");
 			Assert.True(sheet.SaveCanvas(file, true));
 			string saved = File.ReadAllText(file);
@@ -255,15 +257,7 @@ namespace Tests
 		[Fact]
 		public void ARecalculatedAnswerPutsACaretOnlyInTheElementBeingEdited()
 		{
-			canv sheet = new canv();
-			sheet.ScrollLength = 17;
-			sheet.Show();
-			foreach (string key in new[] { "5/6", "RIGHT", "=", "\r", "2/3", "RIGHT", "=" })
-				if (key == "RIGHT")
-					sheet.Insert(key);
-				else
-					foreach (char c in key)
-						sheet.Insert(c.ToString());
+			canv sheet = Window("5/6", "RIGHT", "=", "\r", "2/3", "RIGHT", "=");
 			Elements[] els = ((CanvasControl)sheet.Controls[0]).els;
 			LangSelection.num_ISO = 2;
 			sheet.Insert("RECALC");
