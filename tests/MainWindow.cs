@@ -128,6 +128,17 @@ namespace Tests
 			Assert.True(f2.Visible && this.form.menuItem8.Checked);
 			// each key draws its face, which Mono never asks it to paint
 			Assert.NotNull(((PictureBox)f2.Controls[0].Controls[0].Controls[0]).Image);
+			// a press on the sheet, on an empty place or on an element, takes the keys back from the shown palette
+			CanvasControl sheet = this.Sheet(0);
+			Mouse(sheet.Controls[2].Controls[0], "OnMouseDown", 40, 40);
+			Assert.True(Form1.canvasControl[0].ContainsFocus);
+			Type("1");
+			this.form.menuItem8.PerformClick();
+			this.form.menuItem8.PerformClick();
+			Assert.False(Form1.canvasControl[0].ContainsFocus);
+			Mouse(sheet.els[0], "OnMouseDown", 4, 4);
+			Mouse(sheet.els[0], "OnMouseUp", 4, 4);
+			Assert.True(Form1.canvasControl[0].ContainsFocus);
 			this.form.menuItem8.PerformClick();
 			Assert.False(f2.Visible || this.form.menuItem8.Checked);
 

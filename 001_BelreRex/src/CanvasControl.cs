@@ -1638,6 +1638,9 @@ namespace BelreRex
 
         private void panel1_MouseDown(object sender, MouseEventArgs e)
         {
+            // a press on the sheet gives it the keys, though Mono keeps a palette shown last active
+            if (sender != null)
+                this.FindForm().Focus();
             if ((e.Button != MouseButtons.Left && e.Button != MouseButtons.Right) || e.X < 0 || e.Y < 0)
                 return;
 

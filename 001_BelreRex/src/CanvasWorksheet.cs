@@ -76,6 +76,7 @@ namespace BelreRex
         // a press on an element
         private void picBox_MouseDown(object sender, MouseEventArgs e)
         {
+            this.FindForm().Focus();
             Elements element = (Elements)sender;
             int num = Array.IndexOf(this.els, element);
             if (num < 0)
