@@ -38,7 +38,7 @@ namespace Tests
 			for (int i = 0; i < t.Length; i++)
 				if (t[i].Length > 1 && t[i].Contains("/"))
 					image[i] = new EquImage(t[i].Split('/')[0], EquType.Function, Convert.ToInt32(t[i].Split('/')[1]));
-				else if ("+-*/^±%≡≠<>≤≥&|¤†!~:".Contains(t[i]))
+				else if ("+-*/^±%≡≠<>≤≥&|¤†!~:←".Contains(t[i]))
 					image[i] = new EquImage(t[i], EquType.Operator, t[i] == "!" || t[i] == "~" ? 1 : 2);
 				else
 					image[i] = new EquImage(t[i], EquType.Operand, 0);

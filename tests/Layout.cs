@@ -58,6 +58,8 @@ namespace Tests
 			Assert.Equal("x 1 > 1 0 if/3", Rpn(Open("if(x>1;1;0)")));
 			Assert.Equal("i 0 : i 3 < i i 1 + : a i : 1 1 line/3 for/4", Rpn(Open("for{i:0;i<3;i:i+1;line{a:i;1;1}}")));
 			Assert.Equal("i 3 < i i 1 + : while/2", Rpn(Open("while{i<3;i:i+1}")));
+			// a ';' outside any function, as a sheet file may hold it
+			Assert.Equal("1 2", Rpn(Open("1;2")));
 			Assert.Equal("a b c f/3", Rpn(Open("f(a;b;c)")));
 			// a text that starts with the graph name goes to the key handling; in brackets it does not
 			Editor graph = Open("(graph{x;0;10;0;10;63;72;0;1})");

@@ -106,6 +106,25 @@ namespace Tests
 			Assert.Equal("1", Engine.Eval("∞ ∞ ≡"));
 			Assert.Equal("0", Engine.Eval("5 ∞ ≡"));
 			Assert.Equal("1", Engine.Eval("@ ∞ - ∞ ≠"));
+			Assert.Equal("0", Engine.Eval("5 ∞ >"));
+			Assert.Equal("1", Engine.Eval("5 ∞ ≤"));
+		}
+
+		[Fact]
+		public void RankCountsIndependentRowsAndTruncKeepsLargeNumbers()
+		{
+			Assert.Equal("2", Engine.Eval("1 2 3 4 0 0 0 1 0 0 0 2 3 4 mat/14 rank/1"));
+			Assert.Equal("1*{10}^{10}", Engine.Eval("10000000000.5 trunc/1"));
+		}
+
+		[Fact]
+		public void EveryLoopOfAProgramRuns()
+		{
+			// the first while, passed over, ran later on values already put in and never ended
+			System.Threading.Tasks.Task<string> run = System.Threading.Tasks.Task.Run(() =>
+				Sheet("=", "x 0 :", "y 0 :", "x 3 < x x 1 + ← while/2 y 2 < y y 1 + ← while/2 line/2", "x"));
+			Assert.True(run.Wait(10000));
+			Assert.Equal("3", run.Result);
 		}
 
 		[Fact]

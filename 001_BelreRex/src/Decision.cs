@@ -305,7 +305,7 @@ namespace BelreRex
                         for (k = 0; k < i - l; k++) temp[k] = eq[k];
                         for (int p = 0; p < tempValue.Length; p++, k++) temp[k] = tempValue[p];
                         for (int p = i + 1; p < eq.Length; p++, k++) temp[k] = eq[p];
-                        i += tempValue.Length - 1 - l;
+                        i += Math.Max(tempValue.Length, 1) - 1 - l;
                         eq = temp;
                     }
                 }

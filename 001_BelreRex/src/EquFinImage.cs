@@ -14,9 +14,9 @@ namespace BelreRex
 		public EquFinImage(EquArr fin1, EquArr fin2)
 		{
 			if(fin1.ea.Length > 0) this.fin1 = new EquArr[]{fin1};
-			else this.fin1 = null;
+			else this.fin1 = new EquArr[0];
 			if(fin2.ea.Length > 0) this.fin2 = new EquArr[]{fin2};
-			else this.fin2 = null;
+			else this.fin2 = new EquArr[0];
 		}
 		
 		public EquImage[] TOEI(EquImage opin, EquImage opout)

@@ -54,7 +54,7 @@ namespace BelreRex
                             temp5[l] = new EquImage(image[k].equ, image[k].num, image[k].type, image[k].rev);
                         }
                         // составляет массив из символов, относящихся к Дифференциалу
-                        var temp3 = dif.DifDec(param.Alternative(temp5, new EquImage[] { image[temp1 + 1 - 2] })).dif.ToNumEI();
+                        var temp3 = dif.DifDec(param.Alternative(temp5, new EquImage[] { ar[1].arr[0] })).dif.ToNumEI();
                         // решает Дифференциал
                         EquImage[] temp4 = new EquImage[image.Length + temp3.Length - 1 - temp1];
                         int n = 0;
@@ -103,7 +103,7 @@ namespace BelreRex
                         }
                         #endregion OPZ
                         // ищет количество символов, относящихся к Дифференциалу
-                        ar[0].arr = param.Alternative(ar[0].arr, new EquImage[] { image[temp1 - 3] });
+                        ar[0].arr = param.Alternative(ar[0].arr, new EquImage[] { ar[1].arr[0] });
                         EquImage[] temp5 = null;
                         if (image[i].equ == CanvasControl.Type[(int)OptionSettings.DeSolve])
                             temp5 = dif.SymbolSimplify(ar[0].arr);

@@ -157,7 +157,7 @@ namespace BelreRex {
             return new TDouble(Decision.random.Next((int)D));
         }
         public TDouble Trunc() {
-            return new TDouble((int)D);
+            return new TDouble(Math.Truncate(D));
         }
         public double ToDouble() {
             return Math.Round(

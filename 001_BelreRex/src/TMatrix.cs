@@ -276,6 +276,19 @@ namespace BelreRex
 			}
 			for (int i = 0; i < unitlength; i++)
 			{
+				// rank: a column with no pivot left below row i changes place with a later one
+				for (int c = revlength - 1; type == "rank" && c > i; c--)
+				{
+					bool empty = true;
+					for (int r = i; r < unitlength; r++) if (rev[r, i].ToString() != "0") empty = false;
+					if (!empty) break;
+					for (int r = 0; r < unitlength; r++)
+					{
+						TComplex t = rev[r, i];
+						rev[r, i] = rev2[r, i] = rev[r, c];
+						rev[r, c] = rev2[r, c] = t;
+					}
+				}
 				for (int j = i + 1; j < unitlength; j++)
 				{
 					if (rev2[j,i].ToString() == "0") continue;

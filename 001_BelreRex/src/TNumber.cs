@@ -480,6 +480,7 @@ namespace BelreRex
             {
                 if (c2.type == EquVar.TDouble) return (TDouble)c1.obj > (TDouble)c2.obj;
                 else if (c2.type == EquVar.TDrob) return (TDrob)(TDouble)c1.obj > (TDrob)c2.obj;
+                else if (c2.type == EquVar.TInfinity) return (TInfinity)(TDouble)c1.obj > (TInfinity)c2.obj;
             }
             else if (c1.type == EquVar.TDrob)
             {

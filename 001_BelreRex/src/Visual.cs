@@ -373,7 +373,7 @@ namespace BelreRex
 			this.brush = new SolidBrush[] {new SolidBrush(this.clr[0]), new SolidBrush(this.clr[2]), 
 											  new SolidBrush(LangSelection.clr[3]), new SolidBrush(LangSelection.clr[1])};
 			this.prior = 0; this.stackNum = 0; this.finishNum = 0; this.imageNum = 0;
-			this.i = 0;
+			this.i = 0; this.stk.Clear();
 
 			this.equation = StringModifier(str); // определяем строку (выражение) как массив
 			if (insert != "" || str.StartsWith(LangSelection.Functions[1]))
@@ -401,7 +401,7 @@ namespace BelreRex
 					case "=": case "—": this.imageNeed = i; eType[i] = EquType.Operator; while (prior >= 1) Sort(3); Sort(2); break;
 					case "(": case "{": eType[i] = EquType.Bracket; Sort(2); break;
 					case ")": case "}": eType[i] = EquType.Bracket; while (prior > 1) Sort(3); Sort(3); Sort(2); Sort(3); break;
-					case ";": stk.Push((int)stk.Pop() + 1); eType[i] = EquType.Other;  while (prior > 1) Sort(3); break; // (fun)
+					case ";": if (stk.Count > 0) stk.Push((int)stk.Pop() + 1); eType[i] = EquType.Other;  while (prior > 1) Sort(3); break; // (fun)
 					default: if (i + 1 < equation.Length) if (equation[i + 1] == "(" || equation[i + 1] == "{")
 					{stk.Push(1); eType[i] = EquType.Function; while (prior >= 11) Sort(3); Sort(2);} 
 							else {eType[i] = EquType.Operand; Sort(1);} else {eType[i] = EquType.Operand; Sort(1);} break; // остальная часть
