@@ -364,6 +364,12 @@ namespace Tests
 			this.Click("menuItem52");
 			Assert.False(File.Exists(file));
 			Assert.True(Form1.edited[0]);
+			// a save that fails is reported, and the sheet stays unsaved
+			Form[] failed = Answer(Caption, "OK");
+			Answer("Save As", "Save", Path.Combine(this.dir, "missing", "no.sm"));
+			this.Click("menuItem52");
+			Assert.NotNull(failed[0]);
+			Assert.True(Form1.edited[0]);
 			Answer("Open", "Cancel");
 			this.Click("menuItem46");
 			Assert.Single(Form1.canvasControl);

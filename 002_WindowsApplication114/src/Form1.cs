@@ -1104,7 +1104,7 @@ namespace WindowsApplication114
 
 		/// <summary>
 		/// Creates a new sheet only after the user confirms the dialog, then loads the chosen file
-		/// into it; any exception is swallowed and the cursor is restored either way.
+		/// into it; a file that cannot be read is reported, and the cursor is restored either way.
 		/// </summary>
 		private void Open(object sender, System.EventArgs e)
 		{
@@ -1118,7 +1118,7 @@ namespace WindowsApplication114
 					OpenHelp(fileName);
 				}
 			}
-			catch{}
+			catch (Exception ex) { MessageBox.Show(LangSelection.LanguageCanvas[9]+ex.Message,FTitle); }
 			Cursor.Current = Cursors.Default;
 		}
 
@@ -1132,13 +1132,15 @@ namespace WindowsApplication114
 		}
 
 		/// <summary>
-		/// Writes the active sheet to fileName; errors from SaveCanvas are swallowed.
+		/// Writes the active sheet to fileName and keeps that name as the sheet's file; a save that
+		/// fails (but a cancelled Save As, fileName "") is reported.
 		/// </summary>
 		private void SaveHelp (string fileName)
 		{
 			try
 			{
-				canvasControl[canvasNum].SaveCanvas(fileName, true);
+				if (canvasControl[canvasNum].SaveCanvas(fileName, true)) title[canvasNum,1]=fileName;
+				else if (fileName!="") MessageBox.Show("Не удалось сохранить "+fileName,FTitle,MessageBoxButtons.OK,MessageBoxIcon.Error);
 			}
 			catch{}
 		}
