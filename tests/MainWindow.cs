@@ -171,7 +171,10 @@ namespace Tests
 			this.form.Insert("INSERTTEXT");
 			Form1.edited[0] = false;
 			Form4 symbols = this.Field<Form4>("f4");
+			Image face = ((PictureBox)symbols.Controls[0].Controls[0].Controls[0]).Image;
 			Key(symbols, 0, 8, 8);
+			// a redrawn key releases the face it showed
+			Assert.Throws<ArgumentException>(() => face.Width);
 			Control panel = symbols.Controls[0];
 			Mouse(panel, "OnMouseDown", panel.Width - 30, 6);
 			Key(symbols, 0, 8, 8);

@@ -95,9 +95,12 @@ namespace SMathStudio
 		{
 			if(bmp != null || text != null)
 			{
+			// the face shown so far and its Graphics are released once the new face is drawn
+			Bitmap old = page;
+			if(g != null) g.Dispose();
 			page = new Bitmap(x, y);
 			g = Graphics.FromImage(page);
-			g.FillRectangle(new SolidBrush(Color.FromArgb(236, 233, 216)), 0, 0, page.Width, page.Height);
+			using(Brush face = new SolidBrush(Color.FromArgb(236, 233, 216))) g.FillRectangle(face, 0, 0, page.Width, page.Height);
 				// The enabled check covers only the symbol drawing, so a disabled key still shows
 				// its background, direction lines and frame.
 				if(enabled)
@@ -109,7 +112,7 @@ namespace SMathStudio
 
 				// Blue lines mark the available drag directions: top for slot 1, bottom for 2,
 				// left for 3 and right for 4.
-				Pen p1 = new Pen(Color.Blue);
+				Pen p1 = Pens.Blue;
 				if(text[1] != "")
 					g.DrawLine(p1, 1+px, 1+py, page.Width-2+px, 1+py);
 				if(text[2] != "")
@@ -121,11 +124,12 @@ namespace SMathStudio
 			
 				// Two frames, one at the pressed offset and one fixed, give the key a sunken edge
 				// when px and py are 1.
-				g.DrawRectangle(new Pen(Color.Black), px, py, page.Width-1, page.Height-1);
-				g.DrawRectangle(new Pen(Color.Black), 0, 0, page.Width-1, page.Height-1);
+				g.DrawRectangle(pen, px, py, page.Width-1, page.Height-1);
+				g.DrawRectangle(pen, 0, 0, page.Width-1, page.Height-1);
 
 
 				pb1.Image = page;
+				if(old != null) old.Dispose();
 			}
 				
 		}

@@ -922,24 +922,24 @@ namespace SMathStudio
             else if (tt == TabsType.Boolean) c = ioman.LangSelection.LanguageCanvas[192];
             // The strip is 12 pixels tall, matching the y offset of the first button row and the Y
             // range the mouse handlers test.
-            e.Graphics.FillRectangle(new System.Drawing.SolidBrush(SystemColors.ActiveCaption), 0, 0, base.Width, 12);
+            e.Graphics.FillRectangle(SystemBrushes.ActiveCaption, 0, 0, base.Width, 12);
             // Width - 1 and Height - 1 keep the outline's right and bottom edges inside the
             // control, because DrawRectangle draws one pixel wider and taller than the size it is
             // given.
             e.Graphics.DrawRectangle(pen, 0, 0, base.Width-1, base.Height-1);
             e.Graphics.DrawString(c, titlefont, titlebrush, 2f, 1f);
-            e.Graphics.DrawImage((System.Drawing.Image)resources.GetObject("resource49"), base.Width - 12, 1);
+            using (System.Drawing.Image glyph = (System.Drawing.Image)resources.GetObject("resource49")) e.Graphics.DrawImage(glyph, base.Width - 12, 1);
             // min selects between the two glyphs in the same spot.
             if (min)
-                e.Graphics.DrawImage((System.Drawing.Image)resources.GetObject("resource59"), base.Width - 24, 1);
-            else e.Graphics.DrawImage((System.Drawing.Image)resources.GetObject("resource58"), base.Width - 24, 1);
+                using (System.Drawing.Image glyph = (System.Drawing.Image)resources.GetObject("resource59")) e.Graphics.DrawImage(glyph, base.Width - 24, 1);
+            else using (System.Drawing.Image glyph = (System.Drawing.Image)resources.GetObject("resource58")) e.Graphics.DrawImage(glyph, base.Width - 24, 1);
             // The letter-set glyph reflects the current value of rasklad, which is why OnMouseDown
             // invalidates after toggling.
             if (tt == TabsType.Symbols)
                 if (rasklad)
-                    e.Graphics.DrawImage((System.Drawing.Image)resources.GetObject("resource57"), base.Width - 38, 1);
+                    using (System.Drawing.Image glyph = (System.Drawing.Image)resources.GetObject("resource57")) e.Graphics.DrawImage(glyph, base.Width - 38, 1);
                 else
-                    e.Graphics.DrawImage((System.Drawing.Image)resources.GetObject("resource56"), base.Width - 38, 1);
+                    using (System.Drawing.Image glyph = (System.Drawing.Image)resources.GetObject("resource56")) e.Graphics.DrawImage(glyph, base.Width - 38, 1);
                         
             // The base call raises the Paint event for any other handlers.
             base.OnPaint(e);
