@@ -7,10 +7,11 @@ namespace BelreRex
     {
         public static void SaveBitmapToFile(Image image, string szPath)
         {
-            FileStream fs = File.Create(szPath);
-            byte[] rgbBytes = SaveBitmapToStream(image);
-            fs.Write(rgbBytes, 0, rgbBytes.Length);
-            fs.Close();
+            using (FileStream fs = File.Create(szPath))
+            {
+                byte[] rgbBytes = SaveBitmapToStream(image);
+                fs.Write(rgbBytes, 0, rgbBytes.Length);
+            }
         }
         public static byte[] SaveBitmapToStream(Image image)
         {

@@ -168,17 +168,19 @@ namespace BelreRex
             if (bmp != null)
             {
                 this.page = new Bitmap(bmp.Width + 6, bmp.Height + 6);
+                if (this.g != null)
+                    this.g.Dispose();
                 this.g = Graphics.FromImage(this.page);
                 this.g.Clear(Color.White);
                 this.g.DrawImage(bmp, 3, 3);
 
                 if (ingrid)
-                    this.g.DrawRectangle(new Pen(Color.Black), 1, 1, this.page.Width - 3, this.page.Height - 3);
+                    this.g.DrawRectangle(Pens.Black, 1, 1, this.page.Width - 3, this.page.Height - 3);
 
                 if (this.ingridOpener)
                 {
                     this.els[inc].select = true;
-                    this.g.DrawRectangle(new Pen(Color.Gray), 1, 1, this.page.Width - 3, this.page.Height - 3);
+                    this.g.DrawRectangle(Pens.Gray, 1, 1, this.page.Width - 3, this.page.Height - 3);
                 }
 
                 this.els[inc].Image = (Image)this.page;
@@ -1886,7 +1888,7 @@ namespace BelreRex
 
         private bool OpenCanvas(string fileName, bool outside)
         {
-            string content = new StreamReader(fileName).ReadToEnd();
+            string content = File.ReadAllText(fileName);
             int fontSize = LangSelection.fontsize_ISO;
             Color[] colors = LangSelection.clr;
             this.hScrollBar1.Refresh();

@@ -481,7 +481,7 @@ namespace BelreRex
 
                         }
 
-                        finish[finishNum++] = new TNumber(image[i].equ == "x" ? 1 : Convert.ToDouble(image[i].equ));
+                        finish[finishNum++] = new TNumber(image[i].equ.EndsWith("i") ? new TNumber(new TComplex(0, image[i].equ == "i" ? 1 : Convert.ToDouble(image[i].equ.TrimEnd('i')))) : image[i].equ == "x" ? 1 : Convert.ToDouble(image[i].equ));
 
                     }
                     else
@@ -541,7 +541,7 @@ namespace BelreRex
                             {
                                 if (image[i].equ == "@") image[i].equ = "0";
 
-                                finish[finishNum++] = new TNumber(image[i].equ == "x" ? Convert.ToDouble(tmpX.ToString()) : Convert.ToDouble(image[i].equ));
+                                finish[finishNum++] = new TNumber(image[i].equ.EndsWith("i") ? new TNumber(new TComplex(0, image[i].equ == "i" ? 1 : Convert.ToDouble(image[i].equ.TrimEnd('i')))) : image[i].equ == "x" ? Convert.ToDouble(tmpX.ToString()) : Convert.ToDouble(image[i].equ));
                             }
                         else
                         {

@@ -318,6 +318,7 @@ namespace BelreRex
                 test_ps_x; // позиция по оси абсцисс текущего обрабатываемого символа
             SizeF size;
             bool test = false; // найдено ли положение внутри слова
+            if (g != null) g.Dispose();
             g = Graphics.FromImage(bmp);
             Point ps = new Point(0, 0); // основная позиция - храним максимальные значения координат
             Point ms = new Point(0, 0); // второстепенная, для цикла по символам слова
@@ -531,8 +532,10 @@ namespace BelreRex
             {
                 Borderer(Color.White);
                 Bitmap img = bmp;
+                g.Dispose();
                 LoadBackgroundImage(x, y);
                 g.DrawImage(img, 0, 0);
+                img.Dispose();
                 Borderer(Color.Black);
                 return bmp;
             }
@@ -561,13 +564,16 @@ namespace BelreRex
 
         private void Borderer(Color value)
         {
+            if (pen != null) pen[0].Dispose();
+            if (brush != null) brush[0].Dispose();
             pen = new Pen[1] { new Pen(clr[0]) };
             brush = new Brush[1] { new SolidBrush(clr[0]) };
-            g.DrawRectangle(new Pen(Color.White),
+            g.DrawRectangle(Pens.White,
                 0, 0, bmp.Width - 1, bmp.Height - 1);
-            g.DrawRectangle(new Pen(value),
-               1, 1, bmp.Width - 3, bmp.Height - 3);
-            g.DrawRectangle(new Pen(Color.White),
+            using (Pen border = new Pen(value))
+                g.DrawRectangle(border,
+                   1, 1, bmp.Width - 3, bmp.Height - 3);
+            g.DrawRectangle(Pens.White,
                2, 2, bmp.Width - 5, bmp.Height - 5);
             if (value == Color.Black)
             {

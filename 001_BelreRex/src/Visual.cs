@@ -368,6 +368,10 @@ namespace BelreRex
 			if (equ == null && insert != "_talvimex_") this.Action(str, "_talvimex_");
 			if (insert == "_talvimex_") insert = "";
 
+			// the font, pens and brushes of the last layout are released before new ones are made
+			this.font.Dispose();
+			if (this.pen != null) foreach (Pen p in this.pen) p.Dispose();
+			if (this.brush != null) foreach (Brush b in this.brush) b.Dispose();
 			this.font = new Font("Courier New", this.FontHeight, FontStyle.Regular);
 			this.pen = new Pen[] {new Pen(this.clr[0]), new Pen(LangSelection.clr[1])};	// записываем цвета по priority for user
 			this.brush = new SolidBrush[] {new SolidBrush(this.clr[0]), new SolidBrush(this.clr[2]), 
@@ -418,8 +422,9 @@ namespace BelreRex
 			{
 				pen = 1; brush = 2; circle = 3;
 			}
-			g = Graphics.FromImage(new Bitmap(1, 1));
-			page = new Bitmap((int)g.MeasureString(value, this.font).Width, (int)g.MeasureString(value, this.font).Height );
+			using (Bitmap one = new Bitmap(1, 1)) using (Graphics measure = Graphics.FromImage(one))
+				page = new Bitmap((int)measure.MeasureString(value, this.font).Width, (int)measure.MeasureString(value, this.font).Height );
+			if (g != null) g.Dispose();
 			g = Graphics.FromImage(page);
 
 			g.FillRectangle(this.brush[brush], 0, 0, page.Width, page.Height);
@@ -453,6 +458,7 @@ namespace BelreRex
 			int COUNT = bmp.Length;
 			if (value.equ == LangSelection.Functions[1] && value.rev == 9) this.finishNum -= 4;
 			this.page = new Bitmap(pageWidth, pageHeight);
+			if (this.g != null) this.g.Dispose();
 			this.g = Graphics.FromImage(page);
 
 			this.g.FillRectangle(this.brush[brush], 0, 0, this.page.Width, this.page.Height);	// цвета выполненного и невыполненного выражения разные
@@ -655,7 +661,7 @@ namespace BelreRex
 			{
 				int v1 = Convert.ToInt16(this.finish[finishNum + 1].equ);
 				int v2 = Convert.ToInt16(this.finish[finishNum].equ);
-				Pen irrup = (circle == 0) ? new Pen(Color.Gray) : this.pen[pen];
+				Pen irrup = (circle == 0) ? Pens.Gray : this.pen[pen];
 				Pen[] srt;
 				if (circle != 0)
 				{
@@ -674,16 +680,16 @@ namespace BelreRex
 				else
 					srt = new Pen[10] 
 										{
-										  new Pen(Color.Red),
-										  new Pen(Color.Blue),
-										  new Pen(Color.Brown),
-										  new Pen(Color.YellowGreen),
-										  new Pen(Color.Pink),
-										  new Pen(Color.DarkGoldenrod),
-										  new Pen(Color.Firebrick),
-										  new Pen(Color.Indigo),
-										  new Pen(Color.Khaki),
-										  new Pen(Color.Violet)
+										  Pens.Red,
+										  Pens.Blue,
+										  Pens.Brown,
+										  Pens.YellowGreen,
+										  Pens.Pink,
+										  Pens.DarkGoldenrod,
+										  Pens.Firebrick,
+										  Pens.Indigo,
+										  Pens.Khaki,
+										  Pens.Violet
 									  };
 				g.DrawLine(irrup, 1, v1 / 2 + 1, v2 + 3, v1 / 2 + 1);
 				g.DrawLine(irrup, v2 / 2 + 2, 1, v2 / 2 + 2, v1);
