@@ -83,6 +83,8 @@ namespace BelreRex
                         tempParams.pars[index] = new Parametr(opz[0].arr[0].equ, new EquImage[] { new EquImage((TNumber)tmp, EquType.Operand, 0) });
                         break;
                     }
+                // an element of an undefined matrix defines nothing: the matrix stays undefined
+                if (tempParams.pars[index] == null) return;
             }
             else if (opz[0].arr.Length > 1)
             {
