@@ -46,7 +46,7 @@ namespace BelreRex
                         if (param.pars[i] != null && param.pars[i].equ == opz[0].arr[j].equ &&
                             opz[0].arr[opz[0].arr.Length - 1].equ != ioman.LangSelection.Functions[48]) param.pars[i] = null;
 
-            opz[1].arr = NumericEI(opz[1].arr, param);
+            opz[1].arr = NumericEI(opz[1].arr, param) ?? opz[1].arr;
                                                                 
             int index = 0;
             int it = 0;
