@@ -15,7 +15,7 @@ namespace SMathStudio
 {
 	public class BmpButton : System.Windows.Forms.Control
 	{
-		protected int x, y;
+		protected int width, height;
 		protected Image[] bmp;
 		protected string[] text;
 		protected Graphics g;
@@ -61,23 +61,23 @@ namespace SMathStudio
 		}
 		
 		/// <summary>
-		/// x and y fix the size of the control, the picture box and every bitmap Painter draws.
+		/// width and height fix the size of the control, the picture box and every bitmap Painter draws.
 		/// </summary>
-		public BmpButton(int x, int y, int FontSize)
+		public BmpButton(int width, int height, int FontSize)
 		{
-			this.x = x;
-			this.y = y;
-			font = new Font("Microsoft Sans Serif", (float)FontSize);
+			this.width = width;
+			this.height = height;
+			font = new Font("Microsoft Sans Serif", FontSize);
 
 			pb1.Location = new Point(0,0);
-			pb1.Size = new Size(x, y);
+			pb1.Size = new Size(width, height);
 
 			pb1.MouseUp += new MouseEventHandler(pb1_MouseUp);
 			pb1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pb1_MouseMove);
 			pb1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pb1_MouseDown);
 			this.Controls.Add(pb1);
 
-			this.Size = new Size(x, y);
+			this.Size = new Size(width, height);
 		}
 
 		protected override void OnResize(EventArgs e)
@@ -98,7 +98,7 @@ namespace SMathStudio
 			// the face shown so far and its Graphics are released once the new face is drawn
 			Bitmap old = page;
 			if(g != null) g.Dispose();
-			page = new Bitmap(x, y);
+			page = new Bitmap(width, height);
 			g = Graphics.FromImage(page);
 			using(Brush face = new SolidBrush(Color.FromArgb(236, 233, 216))) g.FillRectangle(face, 0, 0, page.Width, page.Height);
 				// The enabled check covers only the symbol drawing, so a disabled key still shows

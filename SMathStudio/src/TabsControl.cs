@@ -441,16 +441,16 @@ namespace SMathStudio
             // For one panel kind, both come from the same method.
             for (int n = 0; n < bt.Length; n++)
             {
-                // Buttons are created once and then reused. Only the constructor values a0 to a2
+                // Buttons are created once and then reused. Only the constructor values width, height and fontSize
                 // are fixed at creation; everything assigned below is rewritten on every rebuild.
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
                 // Fresh arrays are assigned each time, and the five Text, IsFunction and Image
                 // slots stay index-aligned with each other.
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };                
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };                
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 // This check keeps a rebuild from adding the same button to Controls twice.
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
@@ -539,12 +539,12 @@ namespace SMathStudio
             }
             for (int n = 0; n < bt.Length; n++)
             {
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
         }
@@ -574,11 +574,11 @@ namespace SMathStudio
                     (System.Drawing.Image)(resources.GetObject("resource26")),
                     null, null, null, null, true);
             // The inverse is inserted as the superscript text ^{-1}, not as a function name, and
-            // passes 8 as a2 where its neighbours pass 10.
+            // passes 8 as fontSize where its neighbours pass 10.
             bdMatrix[5] = new BB(16, 16, 8, 30, 27, "^{-1}", "", "", "", "", false, false, false, false, false,
                     (System.Drawing.Image)(resources.GetObject("resource60")),
                     null, null, null, null, true);
-            // rank, from row 33, has no image in any slot and passes 7 as a2.
+            // rank, from row 33, has no image in any slot and passes 7 as fontSize.
             bdMatrix[6] = new BB(16, 16, 7, 0, 42, type[33, 0], "", "", "", "", true, false, false, false, false,
                     null,
                     null, null, null, null, true);
@@ -598,19 +598,19 @@ namespace SMathStudio
             }
             for (int n = 0; n < bt.Length; n++)
             {
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
         }
         /// <summary>
         /// Builds the function grid: six columns at x 0 to 75 and three rows, for a 91 by 58 panel.
         /// Array order differs from screen order: entries 9 to 11 fill the second column, and
-        /// entries 12 to 17 fill the last two. A cell's place is therefore set by its a3 and a4,
+        /// entries 12 to 17 fill the last two. A cell's place is therefore set by its left and top,
         /// not by its index.
         /// </summary>
         public void FunctionsInit()
@@ -637,7 +637,7 @@ namespace SMathStudio
                     null, null, null, null, null, true);
             // Row 25 is lg with Euro names but empty with World names, so this flag is computed:
             // an empty name gives false, and "lg" gives true.
-            bdFunction[6] = new BB(16, 16, 7, 0, 42, type[25, 0], "", "", "", "", type[25, 0] != "" ? true : false, false, false, false, false, 
+            bdFunction[6] = new BB(16, 16, 7, 0, 42, type[25, 0], "", "", "", "", type[25, 0] != "", false, false, false, false, 
                     null, null, null, null, null, true);
             // The sec and cosec cells hold only two spellings: the function in the first slot and
             // the hyperbolic form (rows 8 and 9) in the third, with flags set to match.
@@ -685,12 +685,12 @@ namespace SMathStudio
             }
             for (int n = 0; n < bt.Length; n++)
             {
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
         }
@@ -731,12 +731,12 @@ namespace SMathStudio
             }
             for (int n = 0; n < bt.Length; n++)
             {
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
         }
@@ -789,12 +789,12 @@ namespace SMathStudio
             }
             for (int n = 0; n < bt.Length; n++)
             {
-                if (bt[n] == null) bt[n] = new BmpButton(bd[n].a0, bd[n].a1, bd[n].a2);
-                bt[n].Text = new String[] { bd[n].a5, bd[n].a6, bd[n].a7, bd[n].a8, bd[n].a9 };
-                bt[n].IsFunction = new bool[] { bd[n].a10, bd[n].a11, bd[n].a12, bd[n].a13, bd[n].a14 };
-                bt[n].Image = new System.Drawing.Image[] { bd[n].a15, bd[n].a16, bd[n].a17, bd[n].a18, bd[n].a19 };
-                bt[n].Enabled = bd[n].a20;
-                bt[n].Location = new System.Drawing.Point(bd[n].a3, bd[n].a4);
+                if (bt[n] == null) bt[n] = new BmpButton(bd[n].width, bd[n].height, bd[n].fontSize);
+                bt[n].Text = new String[] { bd[n].textCentre, bd[n].textUp, bd[n].textDown, bd[n].textLeft, bd[n].textRight };
+                bt[n].IsFunction = new bool[] { bd[n].isFunctionCentre, bd[n].isFunctionUp, bd[n].isFunctionDown, bd[n].isFunctionLeft, bd[n].isFunctionRight };
+                bt[n].Image = new System.Drawing.Image[] { bd[n].imageCentre, bd[n].imageUp, bd[n].imageDown, bd[n].imageLeft, bd[n].imageRight };
+                bt[n].Enabled = bd[n].enabled;
+                bt[n].Location = new System.Drawing.Point(bd[n].left, bd[n].top);
                 if (!Controls.Contains(bt[n])) this.Controls.Add(bt[n]);
             }
         }
@@ -987,27 +987,28 @@ namespace SMathStudio
 
         /// <summary>
         /// Plain record describing one button; the Init loops copy it onto a BmpButton field by
-        /// field. a0 to a2 go to its constructor, a3 and a4 to Location, a5 to a9 to Text, a10 to
-        /// a14 to IsFunction, a15 to a19 to Image and a20 to Enabled.
+        /// field. width, height and fontSize go to its constructor, left and top to Location, the five
+        /// text fields to Text, the five isFunction fields to IsFunction and the five image fields to
+        /// Image, in the key's slot order (centre, up, down, left, right), and enabled to Enabled.
         /// </summary>
         public class BB
         {
-            public int a0,a1,a2,a3,a4;
-            public string a5,a6,a7,a8,a9;
-            public bool a10,a11,a12,a13,a14,a20;
-            public System.Drawing.Image a15,a16,a17,a18,a19;
+            public int width,height,fontSize,left,top;
+            public string textCentre,textUp,textDown,textLeft,textRight;
+            public bool isFunctionCentre,isFunctionUp,isFunctionDown,isFunctionLeft,isFunctionRight,enabled;
+            public System.Drawing.Image imageCentre,imageUp,imageDown,imageLeft,imageRight;
             /// <summary>
             /// Takes the values in field order. The five strings, the five flags and the five
             /// images are index-aligned slots of the same button, so slot k of each belongs
             /// together.
             /// </summary>
-            public BB(int a0, int a1, int a2, int a3, int a4, string a5, string a6, string a7, string a8, string a9, bool a10, bool a11, bool a12, bool a13, bool a14,
-                System.Drawing.Image a15, System.Drawing.Image a16, System.Drawing.Image a17, System.Drawing.Image a18, System.Drawing.Image a19, bool a20)
+            public BB(int width, int height, int fontSize, int left, int top, string textCentre, string textUp, string textDown, string textLeft, string textRight, bool isFunctionCentre, bool isFunctionUp, bool isFunctionDown, bool isFunctionLeft, bool isFunctionRight,
+                System.Drawing.Image imageCentre, System.Drawing.Image imageUp, System.Drawing.Image imageDown, System.Drawing.Image imageLeft, System.Drawing.Image imageRight, bool enabled)
             {
-                this.a0 = a0; this.a1 = a1; this.a2 = a2; this.a3 = a3; this.a4 = a4; this.a5 = a5;
-                this.a6 = a6; this.a7 = a7; this.a8 = a8; this.a9 = a9; this.a10 = a10; this.a11 = a11;
-                this.a12 = a12; this.a13 = a13; this.a14 = a14; this.a15 = a15; this.a16 = a16; this.a17 = a17;
-                this.a18 = a18; this.a19 = a19; this.a20 = a20;
+                this.width = width; this.height = height; this.fontSize = fontSize; this.left = left; this.top = top; this.textCentre = textCentre;
+                this.textUp = textUp; this.textDown = textDown; this.textLeft = textLeft; this.textRight = textRight; this.isFunctionCentre = isFunctionCentre; this.isFunctionUp = isFunctionUp;
+                this.isFunctionDown = isFunctionDown; this.isFunctionLeft = isFunctionLeft; this.isFunctionRight = isFunctionRight; this.imageCentre = imageCentre; this.imageUp = imageUp; this.imageDown = imageDown;
+                this.imageLeft = imageLeft; this.imageRight = imageRight; this.enabled = enabled;
             }            
         }
     }

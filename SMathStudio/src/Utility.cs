@@ -71,13 +71,13 @@ namespace SMathStudio
 		public static void SetFullScreen(bool isFullScreen)
 		{
 			
-			Rectangle desktopSize;
+			Rectangle windowRect;
 	
 			IntPtr hWnd = GetForegroundWindow();
-			GetWindowRect(hWnd, out desktopSize);
+			GetWindowRect(hWnd, out windowRect);
 	
-			int width = desktopSize.Right - desktopSize.Left;
-			int height = desktopSize.Bottom - desktopSize.Top;
+			int width = windowRect.Right - windowRect.Left;
+			int height = windowRect.Bottom - windowRect.Top;
 	
 			if (isFullScreen)
 			{
@@ -208,18 +208,18 @@ namespace SMathStudio
 			System.Runtime.InteropServices.Marshal.Copy(Encoding.Unicode.GetBytes(docname), 0, chrs, byteCount-2);
 			SHELLEXECUTEEX  ex = new SHELLEXECUTEEX();
 			// 60 is the size of the struct's 15 fields at 4 bytes each on a 32-bit device.
-			ex.cbSize = (uint)60;
-			ex.dwHotKey = (uint)0;
-			ex.fMask = (uint)0;
-			ex.hIcon = (System.IntPtr)0;
-			ex.hInstApp = (System.IntPtr)0;
-			ex.hProcess= (System.IntPtr)0;
-			ex.lpClass = (System.IntPtr)0;
-			ex.lpDirectory = (System.IntPtr)0;
-			ex.lpIDList = (System.IntPtr)0;
-			ex.lpParameters = (System.IntPtr)0;
-			ex.lpVerb = (System.IntPtr)0;
-			ex.nShow = (Int32)0; 
+			ex.cbSize = 60;
+			ex.dwHotKey = 0;
+			ex.fMask = 0;
+			ex.hIcon = IntPtr.Zero;
+			ex.hInstApp = IntPtr.Zero;
+			ex.hProcess= IntPtr.Zero;
+			ex.lpClass = IntPtr.Zero;
+			ex.lpDirectory = IntPtr.Zero;
+			ex.lpIDList = IntPtr.Zero;
+			ex.lpParameters = IntPtr.Zero;
+			ex.lpVerb = IntPtr.Zero;
+			ex.nShow = 0; 
 			ex.lpFile = chrs;
 			// The path buffer is freed only after ShellExecuteEx returns, because lpFile points
 			// into it during the call.

@@ -1,6 +1,6 @@
 /*
- * Palette windows of the Вид→Панели menu. Each is a small tool window around one TabsControl of
- * part 003, whose buttons insert straight into the active sheet. Form1 creates the windows as
+ * Palette windows of the Вид→Панели menu. Each is a small tool window around one palette panel
+ * (TabsControl), whose keys insert straight into the active sheet. Form1 creates the windows as
  * field initialisers, before LangSelection is loaded, so the TabsControl is built only on the
  * first Show (OnLoad). Closing a palette, from its own close box or from the panel's close glyph,
  * only hides it, so the instance survives, and clears its check mark in Form1's menu.
