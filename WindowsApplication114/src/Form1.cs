@@ -353,13 +353,13 @@ namespace WindowsApplication114
 						// 
 						this.menuItem57.Index = 4;
 						this.menuItem57.Text = "Сохранить";
-						this.menuItem57.Click += new System.EventHandler(this.SaveOnStart);
+						this.menuItem57.Click += new System.EventHandler(this.Save);
 						// 
 						// menuItem52
 						// 
 						this.menuItem52.Index = 5;
 						this.menuItem52.Text = "Сохранить как...";
-						this.menuItem52.Click += new System.EventHandler(this.Save);
+						this.menuItem52.Click += new System.EventHandler(this.SaveAs);
 						// 
 						// menuItem56
 						// 
@@ -381,7 +381,7 @@ namespace WindowsApplication114
 						// 
 						this.menuItem16.Index = 9;
 						this.menuItem16.Text = "Выход";
-						this.menuItem16.Click += new System.EventHandler(this.menuItem1_Click);
+						this.menuItem16.Click += new System.EventHandler(this.menuItem16_Click);
 						// 
 						// menuItem33
 						// 
@@ -881,7 +881,7 @@ namespace WindowsApplication114
 
 		/// <summary>
 		/// Deletes the active sheet. If it has unsaved changes the user is asked first: Yes saves
-		/// through Save and then continues as No (as Cancel if the Save As was cancelled), and
+		/// through SaveAs and then continues as No (as Cancel if the Save As was cancelled), and
 		/// Cancel leaves everything unchanged. The guard
 		/// makes the call a no-op when there are no sheets or canvasNum is out of range.
 		/// </summary>
@@ -895,7 +895,7 @@ namespace WindowsApplication114
 
 				if (res==System.Windows.Forms.DialogResult.Yes)
 				{
-					Save(null, null);
+					SaveAs(null, null);
 					res = edited[canvasNum] ? System.Windows.Forms.DialogResult.Cancel : System.Windows.Forms.DialogResult.No;
 				}
 				if (res==System.Windows.Forms.DialogResult.No)
@@ -990,7 +990,7 @@ namespace WindowsApplication114
 			this.mih.Enabled=false;
 			this.mih.Text="Создайте лист";
 			
-			sett.numericUpDown1.Value=(decimal) LangSelection.num_ISO;
+			sett.numericUpDown1.Value=LangSelection.num_ISO;
 			sett.comboBox9.SelectedIndex = LangSelection.autorecalc_ISO;
 			sett.comboBox1.SelectedIndex = (int) LangSelection.ansType_ISO;
 			sett.comboBox2.SelectedIndex=(int) LangSelection.fraction_ISO;
@@ -1007,7 +1007,7 @@ namespace WindowsApplication114
 			this.CanvasAdd(null,null);
 			if (loadfile != "")
 			{
-				OpenHelp(loadfile);
+				OpenSheetFile(loadfile);
 				loadfile="";
 			}
 			load=false;
@@ -1057,7 +1057,7 @@ namespace WindowsApplication114
 					}
 					else if(res==System.Windows.Forms.DialogResult.Yes)
 					{
-						SaveOnStart(null,null);
+						Save(null,null);
 						if (i==canvasControl.Length-1) 
 						{
 							cl=true; // если этот файл является последним
@@ -1072,7 +1072,7 @@ namespace WindowsApplication114
 			}
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuItem16_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
 		}
@@ -1093,7 +1093,7 @@ namespace WindowsApplication114
 		/// "C:\\work\\beam.sm" gives "beam". Both callers run this right after CanvasAdd, so the
 		/// active sheet is the last one and mi.Length equals its 1-based number.
 		/// </summary>
-		private void OpenHelp(string fileName)
+		private void OpenSheetFile(string fileName)
 		{
 			canvasControl[canvasNum].OpenCanvas(fileName,true);
 			title[canvasNum,0]=fileName.Split('\\')[fileName.Split('\\').Length-1].TrimEnd('m').TrimEnd('s').TrimEnd('.');
@@ -1115,7 +1115,7 @@ namespace WindowsApplication114
 					Cursor.Current = Cursors.WaitCursor;
 					string fileName = openFileDialog1.FileName;
 					this.CanvasAdd(null,null);
-					OpenHelp(fileName);
+					OpenSheetFile(fileName);
 				}
 			}
 			catch (Exception ex) { MessageBox.Show(LangSelection.LanguageCanvas[9]+ex.Message,FTitle); }
@@ -1135,7 +1135,7 @@ namespace WindowsApplication114
 		/// Writes the active sheet to fileName and keeps that name as the sheet's file; a save that
 		/// fails (but a cancelled Save As, fileName "") is reported.
 		/// </summary>
-		private void SaveHelp (string fileName)
+		private void SaveSheetFile (string fileName)
 		{
 			try
 			{
@@ -1149,24 +1149,23 @@ namespace WindowsApplication114
 		/// Saves in place when the active sheet has a stored path that still exists on disk.
 		/// Otherwise, including the "" path of a new sheet, it falls back to the Save As dialog.
 		/// </summary>
-		private void SaveOnStart(object sender, System.EventArgs e)
+		private void Save(object sender, System.EventArgs e)
 		{
-			if (title != null && canvasNum < title.GetLength(0) && File.Exists(title[canvasNum,1])) SaveHelp(title[canvasNum,1]);
-			else Save (null, null);
+			if (title != null && canvasNum < title.GetLength(0) && File.Exists(title[canvasNum,1])) SaveSheetFile(title[canvasNum,1]);
+			else SaveAs (null, null);
 		}
 
 		/// <summary>
 		/// Clears the suggested name before showing the Save As dialog, then saves to whatever name
 		/// the dialog holds.
 		/// </summary>
-		public void Save(object sender, System.EventArgs e)
+		public void SaveAs(object sender, System.EventArgs e)
 		{
 			try
 			{				
 				this.saveFileDialog1.FileName="";
 				this.saveFileDialog1.ShowDialog();
-				string fileName = this.saveFileDialog1.FileName;
-				SaveHelp(fileName);
+				SaveSheetFile(this.saveFileDialog1.FileName);
 			}
 			catch{}
 		}
@@ -1180,8 +1179,7 @@ namespace WindowsApplication114
 		{
 			if (!del)
 			{
-				canv ch=(canv) sender;
-				canvasNum = ch.posit;	
+				canvasNum = ((canv) sender).posit;
 				int count=canvasControl.Length;
 				this.CanvasDelete(null,null);
 				// Cancel in the save prompt keeps the sheet, and so the window.
@@ -1217,8 +1215,7 @@ namespace WindowsApplication114
 		{
 			if (!this.del)
 			{
-				canv ch=(canv) sender;
-				canvasNum = ch.posit;	
+				canvasNum = ((canv) sender).posit;
 				for (int i=0; i<mi.Length; i++)
 					if (i==canvasNum) mi[i].Checked = true;
 					else mi[i].Checked = false;
@@ -1383,7 +1380,7 @@ namespace WindowsApplication114
 					this.Open(null,null);
 					break;
 				case 2: //save
-					this.SaveOnStart(null,null);
+					this.Save(null,null);
 					break;
 				case 3: //cut
 					Insert("CUT");
@@ -1540,13 +1537,13 @@ namespace WindowsApplication114
 		}
 
 		/// <summary>
-		/// inc selects the color slot on the active sheet (the toolbar passes 0 for text and 2 for
+		/// slot selects the color slot on the active sheet (the toolbar passes 0 for text and 2 for
 		/// background); the call is ignored when no valid sheet is active.
 		/// </summary>
-		public void SetColor(Color color, int inc) 
+		public void SetColor(Color color, int slot) 
 		{
 			if (canvasControl!= null && canvasControl.Length>0 && canvasNum<canvasControl.Length) 
-				canvasControl[canvasNum].SetColor(color, inc);
+				canvasControl[canvasNum].SetColor(color, slot);
 		}
 
 		/// <summary>
@@ -1555,9 +1552,9 @@ namespace WindowsApplication114
 		/// </summary>
 		private void SetSize(object sender, System.EventArgs e)
 		{
-			MenuItem mi =(MenuItem) sender;
+			MenuItem item =(MenuItem) sender;
 			if (canvasControl!= null && canvasControl.Length>0 && canvasNum<canvasControl.Length) 
-				canvasControl[canvasNum].SetSize(Convert.ToInt16(mi.Text));
+				canvasControl[canvasNum].SetSize(Convert.ToInt16(item.Text));
 		}
 
 		/// <summary>

@@ -64,15 +64,15 @@ namespace EquationCanvas
 			this.cc.ExportHTML();
 		}
 
-		public void SetColor(Color color, int inc)
+		public void SetColor(Color color, int slot)
 		{
-			this.cc.SetColor(color, inc);
+			this.cc.SetColor(color, slot);
 			this.MarkEdited();
 		}
 
-		public void SetSize(int inc)
+		public void SetSize(int size)
 		{
-			this.cc.SetSize(inc);
+			this.cc.SetSize(size);
 			this.MarkEdited();
 		}
 
