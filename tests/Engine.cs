@@ -10,7 +10,7 @@ namespace Tests
 	{
 		static Engine()
 		{
-			LangSelection.Compilator("ru");
+			LangSelection.LoadLanguage("ru");
 			LangSelection.FunctionsChooser("e");
 		}
 

@@ -10,8 +10,8 @@ namespace Tests
 		[Fact]
 		public void LanguageFileLoadsAndMissingFilesAreSkipped()
 		{
-			LangSelection.Compilator("ru");
-			LangSelection.Interpretator(LangSelection.path + "lang\\Text_EN.txt");
+			LangSelection.LoadLanguage("ru");
+			LangSelection.ReadLanguageFile(LangSelection.path + "lang\\Text_EN.txt");
 			Assert.Equal("Арифметика", LangSelection.LanguageCanvas[22]);
 			Assert.Equal("Булева", LangSelection.LanguageCanvas[192]);
 			Assert.NotEqual("", LangSelection.LanguageCanvas[57]);
@@ -20,7 +20,7 @@ namespace Tests
 		[Fact]
 		public void EachPaletteKindBuildsItsKeysAndPaints()
 		{
-			LangSelection.Compilator("ru");
+			LangSelection.LoadLanguage("ru");
 			foreach (TabsType kind in new[] { TabsType.Number, TabsType.Matrix, TabsType.Symbols,
 				TabsType.Functions, TabsType.Systems, TabsType.Boolean })
 			{

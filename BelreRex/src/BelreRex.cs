@@ -392,10 +392,10 @@ namespace BelreRex
             return new TNumber(sys);
         }
 
-        private bool Repeat(int inc)
+        private bool IsRepeated(int index)
         {
-            for (int i = 0; i < inc; i++)
-                if (matrix[i].ToString() == matrix[inc].ToString())
+            for (int i = 0; i < index; i++)
+                if (matrix[i].ToString() == matrix[index].ToString())
                     return true;
             return false;
         }
@@ -418,7 +418,7 @@ namespace BelreRex
 
                 for (int i = 0; i < matrix.Length; i++)
                 {
-                    if (ioman.LangSelection.sysset_ISO == ioman.SysSettings.ISO || !Repeat(i))
+                    if (ioman.LangSelection.sysset_ISO == ioman.SysSettings.None || !IsRepeated(i))
                     {
                         EquImage[] t = matrix[i].ToEI();
                         for (int j = 0; j < t.Length; j++)
@@ -454,7 +454,7 @@ namespace BelreRex
 
                 for (int i = 0; i < matrix.Length; i++)
                 {
-                    if (ioman.LangSelection.sysset_ISO == ioman.SysSettings.ISO || !Repeat(i))
+                    if (ioman.LangSelection.sysset_ISO == ioman.SysSettings.None || !IsRepeated(i))
                     {
                         res += matrix[i].ToString() + ";";
                         numSys++;

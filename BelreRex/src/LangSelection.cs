@@ -71,16 +71,16 @@ namespace ioman
         }
 
         /// <summary>Loads lang\Text_XX.txt for the language code lang (e.g. "ru").</summary>
-        public static void Compilator(string lang)
+        public static void LoadLanguage(string lang)
         {
-            Interpretator(path + "lang\\Text_" + lang.ToUpper() + ".txt");
+            ReadLanguageFile(path + "lang\\Text_" + lang.ToUpper() + ".txt");
         }
 
         /// <summary>
         /// Reads one language file (UTF-8, one entry a line: index, TAB, text; "\n" in the text
         /// becomes a line break). Other lines are skipped; a missing file is skipped silently.
         /// </summary>
-        public static void Interpretator(string file)
+        public static void ReadLanguageFile(string file)
         {
             file = file.Replace('\\', Path.DirectorySeparatorChar);
             if (!File.Exists(file)) return;

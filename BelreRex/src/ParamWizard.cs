@@ -9,20 +9,20 @@ namespace BelreRex
         public Parametr[] pars;
         public EquImage[] Alternative(EquImage[] value)
         {
-            ei = null;
+            excluded = null;
             for (int i = 0; i < pars.Length; i++) if (pars[i] != null) pars[i].ans = VarInserter(pars[i].ans, i);
             value = VarInserter(value, pars.Length);
             for (int i = 0; i < pars.Length; i++) if (pars[i] != null) pars[i].ans = ParamInserter(pars[i].ans, i);
             return ParamInserter(value, pars.Length);
         }
-        private EquImage[] ei = null;
-        public EquImage[] Alternative(EquImage[] value, EquImage[] ei)
+        private EquImage[] excluded = null;
+        public EquImage[] Alternative(EquImage[] value, EquImage[] excluded)
         {
-            this.ei = null;
+            this.excluded = null;
             for (int i = 0; i < pars.Length; i++) if (pars[i] != null) pars[i].ans = VarInserter(pars[i].ans, i);
             value = VarInserter(value, pars.Length);
             for (int i = 0; i < pars.Length; i++) if (pars[i] != null) pars[i].ans = ParamInserter(pars[i].ans, i);
-            this.ei = ei;
+            this.excluded = excluded;
             return ParamInserter(value, pars.Length);
         }
         private EquImage[] VarInserter(EquImage[] value, int paramCount)
@@ -106,15 +106,15 @@ namespace BelreRex
                 {
                     if (pars[i] != null && value[j].equ != null)
                     {
-                        if (ei != null)
+                        if (excluded != null)
                         {
-                            bool exit = false;
-                            for (int l = 0; l < ei.Length; l++) if (ei[l] != null && ei[l].equ == value[j].equ)
+                            bool skip = false;
+                            for (int l = 0; l < excluded.Length; l++) if (excluded[l] != null && excluded[l].equ == value[j].equ)
                                 { 
-                                    exit = true;
+                                    skip = true;
                                     break;
                                 }
-                            if (exit) continue;
+                            if (skip) continue;
                         } 
                         if (value[j].equ == pars[i].equ && value[j].type == EquType.Operand && pars[i].type == EquType.Operand)
                         {

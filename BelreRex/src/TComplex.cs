@@ -88,7 +88,7 @@ namespace BelreRex
                 {
                     double bRe = b.Re.ToDouble(false); // Real part of b
                     double bIm = b.Im.ToDouble(false); // Imaginary part of b
-                    double abs = Math.Log(this.Abs().ToDouble(false)); // Logarithm of abs
+                    double lnAbs = Math.Log(this.Abs().ToDouble(false)); // Logarithm of abs
                     double k = 0; // Correction of Arg
                     double arg = this.Arg().ToDouble(false) + (Re.num.D < 0 && Im.num.D < 0 ? 2 * Math.PI : 0);
                     int n1 = 1, n2 = 1;
@@ -97,18 +97,18 @@ namespace BelreRex
                     TSystem sys_result = new TSystem(new TMatrix[n2]);
                     for (int k_1 = 0; k_1 < n1; k_1++)
                     {
-                        double ABS = Math.Exp(bRe * abs - bIm * (arg + k + 2 * Math.PI * k_1));
-                        double ARG = bIm * abs + bRe * (arg + k) + bRe * 2 * Math.PI * k_1;
-                        sys_result.matrix[k_1] = new TComplex((TDrob)new TNumber(ABS * Math.Cos(ARG)), (TDrob)new TNumber(ABS * Math.Sin(ARG)));
-                        if (LangSelection.ansType_ISO == AnswerType.Argument) return (TNumber)sys_result.matrix[0];
-                        if (LangSelection.ansType_ISO == AnswerType.Любой)
+                        double modulus = Math.Exp(bRe * lnAbs - bIm * (arg + k + 2 * Math.PI * k_1));
+                        double angle = bIm * lnAbs + bRe * (arg + k) + bRe * 2 * Math.PI * k_1;
+                        sys_result.matrix[k_1] = new TComplex((TDrob)new TNumber(modulus * Math.Cos(angle)), (TDrob)new TNumber(modulus * Math.Sin(angle)));
+                        if (LangSelection.ansType_ISO == AnswerType.Single) return (TNumber)sys_result.matrix[0];
+                        if (LangSelection.ansType_ISO == AnswerType.Standart)
                         {
                             if (sys_result.matrix[k_1].unit[0, 0].Im.ToDouble() == 0) return (TNumber)sys_result.matrix[k_1].unit[0, 0].Re;
                             if (k_1 == (n1 - 1)) return (TNumber)sys_result.matrix[0];
                         }
                     }
                     System.Collections.Stack col_tmp = new System.Collections.Stack();
-                    if (LangSelection.ansType_ISO == AnswerType.Действительные)
+                    if (LangSelection.ansType_ISO == AnswerType.Real)
                     {
                         for (int k_1 = 0; k_1 < sys_result.matrix.Length; k_1++)
                             if (sys_result.matrix[k_1].unit[0, 0].Im.ToDouble() == 0)
@@ -117,7 +117,7 @@ namespace BelreRex
                         for (int k_1 = sys_result.matrix.Length - 1; k_1 >= 0; k_1--)
                             sys_result.matrix[k_1] = (TInfinity)col_tmp.Pop();
                     }
-                    else if (LangSelection.ansType_ISO == AnswerType.Мнимые)
+                    else if (LangSelection.ansType_ISO == AnswerType.Imaginary)
                     {
                         for (int k_1 = 0; k_1 < sys_result.matrix.Length; k_1++)
                             if (sys_result.matrix[k_1].unit[0, 0].Im.ToDouble() != 0)
@@ -134,9 +134,7 @@ namespace BelreRex
         }
         public TNumber xy2pol()
         {
-            TComplex arg1 = (TComplex)this.Re;
-            TComplex arg2 = (TComplex)this.Im;
-            return arg1.xy2pol(arg2);
+            return ((TComplex)this.Re).xy2pol((TComplex)this.Im);
         }
         public TNumber xy2pol(TComplex value)
         {
@@ -144,22 +142,22 @@ namespace BelreRex
             TComplex vector = new TComplex(this.Re, value.Re);
             TMatrix[] mt = new TMatrix[2];
             mt[0] = vector.Abs();
-            mt[1] = (TNumber)vector.Arg() * (LangSelection.corner_ISO == CornerType.Градусы ? (TDrob)1 / Decision.cp : (TNumber)1);
+            mt[1] = (TNumber)vector.Arg() * (LangSelection.corner_ISO == CornerType.Deg ? (TDrob)1 / Decision.cp : (TNumber)1);
             return new TSystem(mt);
         }
         public TNumber pol2xy(TComplex value)
         {
             if (this.Im.num.D != 0 || value.Im.num.D != 0) throw new Exception(LangSelection.LanguageCanvas[59]);
             TMatrix[] mt = new TMatrix[2];
-            mt[0] = (TNumber)((TNumber)this * value.Cos());
-            mt[1] = (TNumber)((TNumber)this * value.Sin());
+            mt[0] = (TNumber)this * value.Cos();
+            mt[1] = (TNumber)this * value.Sin();
             return new TSystem(mt);
         }
         public TNumber Sin()
         {
             if (this.Im.inf != InfType.val) throw new Exception(LangSelection.LanguageCanvas[11]);
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
+            if (LangSelection.corner_ISO == CornerType.Deg) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_i_x = (TComplex)(Decision.ei.Power(arg));
             return (e_pow_i_x - (TComplex)(1 / e_pow_i_x)) / (2 * new TComplex(0, 1));
         }
@@ -167,7 +165,7 @@ namespace BelreRex
         {
             if (this.Im.inf != InfType.val) throw new Exception(LangSelection.LanguageCanvas[11]);
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
+            if (LangSelection.corner_ISO == CornerType.Deg) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_i_x = (TComplex)(Decision.ei.Power(arg));
             return (e_pow_i_x + (TComplex)(1 / e_pow_i_x)) / (TNumber)2;
         }
@@ -175,7 +173,7 @@ namespace BelreRex
         {
             if (this.Im.inf != InfType.val) throw new Exception(LangSelection.LanguageCanvas[11]);
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
+            if (LangSelection.corner_ISO == CornerType.Deg) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_i_x = (TComplex)(Decision.ei.Power(arg));
             return (TNumber)(e_pow_i_x * e_pow_i_x - 1) / (new TComplex(0, 1) * (TComplex)((TComplex)(e_pow_i_x * e_pow_i_x) + (TComplex)1));
         }
@@ -183,52 +181,48 @@ namespace BelreRex
         {
             if (this.Im.inf != InfType.val) throw new Exception(LangSelection.LanguageCanvas[11]);
             TComplex arg = this;
-            if (LangSelection.corner_ISO == CornerType.Градусы) arg = (TComplex)(arg * (TComplex)Decision.cp);
+            if (LangSelection.corner_ISO == CornerType.Deg) arg = (TComplex)(arg * (TComplex)Decision.cp);
             TComplex e_pow_i_x = (TComplex)(Decision.ei.Power(arg));
-            return (TComplex)(new TComplex(0, 1)) * (TComplex)(1 + 2 / (e_pow_i_x * e_pow_i_x - 1));
+            return new TComplex(0, 1) * (TComplex)(1 + 2 / (e_pow_i_x * e_pow_i_x - 1));
         }
         public TNumber ASin()
         {
-            TComplex ln = (TComplex)((TComplex)(new TComplex(0, 1) * this + new TComplex(1 - this * this).Power(new TDrob(1, 2))));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : new TComplex(1, 0);
+            TComplex ln = (TComplex)(new TComplex(0, 1) * this + new TComplex(1 - this * this).Power(new TDrob(1, 2)));
+            TComplex val = LangSelection.corner_ISO == CornerType.Deg ? Decision.cpr : new TComplex(1, 0);
             return (TNumber)new TComplex(0, -1) * (TNumber)ln.Ln() * (TNumber)val;
         }
         public TNumber ACos()
         {
             TComplex ln = (TComplex)((TNumber)this + (TNumber)new TComplex(0, 1) * new TComplex(1 - this * this).Power(new TDrob(1, 2)));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : new TComplex(1, 0);
+            TComplex val = LangSelection.corner_ISO == CornerType.Deg ? Decision.cpr : new TComplex(1, 0);
             return (TNumber)new TComplex(0, -1) * (TNumber)ln.Ln() * (TNumber)val;
         }
         public TNumber ATan()
         {
             TComplex ln = (TComplex)(((TNumber)1 + new TComplex(0, 1) * this) / ((TNumber)1 - new TComplex(0, 1) * this));
-            TComplex val = LangSelection.corner_ISO == CornerType.Градусы ? Decision.cpr : (TComplex)1;
+            TComplex val = LangSelection.corner_ISO == CornerType.Deg ? Decision.cpr : (TComplex)1;
             return (TNumber)new TComplex((TDrob)0, new TDrob(-1, 2)) * (TNumber)ln.Ln() * (TNumber)val;
         }
         public TNumber ACot()
-        { return (LangSelection.corner_ISO == CornerType.Градусы ? 90 : Math.PI / 2) - this.ATan(); }
+        { return (LangSelection.corner_ISO == CornerType.Deg ? 90 : Math.PI / 2) - this.ATan(); }
         public TNumber SinH()
         {
-            TComplex arg = this;
-            TComplex e_pow_x = new TNumber(Math.E).Power(arg);
+            TComplex e_pow_x = new TNumber(Math.E).Power(this);
             return (e_pow_x - (TComplex)(1 / e_pow_x)) / (TNumber)2;
         }
         public TNumber CosH()
         {
-            TComplex arg = this;
-            TComplex e_pow_x = new TNumber(Math.E).Power(arg);
+            TComplex e_pow_x = new TNumber(Math.E).Power(this);
             return (e_pow_x + (TComplex)(1 / e_pow_x)) / (TNumber)2;
         }
         public TNumber TanH()
         {
-            TComplex arg = this;
-            TComplex e_pow_x = new TNumber(Math.E).Power(arg);
+            TComplex e_pow_x = new TNumber(Math.E).Power(this);
             return (e_pow_x - (TComplex)(1 / e_pow_x)) / (e_pow_x + (TComplex)(1 / e_pow_x));
         }
         public TNumber CotH()
         {
-            TComplex arg = this;
-            TComplex e_pow_x = new TNumber(Math.E).Power(arg);
+            TComplex e_pow_x = new TNumber(Math.E).Power(this);
             return (e_pow_x + (TComplex)(1 / e_pow_x)) / (e_pow_x - (TComplex)(1 / e_pow_x));
         }
         public TNumber ASinH()
@@ -282,8 +276,8 @@ namespace BelreRex
         public TComplex Log(TComplex Base) { return (TComplex)(this.Ln() / Base.Ln()); }
         public double ToDouble()
         {
-            if ((double)Im.ToDouble() != 0) return double.NaN;
-            return (double)Re.ToDouble();
+            if (Im.ToDouble() != 0) return double.NaN;
+            return Re.ToDouble();
         }
         public EquImage[] ToEI()
         {

@@ -63,19 +63,19 @@ namespace BelreRex {
             }
         }
         public TNumber Sin() {
-            double x = LangSelection.corner_ISO == CornerType.Degree ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
+            double x = LangSelection.corner_ISO == CornerType.Deg ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
             return Math.Sin(x);
         }
         public TNumber Cos() {
-            double x = LangSelection.corner_ISO == CornerType.Degree ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
+            double x = LangSelection.corner_ISO == CornerType.Deg ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
             return Math.Cos(x);
         }
         public TNumber Tan() {
-            double x = LangSelection.corner_ISO == CornerType.Degree ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
+            double x = LangSelection.corner_ISO == CornerType.Deg ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
             return Math.Tan(x);
         }
         public TNumber Cot() {
-            double x = LangSelection.corner_ISO == CornerType.Degree ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
+            double x = LangSelection.corner_ISO == CornerType.Deg ? new TDouble(D * Decision.cp.ToDouble(false)).D : D;
             return 1 / Math.Tan(x);
         }
         public TDouble Sign() {

@@ -115,7 +115,7 @@ namespace BelreRex {
             } else {
                 bool RationalOut = false;
                 bool OutWithoutTransformation = false;
-                if (LangSelection.fraction_ISO == FractionType.Ratsio) {
+                if (LangSelection.fraction_ISO == FractionType.Auto) {
                     if (num.D.ToString().Length < LangSelection.num_ISO && den.D.ToString().Length < LangSelection.num_ISO) {
                         OutWithoutTransformation = true;
                     } else {
@@ -129,7 +129,7 @@ namespace BelreRex {
                     // Ausgabe ohne jegliche Rundung oder Ratsio
                     return (num.D < 0 ? "-" : "") + "{" + num.ToString().TrimStart('-') + "}/{" + den.ToString() + "}";
                 } else {
-                    if (LangSelection.fraction_ISO == FractionType.Rationalzahl || RationalOut) {
+                    if (LangSelection.fraction_ISO == FractionType.Fraction || RationalOut) {
                         TNumber out_value = new TNumber(Math.Round(num.D / den.D, LangSelection.num_ISO));
                         if (out_value.type == EquVar.TDrob) {
                             TDrob value = (TDrob)out_value.obj;

@@ -10,7 +10,7 @@ namespace BelreRex
 	public partial class TMatrix
 	{
         public TComplex[,] unit;
-        private TComplex detrev = 1;
+        private TComplex detDivisor = 1;
         private TComplex det = 1;
         private int rank = 1;
         public TMatrix(TComplex[,] unit)
@@ -203,28 +203,28 @@ namespace BelreRex
 		{
 			if (value.type == EquVar.TDouble)
 			{
-				TDouble powerer = (TDouble)value.obj;
-				TMatrix powrev = new TMatrix(unit);
-				if (powerer.D < 0)
-					powrev.unit = new TMatrix(unit).MatDec("obr", 0, 0).unit;
-				else if (powerer.D == 0)
+				TDouble exponent = (TDouble)value.obj;
+				TMatrix factor = new TMatrix(unit);
+				if (exponent.D < 0)
+					factor.unit = new TMatrix(unit).MatDec("obr", 0, 0).unit;
+				else if (exponent.D == 0)
 				{
-					powrev.unit = new TComplex[unit.GetLength(0), unit.GetLength(1)];
+					factor.unit = new TComplex[unit.GetLength(0), unit.GetLength(1)];
 					for (int i = 0; i < unit.GetLength(1); i++)
 						for (int j = 0; j < unit.GetLength(0); j++)
-							if (i == j) powrev.unit[j, i] = 1;
-							else powrev.unit[j, i] = 0;
+							if (i == j) factor.unit[j, i] = 1;
+							else factor.unit[j, i] = 0;
 				}
-				TMatrix res = new TMatrix(powrev.unit);
-				for (int i = 1; i < Math.Abs(powerer.D); i++)
-					res = res * powrev;
+				TMatrix res = new TMatrix(factor.unit);
+				for (int i = 1; i < Math.Abs(exponent.D); i++)
+					res = res * factor;
 				return res;
 			}
 			else throw new Exception(LangSelection.LanguageCanvas[64]);
 		}
 		private TMatrix MatDec(string type, int row, int col)
 		{
-            detrev = 1;
+            detDivisor = 1;
             det = 1;
             rank = 1;
             if (type == "det" || type == "alg" || type == "vminor" || type == "minor" || type == "obr")
@@ -244,14 +244,14 @@ namespace BelreRex
 				if (type == "alg") det = new TComplex(Math.Pow(-1, row + col), 0);
 
 				int j = 0,i = 0;
-                for (int lench = 0; lench < revlength + 1; lench++)
+                for (int srcCol = 0; srcCol < revlength + 1; srcCol++)
                 {
 					j = 0;
-                    if (lench == col - 1) continue;
-                    for (int lenlen = 0; lenlen < unitlength + 1; lenlen++)
+                    if (srcCol == col - 1) continue;
+                    for (int srcRow = 0; srcRow < unitlength + 1; srcRow++)
                     {
-                        if (lenlen == row - 1) continue;
-                        rev[j, i] = rev2[j, i] = unit[lenlen, lench];
+                        if (srcRow == row - 1) continue;
+                        rev[j, i] = rev2[j, i] = unit[srcRow, srcCol];
                         j++;
                     }
                     i++;
@@ -306,7 +306,7 @@ namespace BelreRex
 								for (int jj = 0; jj < revlength; jj++)
                                     for (int ii = 0; ii < unitlength; ii++)
                                         rev2[ii,jj] = rev[ii,jj];                             
-                                detrev = (TComplex)(detrev * (TComplex)(-1));
+                                detDivisor = (TComplex)(detDivisor * (TComplex)(-1));
                                 break;
                             }
 					}
@@ -316,7 +316,7 @@ namespace BelreRex
 		
 			for (int i = 0; i < unitlength; i++)
 				det = (TComplex)((TNumber)det * (TNumber)rev[i,i]);
-			det = (TComplex)((TNumber)det / (TNumber)detrev);
+			det = (TComplex)((TNumber)det / (TNumber)detDivisor);
 			if (type == "obr" || type == "rank")
 			{
 				if (det.ToString() == "0" && type == "obr") throw new Exception(LangSelection.LanguageCanvas[67]);	
@@ -358,15 +358,15 @@ namespace BelreRex
 			else res = rev;
 			return new TMatrix(res);
 		}
-		private TMatrix Gauss(TComplex[,] rev2, TComplex[,] rev3, int y, int z, int ss, int pp, int k)
+		private TMatrix Gauss(TComplex[,] rev, TComplex[,] rev2, int row, int pivot, int cols, int rows, int from)
 		{
-			for (int i = k; i < ss; i++)
-                rev2[y,i] = (TComplex)((TNumber)rev2[z,z] * (TNumber)rev3[y,i] - (TNumber)rev3[y,z] * (TNumber)rev2[z, i]);
-			detrev = (TComplex)((TNumber)detrev * (TNumber)rev2[z,z]);
-			for (int i = 0; i < ss; i++)
-				for (int j = 0; j < pp; j++)
-					rev3[j, i] = rev2[j, i];
-			return new TMatrix(rev2);
+			for (int i = from; i < cols; i++)
+                rev[row,i] = (TComplex)((TNumber)rev[pivot,pivot] * (TNumber)rev2[row,i] - (TNumber)rev2[row,pivot] * (TNumber)rev[pivot, i]);
+			detDivisor = (TComplex)((TNumber)detDivisor * (TNumber)rev[pivot,pivot]);
+			for (int i = 0; i < cols; i++)
+				for (int j = 0; j < rows; j++)
+					rev2[j, i] = rev[j, i];
+			return new TMatrix(rev);
 		}
         public TMatrix Transpose()
 		{
@@ -423,14 +423,14 @@ namespace BelreRex
 		}
 		public TNumber Min()
 		{
-			TComplex maxw = new TComplex(unit[0, 0]);
+			TComplex minw = new TComplex(unit[0, 0]);
 			for (int j = 0; j < unit.GetLength(1); j++)
 				for (int i = 0; i < unit.GetLength(0); i++)
 				{
-					if (unit[i, j].Re < maxw.Re) maxw.Re = unit[i, j].Re;
-					if (unit[i, j].Im < maxw.Im) maxw.Im = unit[i, j].Im;
+					if (unit[i, j].Re < minw.Re) minw.Re = unit[i, j].Re;
+					if (unit[i, j].Im < minw.Im) minw.Im = unit[i, j].Im;
 				}
-			return maxw;
+			return minw;
 		}
         public TMatrix Re()
         {

@@ -125,38 +125,31 @@ namespace BelreRex
             switch (D.GetType().FullName.Replace("BelreRex.", ""))
             {
                 case "TNumber":
-                    TNumber vN = (TNumber)D;
-                    obj = vN;
+                    obj = D;
                     type = EquVar.TNumber;
                     break;
                 case "TDouble":
-                    TDouble vD = (TDouble)D;
-                    obj = vD;
+                    obj = D;
                     type = EquVar.TDouble;
                     break;
                 case "TDrob":
-                    TDrob vC = (TDrob)D;
-                    obj = vC;
+                    obj = D;
                     type = EquVar.TDrob;
                     break;
                 case "TComplex":
-                    TComplex vE = (TComplex)D;
-                    obj = vE;
+                    obj = D;
                     type = EquVar.TComplex;
                     break;
                 case "TMatrix":
-                    TMatrix vM = (TMatrix)D;
-                    obj = vM;
+                    obj = D;
                     type = EquVar.TMatrix;
                     break;
                 case "TSystem":
-                    TSystem vS = (TSystem)D;
-                    obj = vS;
+                    obj = D;
                     type = EquVar.TSystem;
                     break;
                 case "TInfinity":
-                    TInfinity tInf = (TInfinity)D;
-                    obj = tInf;
+                    obj = D;
                     type = EquVar.TInfinity;
                     break;
             }
@@ -654,48 +647,48 @@ namespace BelreRex
         {
             if (this.type == EquVar.TMatrix)
             {
-                TMatrix nvM = (TMatrix)this.obj;
-                if (nvM.unit.GetLength(1) == 1 && nvM.unit.GetLength(0) > 1 && nvM.unit.GetLength(0) < 6)
+                TMatrix coefs = (TMatrix)this.obj;
+                if (coefs.unit.GetLength(1) == 1 && coefs.unit.GetLength(0) > 1 && coefs.unit.GetLength(0) < 6)
                 {
-                    if (nvM.unit[0, 0].Re.num.D == 0 && nvM.unit[0, 0].Im.num.D == 0)
+                    if (coefs.unit[0, 0].Re.num.D == 0 && coefs.unit[0, 0].Im.num.D == 0)
                     {
-                        TMatrix n1M = new TMatrix(new TComplex[nvM.unit.GetLength(0) - 1, 1]);
-                        for (int i = 0; i < n1M.unit.GetLength(0); i++) n1M.unit[i, 0] = nvM.unit[i + 1, 0];
-                        return (TNumber)new TNumber(n1M).Polyroots();
+                        TMatrix roots = new TMatrix(new TComplex[coefs.unit.GetLength(0) - 1, 1]);
+                        for (int i = 0; i < roots.unit.GetLength(0); i++) roots.unit[i, 0] = coefs.unit[i + 1, 0];
+                        return new TNumber(roots).Polyroots();
                     }
-                    else if (nvM.unit.GetLength(0) == 2)
+                    else if (coefs.unit.GetLength(0) == 2)
                     {
-                        TMatrix n1M = new TMatrix(new TComplex[1, 1]);
-                        n1M.unit[0, 0] = (TComplex)((TNumber)0d - nvM.unit[1, 0] / nvM.unit[0, 0]);
-                        return (TNumber)n1M;
+                        TMatrix roots = new TMatrix(new TComplex[1, 1]);
+                        roots.unit[0, 0] = (TComplex)((TNumber)0d - coefs.unit[1, 0] / coefs.unit[0, 0]);
+                        return (TNumber)roots;
                     }
-                    else if (nvM.unit.GetLength(0) == 3)
+                    else if (coefs.unit.GetLength(0) == 3)
                     {
-                        TMatrix n1M = new TMatrix(new TComplex[2, 1]);
-                        TComplex rad = (TComplex)new TComplex((TComplex)((TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0] - (TNumber)4d * (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[2, 0])).Power((TNumber)new TDrob(1, 2));
-                        n1M.unit[0, 0] = (TComplex)(((TNumber)0d - (TNumber)nvM.unit[1, 0] + (TNumber)rad) / ((TNumber)2d * (TNumber)nvM.unit[0, 0]));
-                        n1M.unit[1, 0] = (TComplex)(((TNumber)0d - (TNumber)nvM.unit[1, 0] - (TNumber)rad) / ((TNumber)2d * (TNumber)nvM.unit[0, 0]));
-                        return (TNumber)n1M;
+                        TMatrix roots = new TMatrix(new TComplex[2, 1]);
+                        TComplex rad = (TComplex)new TComplex((TComplex)((TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0] - (TNumber)4d * (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[2, 0])).Power((TNumber)new TDrob(1, 2));
+                        roots.unit[0, 0] = (TComplex)(((TNumber)0d - (TNumber)coefs.unit[1, 0] + (TNumber)rad) / ((TNumber)2d * (TNumber)coefs.unit[0, 0]));
+                        roots.unit[1, 0] = (TComplex)(((TNumber)0d - (TNumber)coefs.unit[1, 0] - (TNumber)rad) / ((TNumber)2d * (TNumber)coefs.unit[0, 0]));
+                        return (TNumber)roots;
                     }
-                    else if (nvM.unit.GetLength(0) == 4)
+                    else if (coefs.unit.GetLength(0) == 4)
                     {
-                        TMatrix n1M = new TMatrix(new TComplex[3, 1]);
-                        TComplex rad = new TComplex((TComplex)((TNumber)3d * ((TNumber)4d * (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[2, 0] * (TNumber)nvM.unit[2, 0] * (TNumber)nvM.unit[2, 0] - (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[2, 0] * (TNumber)nvM.unit[2, 0] + (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[3, 0] * ((TNumber)27d * (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[3, 0] - (TNumber)18d * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[2, 0]) + (TNumber)4d * (TNumber)nvM.unit[3, 0] * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0])));
-                        TComplex rad2 = (TComplex)new TComplex((TComplex)((TNumber)12d * (TNumber)nvM.unit[0, 0] * ((TNumber)3d * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[2, 0] - (TNumber)9d * (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[3, 0] + rad.Power((TNumber)new TDrob(1, 2))) - (TNumber)8d * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0])).Power((TNumber)new TDrob(1, 3));
-                        TComplex q = (TComplex)((rad2 / (TComplex)2d - (TNumber)2d * ((TNumber)3d * (TNumber)nvM.unit[2, 0] * (TNumber)nvM.unit[0, 0] - (TNumber)nvM.unit[1, 0] * (TNumber)nvM.unit[1, 0]) / (TNumber)rad2 - (TNumber)nvM.unit[1, 0]) / ((TNumber)3d * (TNumber)nvM.unit[0, 0]));
-                        TComplex p = (TComplex)((TNumber)nvM.unit[1, 0] + (TNumber)nvM.unit[0, 0] * (TNumber)q);
-                        TComplex rad3 = (TComplex)new TComplex((TComplex)(p * p + (TNumber)4d * (TNumber)nvM.unit[0, 0] * (TNumber)nvM.unit[3, 0] / (TNumber)q)).Power((TNumber)new TDrob(1, 2));
-                        n1M.unit[0, 0] = q;
-                        n1M.unit[1, 0] = (TComplex)(((TNumber)0d - (TNumber)p + (TNumber)rad3) / ((TNumber)2d * (TNumber)nvM.unit[0, 0]));
-                        n1M.unit[2, 0] = (TComplex)(((TNumber)0d - (TNumber)p - (TNumber)rad3) / ((TNumber)2d * (TNumber)nvM.unit[0, 0]));
-                        return (TNumber)n1M;
+                        TMatrix roots = new TMatrix(new TComplex[3, 1]);
+                        TComplex rad = new TComplex((TComplex)((TNumber)3d * ((TNumber)4d * (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[2, 0] * (TNumber)coefs.unit[2, 0] * (TNumber)coefs.unit[2, 0] - (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[2, 0] * (TNumber)coefs.unit[2, 0] + (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[3, 0] * ((TNumber)27d * (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[3, 0] - (TNumber)18d * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[2, 0]) + (TNumber)4d * (TNumber)coefs.unit[3, 0] * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0])));
+                        TComplex rad2 = (TComplex)new TComplex((TComplex)((TNumber)12d * (TNumber)coefs.unit[0, 0] * ((TNumber)3d * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[2, 0] - (TNumber)9d * (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[3, 0] + rad.Power((TNumber)new TDrob(1, 2))) - (TNumber)8d * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0])).Power((TNumber)new TDrob(1, 3));
+                        TComplex q = (TComplex)((rad2 / (TComplex)2d - (TNumber)2d * ((TNumber)3d * (TNumber)coefs.unit[2, 0] * (TNumber)coefs.unit[0, 0] - (TNumber)coefs.unit[1, 0] * (TNumber)coefs.unit[1, 0]) / (TNumber)rad2 - (TNumber)coefs.unit[1, 0]) / ((TNumber)3d * (TNumber)coefs.unit[0, 0]));
+                        TComplex p = (TComplex)((TNumber)coefs.unit[1, 0] + (TNumber)coefs.unit[0, 0] * (TNumber)q);
+                        TComplex rad3 = (TComplex)new TComplex((TComplex)(p * p + (TNumber)4d * (TNumber)coefs.unit[0, 0] * (TNumber)coefs.unit[3, 0] / (TNumber)q)).Power((TNumber)new TDrob(1, 2));
+                        roots.unit[0, 0] = q;
+                        roots.unit[1, 0] = (TComplex)(((TNumber)0d - (TNumber)p + (TNumber)rad3) / ((TNumber)2d * (TNumber)coefs.unit[0, 0]));
+                        roots.unit[2, 0] = (TComplex)(((TNumber)0d - (TNumber)p - (TNumber)rad3) / ((TNumber)2d * (TNumber)coefs.unit[0, 0]));
+                        return (TNumber)roots;
                     }
-                    else if (nvM.unit.GetLength(0) == 5)
+                    else if (coefs.unit.GetLength(0) == 5)
                     {
-                        TComplex a = (TComplex)(nvM.unit[1, 0] / nvM.unit[0, 0]);
-                        TComplex b = (TComplex)(nvM.unit[2, 0] / nvM.unit[0, 0]);
-                        TComplex c = (TComplex)(nvM.unit[3, 0] / nvM.unit[0, 0]);
-                        TComplex d = (TComplex)(nvM.unit[4, 0] / nvM.unit[0, 0]);
+                        TComplex a = (TComplex)(coefs.unit[1, 0] / coefs.unit[0, 0]);
+                        TComplex b = (TComplex)(coefs.unit[2, 0] / coefs.unit[0, 0]);
+                        TComplex c = (TComplex)(coefs.unit[3, 0] / coefs.unit[0, 0]);
+                        TComplex d = (TComplex)(coefs.unit[4, 0] / coefs.unit[0, 0]);
                         TComplex p = (TComplex)((TNumber)3d * (TNumber)a * (TNumber)a / (TNumber)8d - (TNumber)b);
                         TComplex q = (TComplex)((TNumber)b * (TNumber)a / (TNumber)2d - (TNumber)c - (TNumber)a * (TNumber)a * (TNumber)a / (TNumber)8d);
                         TComplex r = (TComplex)((TNumber)3d * (TNumber)a * (TNumber)a * (TNumber)a * (TNumber)a / (TNumber)256d - (TNumber)d + (TNumber)c * (TNumber)a / (TNumber)4d - (TNumber)b * (TNumber)a * (TNumber)a / (TNumber)16d);
@@ -1622,7 +1615,7 @@ namespace BelreRex
             if (this.type == EquVar.TMatrix)
             {
                 TMatrix z = (TMatrix)this.obj;
-                return (TNumber)(double)z.Length();
+                return (TNumber)z.Length();
             }
             throw new Exception(ioman.LangSelection.LanguageCanvas[69]);
         }

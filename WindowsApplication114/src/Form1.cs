@@ -181,7 +181,7 @@ namespace WindowsApplication114
 
 			ioman.LangSelection.FTitle = FTitle;
 			ioman.LangSelection.FVersion = FVersion;
-			ioman.LangSelection.Compilator("ru");
+			ioman.LangSelection.LoadLanguage("ru");
 			ioman.LangSelection.FunctionsChooser("e");
 
 			this.Text = ioman.LangSelection.FTitle;
@@ -1558,20 +1558,20 @@ namespace WindowsApplication114
 		}
 
 		/// <summary>
-		/// Handler of a hidden menu item; it runs Interpretator on each language text file in the
+		/// Handler of a hidden menu item; it runs ReadLanguageFile on each language text file in the
 		/// lang folder under LangSelection.path.
 		/// </summary>
 		private void menuItem33_Click(object sender, System.EventArgs e)
 		{
 			// import languages from the lang folder
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_EN.txt"); 
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_DE.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_RU.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_UK.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_ES.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_HR.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_PT.txt");
-			LangSelection.Interpretator(LangSelection.path+"lang\\Text_SR.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_EN.txt"); 
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_DE.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_RU.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_UK.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_ES.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_HR.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_PT.txt");
+			LangSelection.ReadLanguageFile(LangSelection.path+"lang\\Text_SR.txt");
 		}
 	}
 }
