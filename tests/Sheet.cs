@@ -59,7 +59,7 @@ namespace Tests
 
 		static string Hex(Bitmap bmp)
 		{
-			return BitConverter.ToString(BitmapSaver.SaveBitmapToStream(bmp)).Replace("-", "");
+			return BitConverter.ToString(BitmapSaver.SaveBitmapToBytes(bmp)).Replace("-", "");
 		}
 
 		// a press on an element, as the mouse gives it
@@ -120,8 +120,8 @@ namespace Tests
 			Assert.True(els[1].txt.bold);
 			Assert.Equal("page2.sm", els[1].link);
 			Assert.Equal(new Point(45, 18), els[1].Location);
-			Assert.True(els[2].are.top && els[2].are.plus);
-			Assert.Equal(63, els[2].are.down);
+			Assert.True(els[2].are.top && els[2].are.collapsed);
+			Assert.Equal(63, els[2].are.collapsedHeight);
 			Assert.False(els[3].Visible);
 			Assert.Equal(new Point(45, 27), els[3].aloc);
 			Assert.Equal(Color.Red.ToArgb(), ((Bitmap)els[4].Image).GetPixel(3 + 5, 3 + 3).ToArgb());
@@ -158,13 +158,13 @@ namespace Tests
 			Assert.Equal(81, bottom.Location.Y);
 
 			Press(top, 6, 6);
-			Assert.True(top.are.plus);
+			Assert.True(top.are.collapsed);
 			Assert.False(this.cc.els[0].Visible || bottom.Visible);
 			Assert.Equal(new Point(18, 18), this.cc.els[0].Location);
 			Assert.Equal(108 - 63, this.cc.els[1].Location.Y);
 
 			Press(top, 6, 6);
-			Assert.False(top.are.plus);
+			Assert.False(top.are.collapsed);
 			Assert.True(this.cc.els[0].Visible && bottom.Visible);
 			Assert.Equal(new Point(18, 36), this.cc.els[0].Location);
 			Assert.Equal(81, bottom.Location.Y);

@@ -26,7 +26,7 @@ namespace Tests
 			{
 				dec[n] = new Decision();
 				EquImage[] image = Engine.Rpn(lines[n]);
-				ParamWizard param = Puter(dec, n);
+				ParamWizard param = ParamsAbove(dec, n);
 				if (image[image.Length - 1].equ == ":")
 				{
 					EquFinImage parts = CanvasControl.Localize(image, image.Length - 1);
@@ -39,8 +39,8 @@ namespace Tests
 			return answer;
 		}
 
-		// CanvasControl.Puter: copies of the Parametrs of every definition above line n.
-		static ParamWizard Puter(Decision[] dec, int n)
+		// CanvasControl.ParamsAbove: copies of the Parametrs of every definition above line n.
+		static ParamWizard ParamsAbove(Decision[] dec, int n)
 		{
 			int count = 0;
 			for (int i = 0; i < n; i++)

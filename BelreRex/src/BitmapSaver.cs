@@ -9,29 +9,29 @@ namespace BelreRex
         {
             using (FileStream fs = File.Create(szPath))
             {
-                byte[] rgbBytes = SaveBitmapToStream(image);
-                fs.Write(rgbBytes, 0, rgbBytes.Length);
+                byte[] fileBytes = SaveBitmapToBytes(image);
+                fs.Write(fileBytes, 0, fileBytes.Length);
             }
         }
-        public static byte[] SaveBitmapToStream(Image image)
+        public static byte[] SaveBitmapToBytes(Image image)
         {
             Bitmap picture = (Bitmap)image;
 
             //Всего байт в файле = 54 байта заголовка + размер зоны данных. 
             //В зоне данных хранятся строки изображения, каждая строка дополнена в конце так, 
             //что заканчивается на границе двойного слова (то есть кратно 4 байтам). 
-            //Зона выделения памяти 
-            int nAllocationZone = 54 + (picture.Height) * ((3 * (picture.Width) + 3) & ~3);
+            //Размер файла
+            int nFileSize = 54 + (picture.Height) * ((3 * (picture.Width) + 3) & ~3);
 
-            byte[] pbBitmap = new byte[(nAllocationZone)];
+            byte[] pbBitmap = new byte[(nFileSize)];
 
             //Заполняем заголовочную часть: 
             pbBitmap[0] = 0x42; //тип файла - bmp 
             pbBitmap[1] = 0x4D; //BM 
-            pbBitmap[2] = (byte)(nAllocationZone); //полный размер файла 
-            pbBitmap[3] = (byte)(nAllocationZone >> 8); //пошли старшие байты числа - естественным порядком! 
-            pbBitmap[4] = (byte)(nAllocationZone >> 16);
-            pbBitmap[5] = (byte)(nAllocationZone >> 24);
+            pbBitmap[2] = (byte)(nFileSize); //полный размер файла 
+            pbBitmap[3] = (byte)(nFileSize >> 8); //пошли старшие байты числа - естественным порядком! 
+            pbBitmap[4] = (byte)(nFileSize >> 16);
+            pbBitmap[5] = (byte)(nFileSize >> 24);
             pbBitmap[10] = 54; //сколько занимает заголовок 
             pbBitmap[14] = 40; //сколько байт занимает вторая часть заголовка 
             pbBitmap[18] = (byte)(picture.Width); //w - ширина картинки 
@@ -45,10 +45,10 @@ namespace BelreRex
             pbBitmap[26] = 1; //всегда пишем 1 - число плоскостей 
             pbBitmap[28] = 24; //количество бит на пиксел 
             //остальное — нули 
-            pbBitmap[34] = (byte)(nAllocationZone - 54); //количество байт данных 
-            pbBitmap[35] = (byte)((nAllocationZone - 54) >> 8);
-            pbBitmap[36] = (byte)((nAllocationZone - 54) >> 16);
-            pbBitmap[37] = (byte)((nAllocationZone - 54) >> 24);
+            pbBitmap[34] = (byte)(nFileSize - 54); //количество байт данных 
+            pbBitmap[35] = (byte)((nFileSize - 54) >> 8);
+            pbBitmap[36] = (byte)((nFileSize - 54) >> 16);
+            pbBitmap[37] = (byte)((nFileSize - 54) >> 24);
             //Собственно, заполняем данные 
             //Обратите внимание: мы записываем строки в обратном порядке 
 

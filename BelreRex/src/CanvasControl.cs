@@ -43,7 +43,7 @@ namespace BelreRex
                 this.CanvasResize(this.Width, this.Height);
             }
         }
-        protected bool Reason;
+        protected bool scrollDue;
 
         protected Graphics g, gg;
         protected Brush brush;
@@ -55,9 +55,9 @@ namespace BelreRex
         public Elements[] els;
 
         private Bitmap page;
-        private bool ingridOpener;
-        private int[] revIntCollection;
-        private bool go;
+        private bool markSelected;
+        private int[] orderBeforeDrag;
+        private bool unselectingArea;
 
         private Point pnt, tpnt;
         private bool pressed;
@@ -135,7 +135,7 @@ namespace BelreRex
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            Reason = true;
+            scrollDue = true;
         }
 
         private void timer2_Tick(object sender, EventArgs e)
@@ -177,13 +177,13 @@ namespace BelreRex
                 if (ingrid)
                     this.g.DrawRectangle(Pens.Black, 1, 1, this.page.Width - 3, this.page.Height - 3);
 
-                if (this.ingridOpener)
+                if (this.markSelected)
                 {
                     this.els[inc].select = true;
                     this.g.DrawRectangle(Pens.Gray, 1, 1, this.page.Width - 3, this.page.Height - 3);
                 }
 
-                this.els[inc].Image = (Image)this.page;
+                this.els[inc].Image = this.page;
                 this.els[inc].Size = this.page.Size;
             }
 
@@ -249,53 +249,53 @@ namespace BelreRex
             base.OnPaint(e);
         }
 
-        protected int[] AreaElementer(int top, int down)
+        protected int[] AreaInner(int top, int bottom)
         {
             if (top < 0 || top >= this.els.Length || this.els[top] == null || this.els[top].et != ElType.Are || !this.els[top].are.top)
                 return null;
 
-            if (down < 0 || down >= this.els.Length || this.els[down] == null || this.els[down].et != ElType.Are
-                || this.els[down].are.top || this.els[down].Location.Y < this.els[top].Location.Y)
+            if (bottom < 0 || bottom >= this.els.Length || this.els[bottom] == null || this.els[bottom].et != ElType.Are
+                || this.els[bottom].are.top || this.els[bottom].Location.Y < this.els[top].Location.Y)
             {
-                down = this.AreaDowner(top);
-                if (down < 0)
+                bottom = this.AreaBottom(top);
+                if (bottom < 0)
                     return null;
             }
 
             int count = 0;
             int[] inner;
-            if (!this.els[top].are.plus)
+            if (!this.els[top].are.collapsed)
             {
                 for (int i = 0; i < this.els.Length; i++)
-                    if (i != down && i != top && this.els[i] != null
+                    if (i != bottom && i != top && this.els[i] != null
                         && this.els[i].Location.Y > this.els[top].Location.Y
-                        && this.els[i].Location.Y < this.els[down].Location.Y)
+                        && this.els[i].Location.Y < this.els[bottom].Location.Y)
                         count++;
 
                 inner = new int[count];
                 for (int i = 0, j = 0; i < this.els.Length; i++)
-                    if (i != down && i != top && this.els[i] != null
+                    if (i != bottom && i != top && this.els[i] != null
                         && this.els[i].Location.Y > this.els[top].Location.Y
-                        && this.els[i].Location.Y < this.els[down].Location.Y)
+                        && this.els[i].Location.Y < this.els[bottom].Location.Y)
                         inner[j++] = i;
             }
             else
             {
                 for (int i = 0; i < this.els.Length; i++)
-                    if (i != down && i != top
+                    if (i != bottom && i != top
                         && this.els[i].Location.Y == this.els[top].Location.Y && !this.els[i].Visible)
                         count++;
 
                 inner = new int[count];
                 for (int i = 0, j = 0; i < this.els.Length; i++)
-                    if (i != down && i != top
+                    if (i != bottom && i != top
                         && this.els[i].Location.Y == this.els[top].Location.Y && !this.els[i].Visible)
                         inner[j++] = i;
             }
             return inner;
         }
 
-        protected int AreaDowner(int top)
+        protected int AreaBottom(int top)
         {
             if (top < 0 || top >= this.els.Length || this.els[top] == null || this.els[top].et != ElType.Are || !this.els[top].are.top)
                 return -1;
@@ -304,7 +304,7 @@ namespace BelreRex
             int found = 0;
             bool missing = true;
 
-            if (!this.els[top].are.plus)
+            if (!this.els[top].are.collapsed)
             {
                 missing = false;
                 for (int i = 0; i < this.els.Length; i++)
@@ -337,9 +337,9 @@ namespace BelreRex
             return missing ? -1 : found;
         }
 
-        private void IfIsPickedUp()
+        private void PickUp()
         {
-            this.revIntCollection = this.Sorter();
+            this.orderBeforeDrag = this.Sorter();
             this.IsPickedUp = true;
         }
 
@@ -358,10 +358,10 @@ namespace BelreRex
                         && element.Location.X + element.Width < this.panel1.Width)
                     {
                         this.timer1.Enabled = true;
-                        if (this.Reason)
+                        if (this.scrollDue)
                         {
                             this.hScrollBar1.Value += 10;
-                            this.Reason = false;
+                            this.scrollDue = false;
                         }
                     }
                     else if (this.panel1.Location.X + element.Location.X < 5
@@ -369,20 +369,20 @@ namespace BelreRex
                              && this.hScrollBar1.Value - 10 >= 0)
                     {
                         this.timer1.Enabled = true;
-                        if (this.Reason)
+                        if (this.scrollDue)
                         {
                             this.hScrollBar1.Value -= 10;
-                            this.Reason = false;
+                            this.scrollDue = false;
                         }
                     }
                     else if (element.Location.Y + e.Y > this.Height - this.panel1.Location.Y - this.hScrollBar1.Height
                              && element.Location.Y + element.Height < this.panel1.Height)
                     {
                         this.timer1.Enabled = true;
-                        if (this.Reason)
+                        if (this.scrollDue)
                         {
                             this.vScrollBar1.Value += 10;
-                            this.Reason = false;
+                            this.scrollDue = false;
                         }
                     }
                     else if (this.panel1.Location.Y + element.Location.Y < 5
@@ -390,17 +390,17 @@ namespace BelreRex
                              && this.vScrollBar1.Value - 10 >= 0)
                     {
                         this.timer1.Enabled = true;
-                        if (this.Reason)
+                        if (this.scrollDue)
                         {
                             this.vScrollBar1.Value -= 10;
-                            this.Reason = false;
+                            this.scrollDue = false;
                         }
                     }
 
                     int maxX = int.MaxValue;
                     int maxY = int.MaxValue;
                     Point target = new Point(0, 0);
-                    Point shift = new Point(element.Location.X, element.Location.Y);
+                    Point shift = element.Location;
 
                     if (element.Location.X + (e.X - this.xPos) > 0 && element.Location.X < maxX - this.Width)
                         target.X = element.Location.X + (e.X - this.xPos);
@@ -574,15 +574,15 @@ namespace BelreRex
                             this.els[i].et == ElType.Are ? this.hScrollBar1.Value : 9 * (int)Math.Round(this.els[i].Location.X / 9.0, 0),
                             9 * (int)Math.Round(this.els[i].Location.Y / 9.0, 0));
 
-                this.SelArPic(new Point(-9, -9), new Point(-9, -9));
+                this.SelectInRectangle(new Point(-9, -9), new Point(-9, -9));
                 this.picBox_MouseDown(sender, e);
 
                 if (LangSelection.autorecalc_ISO == 1)
                 {
                     int[] order = this.Sorter();
-                    for (int i = 0; i < this.revIntCollection.Length; i++)
+                    for (int i = 0; i < this.orderBeforeDrag.Length; i++)
                     {
-                        if (order[i] != this.revIntCollection[i])
+                        if (order[i] != this.orderBeforeDrag[i])
                         {
                             this.ReCalc(true);
                             break;
@@ -616,9 +616,9 @@ namespace BelreRex
                 if (LangSelection.autorecalc_ISO == 1)
                 {
                     int[] order = this.Sorter();
-                    for (int i = 0; i < this.revIntCollection.Length; i++)
+                    for (int i = 0; i < this.orderBeforeDrag.Length; i++)
                     {
-                        if (order[i] != this.revIntCollection[i])
+                        if (order[i] != this.orderBeforeDrag[i])
                         {
                             this.ReCalc(true);
                             break;
@@ -735,7 +735,7 @@ namespace BelreRex
             return new EquFinImage(new EquArr(left), new EquArr(right));
         }
 
-        private ParamWizard Puter(int[] tint, int inc)
+        private ParamWizard ParamsAbove(int[] order, int inc)
         {
             this.els[inc].equation = this.els[inc].equation.Split('=', '—')[0];
 
@@ -743,7 +743,7 @@ namespace BelreRex
             int count = 0;
             for (int i = 0; i < this.els.Length; i++)
             {
-                Elements other = this.els[tint[i]];
+                Elements other = this.els[order[i]];
                 if (other.et != ElType.Equ)
                     continue;
 
@@ -752,7 +752,7 @@ namespace BelreRex
 
                 if (before && other.dec.values != null)
                 {
-                    previous.Push(tint[i]);
+                    previous.Push(order[i]);
                     count += other.dec.values.pars.Length;
                 }
             }
@@ -775,10 +775,10 @@ namespace BelreRex
             return wizard;
         }
 
-        public bool Calculate(int[] tint, string value, int inc, bool ingrid)
+        public bool Calculate(int[] order, string value, int inc, bool ingrid)
         {
             this.panel1.Controls.Remove(this.err);
-            ParamWizard parameters = this.Puter(tint, inc);
+            ParamWizard parameters = this.ParamsAbove(order, inc);
 
             string result = "";
             string operation = value;
@@ -846,23 +846,23 @@ namespace BelreRex
                 {
                     this.els[inc].equation = this.els[inc].vis.strng;
                     this.els[inc].BringToFront();
-                    this.ErrorPro(value, error, inc);
+                    this.ShowError(value, error, inc);
                     return true;
                 }
             }
 
             if (this.els[inc].select)
-                this.ingridOpener = true;
+                this.markSelected = true;
             this.PicDraw(vision.bmp, inc, ingrid);
             this.edited = true;
-            this.ingridOpener = false;
+            this.markSelected = false;
             this.els[inc].equation = vision.equ;
             this.els[inc].BringToFront();
-            this.ErrorPro(value, error, inc);
+            this.ShowError(value, error, inc);
             return true;
         }
 
-        private void ErrorPro(string value, string forError, int inc)
+        private void ShowError(string value, string forError, int inc)
         {
             if (forError.StartsWith("err{") && this.inPic && this.picNum == inc)
             {
@@ -875,7 +875,7 @@ namespace BelreRex
             }
         }
 
-        public void SetSize(int inc)
+        public void SetSize(int size)
         {
             bool changed = false;
             for (int i = 0; i < this.els.Length; i++)
@@ -885,12 +885,12 @@ namespace BelreRex
                     Bitmap image = new Bitmap(1, 1);
                     if (this.els[i].et == ElType.Equ)
                     {
-                        this.els[i].vis.FontHeight = inc;
+                        this.els[i].vis.FontHeight = size;
                         image = this.els[i].vis.Init(this.els[i].equation).bmp;
                     }
                     else if (this.els[i].et == ElType.Txt)
                     {
-                        this.els[i].txt.FontHeight = inc;
+                        this.els[i].txt.FontHeight = size;
                         image = this.els[i].txt.Init(this.els[i].equation).bmp;
                     }
 
@@ -909,10 +909,10 @@ namespace BelreRex
             }
 
             if (!changed)
-                LangSelection.fontsize_ISO = inc;
+                LangSelection.fontsize_ISO = size;
         }
 
-        public void SetColor(Color color, int inc)
+        public void SetColor(Color color, int slot)
         {
             bool changed = false;
             for (int i = 0; i < this.els.Length; i++)
@@ -922,25 +922,25 @@ namespace BelreRex
                     Bitmap image = new Bitmap(1, 1);
                     if (this.els[i].et == ElType.Equ)
                     {
-                        this.els[i].vis.clr[inc] = color;
+                        this.els[i].vis.clr[slot] = color;
                         image = this.els[i].vis.Init(this.els[i].equation).bmp;
                     }
                     else if (this.els[i].et == ElType.Txt)
                     {
-                        this.els[i].txt.clr[inc] = color;
+                        this.els[i].txt.clr[slot] = color;
                         image = this.els[i].txt.Init(this.els[i].equation).bmp;
                     }
                     else if (this.els[i].et == ElType.Are)
                     {
-                        this.els[i].are.clr[inc] = color;
+                        this.els[i].are.clr[slot] = color;
                         image = this.els[i].are.Init(this.canvas.Width).bmp;
                     }
                     else if (this.els[i].et == ElType.Pic)
                     {
-                        this.els[i].pic.clr[inc] = color;
+                        this.els[i].pic.clr[slot] = color;
                         this.els[i].Image = this.els[i].pic.Init(this.inPic ? Color.Black : Color.Gray).bmp;
                         this.Sizer();
-                        LangSelection.clr[inc] = color;
+                        LangSelection.clr[slot] = color;
                         return;
                     }
 
@@ -959,17 +959,17 @@ namespace BelreRex
             }
 
             if (!changed)
-                LangSelection.clr[inc] = color;
+                LangSelection.clr[slot] = color;
         }
 
-        private int Definition(int[] tint, int last, bool full)
+        private int Definition(int[] order, int last, bool full)
         {
             int first = this.els.Length - 1;
             bool changed = full;
 
-            for (int i = 0; i < this.els.Length && this.els[tint[i]] != null; i++)
+            for (int i = 0; i < this.els.Length && this.els[order[i]] != null; i++)
             {
-                Elements element = this.els[tint[i]];
+                Elements element = this.els[order[i]];
                 if (element.et != ElType.Equ)
                     continue;
 
@@ -985,7 +985,7 @@ namespace BelreRex
                     }
 
                     EquFinImage parts = Localize(element.dec.img, element.dec.img.Length - 1);
-                    element.dec.param = this.Puter(tint, tint[i]);
+                    element.dec.param = this.ParamsAbove(order, order[i]);
                     element.dec.values = null;
                     element.dec.ParamAdd(new OPZAlg[] { new OPZAlg(parts.fin1[0].ea), new OPZAlg(parts.fin2[0].ea) }, false);
                     element.dec.sync = true;
@@ -1001,7 +1001,7 @@ namespace BelreRex
                     }
 
                     element.dec.values = null;
-                    element.dec.NumericEI(element.dec.img, this.Puter(tint, tint[i]));
+                    element.dec.NumericEI(element.dec.img, this.ParamsAbove(order, order[i]));
                     element.dec.sync = true;
                 }
                 else
@@ -1081,7 +1081,7 @@ namespace BelreRex
                 if (value == "=_" || value == "=/")
                 {
                     FractionType fraction = LangSelection.fraction_ISO;
-                    LangSelection.fraction_ISO = value == "=_" ? FractionType.Decimal : FractionType.Fraction;
+                    LangSelection.fraction_ISO = value == "=_" ? FractionType.None : FractionType.Fraction;
                     this.Insert("=");
                     LangSelection.fraction_ISO = fraction;
                     return;
@@ -1131,20 +1131,20 @@ namespace BelreRex
                 if (value == "INSERTAREA")
                 {
                     if (this.IsSelected())
-                        this.SelArPic(new Point(-9, -9), new Point(-9, -9));
+                        this.SelectInRectangle(new Point(-9, -9), new Point(-9, -9));
 
                     this.ElementsAdd(this.hScrollBar1.Value, Y, ElType.Are, string.Empty, false);
                     this.els[this.picNum].are.top = true;
                     EndVision area = this.els[this.picNum].are.Init(this.canvas.Width - 6);
                     this.PicDraw(area.bmp, this.picNum, false);
-                    this.Deselect(this.picNum);
+                    this.SelectElement(this.picNum);
                     this.els[this.picNum].BringToFront();
 
                     this.ElementsAdd(this.hScrollBar1.Value, Y + 63, ElType.Are, string.Empty, false);
                     this.els[this.picNum].are.top = false;
                     area = this.els[this.picNum].are.Init(this.canvas.Width - 6);
                     this.PicDraw(area.bmp, this.picNum, false);
-                    this.Deselect(this.picNum);
+                    this.SelectElement(this.picNum);
                     this.els[this.picNum].BringToFront();
 
                     this.inPic = false;
@@ -1213,7 +1213,7 @@ namespace BelreRex
                 {
                     if (!this.inPic)
                     {
-                        this.SelArPic(new Point(0, 0), new Point(this.panel1.Size.Width, this.panel1.Size.Height));
+                        this.SelectInRectangle(new Point(0, 0), new Point(this.panel1.Size.Width, this.panel1.Size.Height));
                     }
                     else if (this.els[this.picNum].et == ElType.Equ)
                     {
@@ -1276,12 +1276,12 @@ namespace BelreRex
                                 if (this.els[i] == null || !this.els[i].select)
                                     continue;
 
-                                if (this.els[i].et == ElType.Are && this.els[i].are.plus)
+                                if (this.els[i].et == ElType.Are && this.els[i].are.collapsed)
                                 {
-                                    int bottom = this.AreaDowner(i);
+                                    int bottom = this.AreaBottom(i);
                                     if (bottom < 0)
                                         return;
-                                    int[] inner = this.AreaElementer(i, bottom);
+                                    int[] inner = this.AreaInner(i, bottom);
                                     for (int j = 0; j < inner.Length; j++)
                                         this.els[inner[j]].select = true;
                                     this.els[i].et = ElType.Equ;
@@ -1402,7 +1402,7 @@ namespace BelreRex
                     if (this.inPic && this.els[this.picNum] != null && this.els[this.picNum].et == ElType.Txt)
                     {
                         if (this.IsSelected())
-                            this.SelArPic(new Point(-9, -9), new Point(-9, -9));
+                            this.SelectInRectangle(new Point(-9, -9), new Point(-9, -9));
                         if (this.panel1.Controls.Contains(this.tpb))
                             this.panel1.Controls.Remove(this.tpb);
 
@@ -1423,7 +1423,7 @@ namespace BelreRex
                     {
                         int current = this.picNum;
                         if (this.IsSelected())
-                            this.SelArPic(new Point(-9, -9), new Point(-9, -9));
+                            this.SelectInRectangle(new Point(-9, -9), new Point(-9, -9));
                         this.picNum = current;
 
                         if (this.panel1.Controls.Contains(this.tpb))
@@ -1524,20 +1524,20 @@ namespace BelreRex
             }
             else if (this.els[value].et == ElType.Are)
             {
-                if (this.els[value].are.top && !this.go)
+                if (this.els[value].are.top && !this.unselectingArea)
                 {
-                    int bottom = this.AreaDowner(value);
+                    int bottom = this.AreaBottom(value);
                     if (bottom < 0)
                         return;
-                    int[] inner = this.AreaElementer(value, bottom);
+                    int[] inner = this.AreaInner(value, bottom);
                     if (inner == null)
                         return;
                     for (int i = 0; i < inner.Length; i++)
                         this.UnSel(inner[i]);
-                    this.go = true;
+                    this.unselectingArea = true;
                     this.UnSel(value);
                     this.UnSel(bottom);
-                    this.go = false;
+                    this.unselectingArea = false;
                 }
                 image = this.els[value].are.Init(this.canvas.Width - 6).bmp;
             }
@@ -1550,7 +1550,7 @@ namespace BelreRex
             this.els[value].select = false;
         }
 
-        private void Deselect(int i)
+        private void SelectElement(int i)
         {
             this.page = new Bitmap(this.els[i].Width, this.els[i].Height);
             this.g = Graphics.FromImage(this.page);
@@ -1573,7 +1573,7 @@ namespace BelreRex
             return false;
         }
 
-        private void SelArPic(Point pt1, Point pt2)
+        private void SelectInRectangle(Point pt1, Point pt2)
         {
             for (int i = 0; i < this.els.Length; i++)
             {
@@ -1587,48 +1587,48 @@ namespace BelreRex
 
                 if (inside)
                 {
-                    if (this.els[i].et == ElType.Are && this.els[i].are.plus)
+                    if (this.els[i].et == ElType.Are && this.els[i].are.collapsed)
                     {
-                        int bottom = this.AreaDowner(i);
+                        int bottom = this.AreaBottom(i);
                         if (bottom < 0)
                             return;
-                        int[] inner = this.AreaElementer(i, bottom);
+                        int[] inner = this.AreaInner(i, bottom);
                         if (inner == null)
                             return;
-                        this.Deselect(i);
-                        this.Deselect(bottom);
+                        this.SelectElement(i);
+                        this.SelectElement(bottom);
                         for (int j = 0; j < inner.Length; j++)
-                            this.Deselect(inner[j]);
+                            this.SelectElement(inner[j]);
                     }
                     else if (!this.els[i].select && this.els[i].Visible)
                     {
-                        this.Deselect(i);
+                        this.SelectElement(i);
                     }
                 }
                 else if (this.els[i].select)
                 {
-                    if (this.els[i].et == ElType.Are && this.els[i].are.plus)
+                    if (this.els[i].et == ElType.Are && this.els[i].are.collapsed)
                     {
-                        int bottom = this.AreaDowner(i);
+                        int bottom = this.AreaBottom(i);
                         if (bottom < 0)
                             return;
-                        int[] inner = this.AreaElementer(i, bottom);
+                        int[] inner = this.AreaInner(i, bottom);
                         if (inner == null)
                             return;
-                        this.SelectionDeleter(i);
-                        this.SelectionDeleter(bottom);
+                        this.DeselectElement(i);
+                        this.DeselectElement(bottom);
                         for (int j = 0; j < inner.Length; j++)
-                            this.SelectionDeleter(inner[j]);
+                            this.DeselectElement(inner[j]);
                     }
                     else if (this.els[i].Visible)
                     {
-                        this.SelectionDeleter(i);
+                        this.DeselectElement(i);
                     }
                 }
             }
         }
 
-        private void SelectionDeleter(int i)
+        private void DeselectElement(int i)
         {
             this.page = new Bitmap(this.els[i].Width, this.els[i].Height);
             this.g = Graphics.FromImage(this.page);
@@ -1692,7 +1692,7 @@ namespace BelreRex
                     this.pbGrid[i].Size = new Size(0, 0);
                 for (int i = 0; i < 4; i++)
                     this.pbGrid[i].BringToFront();
-                this.SelArPic(new Point(e.X, e.Y), new Point(e.X, e.Y));
+                this.SelectInRectangle(new Point(e.X, e.Y), new Point(e.X, e.Y));
             }
         }
 
@@ -1701,9 +1701,9 @@ namespace BelreRex
             this.ElementsAdd(x, y, elt, link, bold);
             EndVision vision = this.els[this.picNum].Init(value);
             this.els[this.picNum].equation = vision.equ;
-            this.ingridOpener = !outside;
+            this.markSelected = !outside;
             this.PicDraw(vision.bmp, this.picNum, false);
-            this.ingridOpener = false;
+            this.markSelected = false;
         }
 
         public bool SaveToXML(string fileName, bool outside)
@@ -1782,7 +1782,7 @@ namespace BelreRex
                                 Bitmap picture = new Bitmap(element.Image.Width - 6, element.Image.Height - 6);
                                 Graphics pictureGraphics = Graphics.FromImage(picture);
                                 pictureGraphics.DrawImage(element.Image, -3, -3);
-                                byte[] data = BitmapSaver.SaveBitmapToStream(picture);
+                                byte[] data = BitmapSaver.SaveBitmapToBytes(picture);
                                 writer.WriteBinHex(data, 0, data.Length);
                                 writer.WriteEndElement();
                                 writer.WriteElementString("X", Convert.ToString(element.Location.X - origin.X));
@@ -1825,14 +1825,14 @@ namespace BelreRex
                                 {
                                     writer.WriteStartElement("Element");
                                     writer.WriteAttributeString("Type", "Are");
-                                    writer.WriteElementString("Collapse", element.are.plus.ToString());
+                                    writer.WriteElementString("Collapse", element.are.collapsed.ToString());
                                     writer.WriteElementString("CLR0", element.are.clr[0].ToArgb().ToString());
                                     writer.WriteElementString("CLR2", element.are.clr[2].ToArgb().ToString());
-                                    int bottom = this.AreaDowner(order[p]);
-                                    if (element.are.plus)
+                                    int bottom = this.AreaBottom(order[p]);
+                                    if (element.are.collapsed)
                                     {
-                                        writer.WriteElementString("BottomY", Convert.ToString(element.are.down));
-                                        writer.WriteElementString("Quantity", this.AreaElementer(order[p], bottom).Length.ToString());
+                                        writer.WriteElementString("BottomY", Convert.ToString(element.are.collapsedHeight));
+                                        writer.WriteElementString("Quantity", this.AreaInner(order[p], bottom).Length.ToString());
                                     }
                                     else
                                     {
@@ -2002,7 +2002,7 @@ namespace BelreRex
             return true;
         }
 
-        private string FromDec(int answer)
+        private string HtmlColor(int answer)
         {
             Color color = Color.FromArgb(answer);
             return "#" + color.R.ToString("x2") + color.G.ToString("x2") + color.B.ToString("x2");
@@ -2109,8 +2109,8 @@ namespace BelreRex
                                     + ";top:" + element.Location.Y
                                     + ";width:" + element.Width
                                     + "\"><font face=\"Courier New,Courier,mono\" style=\"font-size:" + element.txt.FontHeight
-                                    + "pt;background-color:" + this.FromDec(element.txt.clr[2].ToArgb())
-                                    + ";font-family:\"Courier New\",Courier,mono;\" color=\"" + this.FromDec(element.txt.clr[0].ToArgb())
+                                    + "pt;background-color:" + this.HtmlColor(element.txt.clr[2].ToArgb())
+                                    + ";font-family:\"Courier New\",Courier,mono;\" color=\"" + this.HtmlColor(element.txt.clr[0].ToArgb())
                                     + "\">" + System.Net.WebUtility.HtmlEncode(element.equation).Replace("\r", " <BR>")
                                     + "</font></div>");
                             }

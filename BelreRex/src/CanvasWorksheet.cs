@@ -93,7 +93,7 @@ namespace BelreRex
             if (element.select)
             {
                 this.picNum = num;
-                this.IfIsPickedUp();
+                this.PickUp();
                 this.timer2.Enabled = true;
                 return;
             }
@@ -111,7 +111,7 @@ namespace BelreRex
             }
 
             if (this.IsSelected())
-                this.SelArPic(new Point(-9, -9), new Point(-9, -9));
+                this.SelectInRectangle(new Point(-9, -9), new Point(-9, -9));
             if (this.panel1.Controls.Contains(this.tpb))
                 this.panel1.Controls.Remove(this.tpb);
 
@@ -129,19 +129,19 @@ namespace BelreRex
                 }
 
                 // a collapsed area moves with what it holds
-                int bottom = element.are.top && element.are.plus ? this.AreaDowner(num) : -1;
-                int[] inner = bottom >= 0 ? this.AreaElementer(num, bottom) : null;
+                int bottom = element.are.top && element.are.collapsed ? this.AreaBottom(num) : -1;
+                int[] inner = bottom >= 0 ? this.AreaInner(num, bottom) : null;
                 if (inner != null)
                 {
-                    this.Deselect(num);
-                    this.Deselect(bottom);
+                    this.SelectElement(num);
+                    this.SelectElement(bottom);
                     for (int i = 0; i < inner.Length; i++)
-                        this.Deselect(inner[i]);
-                    this.IfIsPickedUp();
+                        this.SelectElement(inner[i]);
+                    this.PickUp();
                     this.timer2.Enabled = true;
                     return;
                 }
-                this.IfIsPickedUp();
+                this.PickUp();
                 return;
             }
 
@@ -174,17 +174,17 @@ namespace BelreRex
 
             // the frame picks the element up
             if (border)
-                this.IfIsPickedUp();
+                this.PickUp();
         }
 
         // [-]/[+] of an area's top line: the inner elements hide on the top line, or come back
         private void AreaSwitch(int top)
         {
             Elements head = this.els[top];
-            int bottom = this.AreaDowner(top);
+            int bottom = this.AreaBottom(top);
             if (bottom < 0)
                 return;
-            int[] inner = this.AreaElementer(top, bottom);
+            int[] inner = this.AreaInner(top, bottom);
             if (inner == null)
                 return;
 
@@ -193,13 +193,13 @@ namespace BelreRex
             for (int i = 0; i < inner.Length; i++)
                 member[inner[i]] = true;
 
-            if (!head.are.plus)
+            if (!head.are.collapsed)
             {
                 int end = this.els[bottom].Location.Y;
-                head.are.down = end - head.Location.Y;
+                head.are.collapsedHeight = end - head.Location.Y;
                 for (int i = 0; i < this.els.Length; i++)
                     if (!member[i] && this.els[i].Location.Y > end)
-                        this.els[i].Location = new Point(this.els[i].Location.X, this.els[i].Location.Y - head.are.down);
+                        this.els[i].Location = new Point(this.els[i].Location.X, this.els[i].Location.Y - head.are.collapsedHeight);
 
                 for (int i = 0; i < inner.Length; i++)
                 {
@@ -210,25 +210,24 @@ namespace BelreRex
                 }
                 this.els[bottom].Location = new Point(this.els[bottom].Location.X, head.Location.Y + 1);
                 this.els[bottom].Hide();
-                head.are.plus = true;
+                head.are.collapsed = true;
             }
             else
             {
                 for (int i = 0; i < this.els.Length; i++)
                     if (!member[i] && this.els[i].Location.Y > head.Location.Y + 1)
-                        this.els[i].Location = new Point(this.els[i].Location.X, this.els[i].Location.Y + head.are.down);
+                        this.els[i].Location = new Point(this.els[i].Location.X, this.els[i].Location.Y + head.are.collapsedHeight);
 
                 for (int i = 0; i < inner.Length; i++)
                 {
                     Elements element = this.els[inner[i]];
-                    Point alter = element.aloc;
-                    element.Location = new Point(element.Location.X, head.Location.Y + alter.Y);
+                    element.Location = new Point(element.Location.X, head.Location.Y + element.aloc.Y);
                     element.aloc = new Point(-1, -1);
                     element.Show();
                 }
-                this.els[bottom].Location = new Point(this.els[bottom].Location.X, head.Location.Y + head.are.down);
+                this.els[bottom].Location = new Point(this.els[bottom].Location.X, head.Location.Y + head.are.collapsedHeight);
                 this.els[bottom].Show();
-                head.are.plus = false;
+                head.are.collapsed = false;
             }
 
             this.PicDraw(head.are.Init(this.canvas.Width - 6).bmp, top, false);
@@ -249,7 +248,7 @@ namespace BelreRex
             this.pbGrid[1].Bounds = new Rectangle(from.X, to.Y, to.X - from.X + 1, 1);
             this.pbGrid[2].Bounds = new Rectangle(from.X, from.Y, 1, to.Y - from.Y + 1);
             this.pbGrid[3].Bounds = new Rectangle(to.X, from.Y, 1, to.Y - from.Y + 1);
-            this.SelArPic(from, to);
+            this.SelectInRectangle(from, to);
         }
 
         private void panel1_MouseUp(object sender, MouseEventArgs e)
@@ -344,7 +343,7 @@ namespace BelreRex
                     string bottom = XmlValue(child, "BottomY");
                     int top = this.XmlArea(y, true, collapse, outside, hidden);
                     if (collapse && bottom != null)
-                        this.els[top].are.down = Convert.ToInt32(bottom);
+                        this.els[top].are.collapsedHeight = Convert.ToInt32(bottom);
 
                     this.XmlElements(child, origin, outside, hidden || collapse, fontSize, colors);
                     LangSelection.clr = (Color[])this.els[top].are.clr.Clone();
@@ -384,7 +383,7 @@ namespace BelreRex
                     this.els[this.picNum].Image = this.els[this.picNum].pic.Init(Color.White).bmp;
                     this.els[this.picNum].Size = this.els[this.picNum].Image.Size;
                     if (!outside)
-                        this.Deselect(this.picNum);
+                        this.SelectElement(this.picNum);
                 }
                 else
                 {
@@ -401,14 +400,14 @@ namespace BelreRex
         }
 
         // one line of an area, as INSERTAREA draws it
-        private int XmlArea(int y, bool top, bool plus, bool outside, bool hidden)
+        private int XmlArea(int y, bool top, bool collapsed, bool outside, bool hidden)
         {
             this.ElementsAdd(this.hScrollBar1.Value, y, ElType.Are, string.Empty, false);
             this.els[this.picNum].are.top = top;
-            this.els[this.picNum].are.plus = plus;
-            this.ingridOpener = !outside;
+            this.els[this.picNum].are.collapsed = collapsed;
+            this.markSelected = !outside;
             this.PicDraw(this.els[this.picNum].are.Init(this.canvas.Width - 6).bmp, this.picNum, false);
-            this.ingridOpener = false;
+            this.markSelected = false;
             if (hidden)
                 this.els[this.picNum].Hide();
             return this.picNum;

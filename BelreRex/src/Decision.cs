@@ -159,8 +159,7 @@ namespace BelreRex
             try
             {
                 image = Common(image, param);
-                Equ e = new Equ();
-                return new EquImage[] { new EquImage(e.EquDecisionTN(image), EquType.Operand, 0) };
+                return new EquImage[] { new EquImage(new Equ().EquDecisionTN(image), EquType.Operand, 0) };
             }
             catch
             {
@@ -176,8 +175,7 @@ namespace BelreRex
             try
             {
                 image = Common(image, param);
-                Equ e = new Equ();
-                return new EquImage[] { new EquImage(e.EquDecisionTN(image), EquType.Operand, 0) };
+                return new EquImage[] { new EquImage(new Equ().EquDecisionTN(image), EquType.Operand, 0) };
             }
             catch
             {
@@ -193,8 +191,7 @@ namespace BelreRex
             try
             {
                 image = Common(image, param);
-                Equ e = new Equ();
-                return e.EquDecisionTN(image);
+                return new Equ().EquDecisionTN(image);
             }
             catch { return null; }
         }
@@ -202,16 +199,14 @@ namespace BelreRex
         {
             try
             {
-                Equ e = new Equ();
-                return e.EquDecisionTN(image);
+                return new Equ().EquDecisionTN(image);
             }
             catch { return null; }
         }
 
         public TNumber NumberIntegral(EquImage[] image)
         {
-            Equ e = new Equ();
-            return e.EquDecisionTN(image);
+            return new Equ().EquDecisionTN(image);
         }
 
         public static Random random = new Random();
@@ -328,7 +323,7 @@ namespace BelreRex
                 value[0].arr[0] = new EquImage((TNumber)0d, EquType.Operand, 0);
                 value[0].arr[value[0].arr.Length - 1] = new EquImage("+", EquType.Operator, 2);
                 it = Number(value[0].arr).ToDouble();
-                ParamAdd(new OPZAlg[] { new OPZAlg(new EquImage[] { new EquImage(itVar.equ, itVar.type, itVar.rev) }), new OPZAlg(new EquImage[] { new EquImage((TNumber)(double)it, EquType.Operand, 0) }) }, true);
+                ParamAdd(new OPZAlg[] { new OPZAlg(new EquImage[] { new EquImage(itVar.equ, itVar.type, itVar.rev) }), new OPZAlg(new EquImage[] { new EquImage((TNumber)it, EquType.Operand, 0) }) }, true);
             }
             catch { throw new Exception(ioman.LangSelection.LanguageCanvas[5]); }
             while (Number(param.Alternative(value[1].arr)) == (TNumber)1d)

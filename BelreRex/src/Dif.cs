@@ -63,7 +63,7 @@ namespace BelreRex
 			//Параметр дифференцирования
 			prm = value[1].arr[0].equ;
 			if(prm == "#") throw new Exception(LangSelection.LanguageCanvas[0]);
-			if(IsNumber.WII(prm) || value[1].arr[0].type != EquType.Operand) throw new Exception(LangSelection.LanguageCanvas[84]);
+			if(IsNumber.IsNumeral(prm) || value[1].arr[0].type != EquType.Operand) throw new Exception(LangSelection.LanguageCanvas[84]);
 			//Дифференцирование
 			for (i = 0; i < image.Length; i++)
 			{
@@ -82,7 +82,7 @@ namespace BelreRex
 			return finish[0];
 		}
 		
-		public TNumber P2F(EquImage[] value, EquImage equ, EquImage par)
+		public TNumber EvaluateAt(EquImage[] value, EquImage equ, EquImage par)
 		{
 			EquImage[] input = new EquImage[value.Length];
 			for (int i = 0; i < value.Length; i++) if (value[i].equ == equ.equ && value[i].type == equ.type) input[i] = new EquImage(par.equ, par.num, par.type, par.rev); else input[i] = new EquImage(value[i].equ, value[i].num, value[i].type, value[i].rev);
@@ -91,7 +91,7 @@ namespace BelreRex
 		//Численное интегрирование
 		public TNumber NumericIntegration(OPZAlg[] value)
 		{
-			if(value[1].arr.Length > 1 || IsNumber.WII(value[1].arr[0].equ)) throw new Exception(LangSelection.LanguageCanvas[14]);
+			if(value[1].arr.Length > 1 || IsNumber.IsNumeral(value[1].arr[0].equ)) throw new Exception(LangSelection.LanguageCanvas[14]);
 			
 			Equ e = new Equ();
 			double a, b;
@@ -120,83 +120,83 @@ namespace BelreRex
 			TNumber x = 0, x2 = 0;
 			for (int i = 1; i < n; i++)
 			{
-				x += P2F(value[0].arr, value[1].arr[0], new EquImage(a + i*h, EquType.Operand));
+				x += EvaluateAt(value[0].arr, value[1].arr[0], new EquImage(a + i*h, EquType.Operand));
 			}
 			for (int i = 1; i <= n; i++)
-				x2 += P2F(value[0].arr, value[1].arr[0], new EquImage(x0 + i*h, EquType.Operand));
+				x2 += EvaluateAt(value[0].arr, value[1].arr[0], new EquImage(x0 + i*h, EquType.Operand));
 			
-			return (change ? -1 : 1) * (h/3 * (((P2F(value[0].arr, value[1].arr[0], new EquImage(a, EquType.Operand))) + (P2F(value[0].arr, value[1].arr[0], new EquImage(b, EquType.Operand))))/2 + x + 2*x2));
+			return (change ? -1 : 1) * (h/3 * (((EvaluateAt(value[0].arr, value[1].arr[0], new EquImage(a, EquType.Operand))) + (EvaluateAt(value[0].arr, value[1].arr[0], new EquImage(b, EquType.Operand))))/2 + x + 2*x2));
 		}
 		//Численное решение уравнения
 		public TNumber NumericSolve(OPZAlg[] value)
 		{
-			if(value[1].arr.Length > 1 || IsNumber.WII(value[1].arr[0].equ)) throw new Exception(LangSelection.LanguageCanvas[84]);
+			if(value[1].arr.Length > 1 || IsNumber.IsNumeral(value[1].arr[0].equ)) throw new Exception(LangSelection.LanguageCanvas[84]);
 			
 			int a = LangSelection.rootA_ISO, b = LangSelection.rootB_ISO;
 			int paramByOne = 200 / (b - a);//количество проверяемых значений на отрезок
 			int k = (b - a)*paramByOne;
-			bool minus1 = false, minus2 = false;
+			bool nonNegative = false, prevNonNegative = false;
 			EquImage par = value[1].arr[0];
-			System.Collections.Stack yarny = new System.Collections.Stack();
-			double yar;
-			bool yarfound = false;
-			string evalend1 = value[0].arr[value[0].arr.Length - 1].equ;
-			if(evalend1 == "<" || evalend1 == ">" || evalend1 == "≤" || evalend1 == "≥" || evalend1 == "≠") throw new Exception(LangSelection.LanguageCanvas[17]);
-			if(evalend1 == "≡") value[0].arr[value[0].arr.Length - 1].equ = "-";
-			double poch = Math.Pow(10, -LangSelection.num_ISO);
+			System.Collections.Stack roots = new System.Collections.Stack();
+			double y;
+			bool rootFound = false;
+			string lastOp = value[0].arr[value[0].arr.Length - 1].equ;
+			if(lastOp == "<" || lastOp == ">" || lastOp == "≤" || lastOp == "≥" || lastOp == "≠") throw new Exception(LangSelection.LanguageCanvas[17]);
+			if(lastOp == "≡") value[0].arr[value[0].arr.Length - 1].equ = "-";
+			double eps = Math.Pow(10, -LangSelection.num_ISO);
 			
 			for (int i = 0; i < k; i++)
 			{
 				try
 				{
 					double x = Math.Round(a + (double)i/paramByOne, 14);
-					yar = P2F(value[0].arr, par, new EquImage(new TNumber(x), EquType.Operand, 0)).ToDouble();
-					minus1 = yar >= 0; 
-					if (!yarfound)
+					y = EvaluateAt(value[0].arr, par, new EquImage(new TNumber(x), EquType.Operand, 0)).ToDouble();
+					nonNegative = y >= 0; 
+					if (!rootFound)
 					{
-						if (yar == 0)
+						if (y == 0)
 						{
-							yarny.Push(x);
-							yarfound = true;
+							roots.Push(x);
+							rootFound = true;
 							continue;
 						}
-						if (i > 0 && ((minus1 && !minus2) || (!minus1 && minus2)))
+						if (i > 0 && ((nonNegative && !prevNonNegative) || (!nonNegative && prevNonNegative)))
 						{
 							double x1 = x;
 							double x0 = x1 - (double)1/paramByOne;
-							double xnext = 0;
+							double xPrev = 0;
 							for(int j = 0; j < 100; j++)
 							{
-								xnext = x0;
-								double f1f0 = P2F(value[0].arr, par, new EquImage(new TNumber(x0), EquType.Operand, 0)).ToDouble();
-								x0 -= (x1 - x0) * f1f0 / (P2F(value[0].arr, par, new EquImage(new TNumber(x1), EquType.Operand, 0)).ToDouble() - f1f0);
-								if(double.IsNaN(x0) || Math.Abs(x0 - xnext) < poch) break;
+								xPrev = x0;
+								double f0 = EvaluateAt(value[0].arr, par, new EquImage(new TNumber(x0), EquType.Operand, 0)).ToDouble();
+								x0 -= (x1 - x0) * f0 / (EvaluateAt(value[0].arr, par, new EquImage(new TNumber(x1), EquType.Operand, 0)).ToDouble() - f0);
+								if(double.IsNaN(x0) || Math.Abs(x0 - xPrev) < eps) break;
 							}
 							
-							if(double.IsNaN(x0) || x0 == x1 - (double)1/paramByOne) { minus2 = minus1; continue; }
-							bool yarqwe = true;
-							for(int j = 0; j < yarny.ToArray().Length; j++)
-							if((double)yarny.ToArray()[j] == x0)
+							if(double.IsNaN(x0) || x0 == x1 - (double)1/paramByOne) { prevNonNegative = nonNegative; continue; }
+							bool isNew = true;
+							for(int j = 0; j < roots.ToArray().Length; j++)
+							if((double)roots.ToArray()[j] == x0)
 							{
-								yarqwe = false;
+								isNew = false;
 								break;
 							}
-							if(yarqwe) yarny.Push((double)x0);
+							if(isNew) roots.Push(x0);
 						}
 					}
-					yarfound = false;
-					minus2 = minus1;
+					rootFound = false;
+					prevNonNegative = nonNegative;
 				}
 				catch
 				{
-					minus2 = minus1;
+					prevNonNegative = nonNegative;
 				}
 			}
-			if (yarny.ToArray().Length == 0) throw new Exception(LangSelection.LanguageCanvas[16]);
-			double[] outp1 = new double[yarny.Count];
-			for(int i = 0; i < outp1.Length; i++) outp1[i] = ((double)yarny.Pop());
-			TMatrix matr = new TMatrix(new TComplex[outp1.Length, 1]);
-			for(int i = 0; i < outp1.Length; i++) matr.unit[i, 0] = (TComplex)(double)outp1[i];
+			if (roots.ToArray().Length == 0) throw new Exception(LangSelection.LanguageCanvas[16]);
+			double[] rootValues = new double[roots.Count];
+			for(int i = 0; i < rootValues.Length; i++) rootValues[i] = ((double)roots.Pop());
+			TMatrix matr = new TMatrix(new TComplex[rootValues.Length, 1]);
+			for(int i = 0; i < rootValues.Length; i++) matr.unit[i, 0] = (TComplex)rootValues[i];
 			return new TNumber(matr);
 		}
 		//Произведение или сумма из i = a до b
@@ -238,8 +238,7 @@ namespace BelreRex
 		{
 			try
 			{
-				Equ e = new Equ();
-				if (e.EquDecisionTN(value[0].arr) == 0) return value[2].arr;
+				if (new Equ().EquDecisionTN(value[0].arr) == 0) return value[2].arr;
 				return value[1].arr;
 			}
 			catch (Exception ex)
@@ -253,10 +252,7 @@ namespace BelreRex
 		}
 		public string Simplify(EquImage[] value)
 		{
-			OPZAlg cok = new OPZAlg(value);
-			string simp = cok.ToString();
-	
-			return simp;
+			return new OPZAlg(value).ToString();
 		}
 		public EquImage[] SymbolSimplify(EquImage[] value)
 		{

@@ -57,13 +57,13 @@ namespace BelreRex
             g = Graphics.FromImage(new Bitmap(1, 1));
             SizeF size = g.MeasureString(error ?? String.Empty, font);
             width = Math.Max((int)Math.Ceiling(size.Width), 10) + 4;
-            hieght = Math.Max((int)Math.Ceiling(size.Height), font.Height) + 4;
-            bmp = new Bitmap(width, hieght);
+            height = Math.Max((int)Math.Ceiling(size.Height), font.Height) + 4;
+            bmp = new Bitmap(width, height);
             g = Graphics.FromImage(bmp);
             g.Clear(Color.LightYellow);
-            g.DrawRectangle(pen, 0, 0, width - 1, hieght - 1);
+            g.DrawRectangle(pen, 0, 0, width - 1, height - 1);
             g.DrawString(error ?? String.Empty, font, brush, 2, 2);
-            Size = new Size(width, hieght);
+            Size = new Size(width, height);
             Image = bmp;
         }
     }
@@ -83,8 +83,8 @@ namespace BelreRex
                    new SolidBrush(clr[2]), new SolidBrush(clr[3]), new SolidBrush(clr[1])};
             bmp = new Bitmap(1, 1);
             g = Graphics.FromImage(bmp);
-            int space_len = (int)g.MeasureString("Х", font).Height; // высота строки
-            int sym_len = (int)g.MeasureString(" ", font).Width; // ширина пробела
+            int line_height = (int)g.MeasureString("Х", font).Height; // высота строки
+            int space_width = (int)g.MeasureString(" ", font).Width; // ширина пробела
             string[] words = text.Replace("\r", " \r ").Split(' ');
             //позиции слов: x, y, ширина, начало в тексте
             int[] px = new int[words.Length], py = new int[words.Length],
@@ -102,17 +102,17 @@ namespace BelreRex
                     ps.X += pw[j];
                     if (ps.X > max_width)
                         max_width = ps.X;
-                    ps.X += sym_len;
+                    ps.X += space_width;
                     i += words[j].Length + 1;
                 }
                 else
                 {
                     ps.X = 0;
-                    ps.Y += space_len;
+                    ps.Y += line_height;
                 }
             }
             width = Math.Max(max_width, (int)g.MeasureString("Х", font).Width) + 2;
-            hieght = ps.Y + space_len + 1;
+            height = ps.Y + line_height + 1;
             //выделение [s0, s1) - как удаляет InsertManager
             int s0 = -1, s1 = -1;
             if (sel[0] != -1 && sel[1] != -1 && sel[0] != sel[1])
@@ -120,9 +120,9 @@ namespace BelreRex
                 s0 = sel[0];
                 s1 = sel[1];
             }
-            bmp = new Bitmap(width, hieght);
+            bmp = new Bitmap(width, height);
             g = Graphics.FromImage(bmp);
-            g.FillRectangle(brush[1], 0, 0, width, hieght);
+            g.FillRectangle(brush[1], 0, 0, width, height);
             bool caret = tw < 0;
             for (int j = 0; j < words.Length; j++)
             {
@@ -137,7 +137,7 @@ namespace BelreRex
                 {
                     int x0 = px[j] + (a > 0 ? (int)g.MeasureString(w.Substring(0, a), font).Width : 0);
                     int x1 = px[j] + (int)g.MeasureString(w.Substring(0, b), font).Width;
-                    Rectangle r = new Rectangle(x0, py[j], x1 - x0, space_len);
+                    Rectangle r = new Rectangle(x0, py[j], x1 - x0, line_height);
                     g.FillRectangle(brush[2], r);
                     g.SetClip(r);
                     g.DrawString(w, font, brush[3], px[j], py[j]);
@@ -145,13 +145,13 @@ namespace BelreRex
                 }
                 //выделенный пробел (или перевод строки) после слова
                 if (s0 <= end && end < s1)
-                    g.FillRectangle(brush[2], px[j] + pw[j], py[j], sym_len, space_len);
+                    g.FillRectangle(brush[2], px[j] + pw[j], py[j], space_width, line_height);
                 //курсор
                 if (!caret && tw >= pi[j] && tw <= end)
                 {
                     int k = tw - pi[j];
                     int x = Math.Min(px[j] + (k > 0 ? (int)g.MeasureString(w.Substring(0, k), font).Width : 0), width - 1);
-                    g.DrawLine(pen[0], x, py[j], x, py[j] + space_len - 1);
+                    g.DrawLine(pen[0], x, py[j], x, py[j] + line_height - 1);
                     caret = true;
                 }
             }

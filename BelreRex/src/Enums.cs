@@ -22,6 +22,5 @@ namespace BelreRex
     public enum ElType
     {
         Equ, Txt, Are, Pic,
-        Vis = Equ,
     }
 }

@@ -294,7 +294,7 @@ namespace BelreRex
                                                                                                                                                                                                                                                     finish[finishNum - 1] = finish[finishNum - 1].Polyroots();
                                                                                                                                                                                                                                                 else
                                                                                                                                                                                                                                                     if (value.equ == LangSelection.Functions[58] && value.rev == 1/*exp*/)
-                                                                                                                                                                                                                                                        finish[finishNum - 1] = new TNumber(2.718281828459045).Power(finish[finishNum - 1]);
+                                                                                                                                                                                                                                                        finish[finishNum - 1] = new TNumber(Math.E).Power(finish[finishNum - 1]);
                                                                                                                                                                                                                                                     else
                                                                                                                                                                                                                                                         if (value.equ == LangSelection.Functions[65] && value.rev == 2)
                                                                                                                                                                                                                                                             finish[finishNum - 2] = finish[finishNum - 2].Mod(finish[finishNum - 1]);
@@ -339,8 +339,8 @@ namespace BelreRex
                                                                                                                                                                                                                                                                                     for (int j = 0; j < matrixCount; j++)
                                                                                                                                                                                                                                                                                         if (finish[j + finishNum - (matrixCount + 2)].type == EquVar.TSystem)
                                                                                                                                                                                                                                                                                         {
-                                                                                                                                                                                                                                                                                            TSystem currenTSystem = (TSystem)finish[j + finishNum - (matrixCount + 2)];
-                                                                                                                                                                                                                                                                                            for (int k = 0; k < currenTSystem.matrix.Length; k++)
+                                                                                                                                                                                                                                                                                            TSystem currentSystem = (TSystem)finish[j + finishNum - (matrixCount + 2)];
+                                                                                                                                                                                                                                                                                            for (int k = 0; k < currentSystem.matrix.Length; k++)
                                                                                                                                                                                                                                                                                                 allMatrix++;
                                                                                                                                                                                                                                                                                         }
                                                                                                                                                                                                                                                                                         else
@@ -351,9 +351,9 @@ namespace BelreRex
                                                                                                                                                                                                                                                                                     for (int j = 0; j < matrixCount; j++)
                                                                                                                                                                                                                                                                                         if (finish[j + finishNum - (matrixCount + 2)].type == EquVar.TSystem)
                                                                                                                                                                                                                                                                                         {
-                                                                                                                                                                                                                                                                                            TSystem currenTSystem = (TSystem)finish[j + finishNum - (matrixCount + 2)];
-                                                                                                                                                                                                                                                                                            for (int k = 0; k < currenTSystem.matrix.Length; k++)
-                                                                                                                                                                                                                                                                                                newMatrix.matrix[currentMatrix++] = currenTSystem.matrix[k];
+                                                                                                                                                                                                                                                                                            TSystem currentSystem = (TSystem)finish[j + finishNum - (matrixCount + 2)];
+                                                                                                                                                                                                                                                                                            for (int k = 0; k < currentSystem.matrix.Length; k++)
+                                                                                                                                                                                                                                                                                                newMatrix.matrix[currentMatrix++] = currentSystem.matrix[k];
                                                                                                                                                                                                                                                                                         }
                                                                                                                                                                                                                                                                                         else
                                                                                                                                                                                                                                                                                             newMatrix.matrix[currentMatrix++] = (TMatrix)finish[j + finishNum - (matrixCount + 2)];
@@ -375,7 +375,7 @@ namespace BelreRex
         }
 
         //метод вычисляет значение выражения и выводит его в виде результата
-        public TNumber Equs(EquImage[] value)
+        public TNumber Evaluate(EquImage[] value)
         {
             image = new EquImage[value.Length];
             for (int j = 0; j < value.Length; j++) image[j] = new EquImage(value[j]);
@@ -399,7 +399,7 @@ namespace BelreRex
                             else
                                 if (image[i].equ == "π") image[i].equ = Math.PI.ToString();
 
-                            if (!IsNumber.WII(image[i].equ))
+                            if (!IsNumber.IsNumeral(image[i].equ))
                             {
                                 if (image[i].equ == "#") throw new Exception(LangSelection.LanguageCanvas[0]); else
                                     throw new Exception(image[i].equ + LangSelection.LanguageCanvas[2]);
@@ -426,19 +426,19 @@ namespace BelreRex
         //метод вычисляет значение выражения и возвращает его в виде строки
         public string EquDecision(EquImage[] value)
         {
-            return Equs(value).ToString();
+            return Evaluate(value).ToString();
         }
 
         //метод вычисляет и отсылает результат в виде объекта класса TNumber
         public TNumber EquDecisionTN(EquImage[] value)
         {
-            return Equs(value);
+            return Evaluate(value);
         }
 
-        //метод просто переводит результат .ToEI.Вычисления проибсходят в методе Equs(value).ToEI()
+        //метод просто переводит результат .ToEI.Вычисления проибсходят в методе Evaluate(value).ToEI()
         public EquImage[] EquDecisionEI(EquImage[] value)
         {
-            return Equs(value).ToEI();
+            return Evaluate(value).ToEI();
         }
 
         //Метод вычисляет значения функции от x на отрезке [start; finish] с шагом (finish - start) / m
@@ -457,9 +457,9 @@ namespace BelreRex
             for (i = 0; i < image.Length - 1; i++)
                 try
                 {
-                    if (image[i] == null || image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
-                        image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == (char)166) ||
-                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166))
+                    if (image[i] == null || image[i].num != null || image[i].equ != null && image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == '¦') ||
+                        image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == '¦') ||
+                        image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == '¦'))
                     {
                         finish[finishNum++] = image[i] == null ? null : image[i].num;
                         continue;
@@ -474,7 +474,7 @@ namespace BelreRex
                         else
                             if (image[i].equ == "π") image[i].equ = Math.PI.ToString();
 
-                        if (!IsNumber.WII(image[i].equ) && image[i].equ != "x")
+                        if (!IsNumber.IsNumeral(image[i].equ) && image[i].equ != "x")
                         {
                             if (image[i].equ == "#") throw new Exception(LangSelection.LanguageCanvas[0]); else
                                 throw new Exception(image[i].equ + LangSelection.LanguageCanvas[2]);
@@ -529,9 +529,9 @@ namespace BelreRex
                     for (i = 0; i < image.Length - 1; i++)
                     {
                         if (image[i] == null
-                            || (image[i].equ != null && (image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == (char)166) ||
-                            image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == (char)166) ||
-                            image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == (char)166))))
+                            || (image[i].equ != null && (image[i].equ.Length > 1 && (image[i].equ[1] == '_' || image[i].equ[1] == '¦') ||
+                            image[i].equ.Length > 2 && (image[i].equ[2] == '_' || image[i].equ[2] == '¦') ||
+                            image[i].equ.Length > 3 && (image[i].equ[3] == '_' || image[i].equ[3] == '¦'))))
                             break;
 
                         if (image[i].type == EquType.Operand)
@@ -552,11 +552,11 @@ namespace BelreRex
 
                     if (finish[0].type == EquVar.TSystem)
                     {
-                        TSystem currentTSystem = (TSystem)finish[0].obj;
-                        tmpResult = new string[currentTSystem.matrix.Length];
+                        TSystem currentSystem = (TSystem)finish[0].obj;
+                        tmpResult = new string[currentSystem.matrix.Length];
 
                         for (int i = 0; i < tmpResult.Length; i++)
-                            tmpResult[i] = currentTSystem.matrix[i].ToDouble().ToString("f99");
+                            tmpResult[i] = currentSystem.matrix[i].ToDouble().ToString("f99");
                     }
                     else
                         tmpResult[0] = finish[0].ToDouble().ToString("f99");

@@ -19,7 +19,7 @@ namespace BelreRex
 			else this.fin2 = new EquArr[0];
 		}
 		
-		public EquImage[] TOEI(EquImage opin, EquImage opout)
+		public EquImage[] ToEI(EquImage opin, EquImage opout)
 		{
 			if(this != null)
 			{

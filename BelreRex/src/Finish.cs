@@ -23,7 +23,7 @@ namespace BelreRex
 		public static Finish operator /(Finish c1, Finish c2) => new Finish(c1.equ / c2.equ, (c1.dif * c2.equ - c1.equ * c2.dif) / (c2.equ ^ (OPZAlg)2), c1.param);
 		public static Finish operator ^(Finish c1, Finish c2)
 		{
-			if (c2.equ.arr.Length == 1 && IsNumber.WII(c2.equ.arr[0].equ)) return new Finish(c1.equ ^ c2.equ, c1.dif * c2.equ * (c1.equ ^ c2.equ - (OPZAlg)1), c1.param);
+			if (c2.equ.arr.Length == 1 && IsNumber.IsNumeral(c2.equ.arr[0].equ)) return new Finish(c1.equ ^ c2.equ, c1.dif * c2.equ * (c1.equ ^ c2.equ - (OPZAlg)1), c1.param);
 			else return new Finish(c1.equ ^ c2.equ, (c1.equ ^ c2.equ) * (c2.dif * c1.equ.Function(LangSelection.Functions[3]) + c1.dif * c2.equ / c1.equ), c1.param);
 		}
 	    public Finish Abs() => new Finish(equ.Function(LangSelection.Functions[31]), dif * equ.Function(LangSelection.Functions[31]) / equ, param);

@@ -12,8 +12,8 @@ namespace BelreRex
         public IsNumber()
         { }
 
-        //проверка на мнимость
-        public static bool WII(string value)
+        //проверка на число: цифры, разделитель и i
+        public static bool IsNumeral(string value)
         {
             if (value != null)
                 for (int i = 0; i < value.Length; i++)
@@ -71,7 +71,7 @@ namespace BelreRex
 
         public EndVision Init(string value)
         {
-            if (et == ElType.Vis)
+            if (et == ElType.Equ)
                 return vis.Init(value);
             else if (et == ElType.Txt)
                 return txt.Init(value);
@@ -88,7 +88,7 @@ namespace BelreRex
     {
         protected Bitmap bmp;
         protected int width;
-        protected int hieght;
+        protected int height;
         public string error;
         protected Graphics g;
         protected Font font = new Font("Microsoft Sans Serif", 10, FontStyle.Regular);
@@ -132,7 +132,7 @@ namespace BelreRex
         //ширина рисунка
         protected int width;
         //высота рисунка
-        protected int hieght;
+        protected int height;
         //Equation дельатного элемента
         protected string text;
         //link на Equation до создания текстового элемента
@@ -313,32 +313,31 @@ namespace BelreRex
             int pos = watch, // позиция курсора
                 i, // позиция начала обрабатываемого слова в тексте
                 max_width, // ширина самой широкой строки
-                space_len, // высота строки
-                sym_len, // ширина пробела
+                line_height, // высота строки
+                space_width, // ширина пробела
                 test_ps_x; // позиция по оси абсцисс текущего обрабатываемого символа
             SizeF size;
             bool test = false; // найдено ли положение внутри слова
             if (g != null) g.Dispose();
             g = Graphics.FromImage(bmp);
             Point ps = new Point(0, 0); // основная позиция - храним максимальные значения координат
-            Point ms = new Point(0, 0); // второстепенная, для цикла по символам слова
-            space_len = (int)g.MeasureString("Х", font).Height;
-            sym_len = (int)g.MeasureString(" ", font).Width;
+            line_height = (int)g.MeasureString("Х", font).Height;
+            space_width = (int)g.MeasureString(" ", font).Width;
             string[] words = value.Split(' '); // разбиваем текст на слова
             i = max_width = 0;
             for (int j = 0; j < words.Length; j++)
             {
                 if (words[j] != "\r")
                 {
-                    size = g.MeasureString(words[j].ToString(), font);
-                    if (y >= ps.Y && y <= ps.Y + space_len &&
-                        x >= ps.X - sym_len * 3 / 2 && x <= ps.X + size.Width + sym_len / 2)
+                    size = g.MeasureString(words[j], font);
+                    if (y >= ps.Y && y <= ps.Y + line_height &&
+                        x >= ps.X - space_width * 3 / 2 && x <= ps.X + size.Width + space_width / 2)
                     {
                         //линейный поиск по символам слова
                         for (int k = 0; k <= words[j].Length; k++)
                         {
-                            test_ps_x = k > 0 ? (int)g.MeasureString(words[j].Substring(0, k).ToString(), font).Width : 0;
-                            if (x >= ps.X + test_ps_x - sym_len * 3 / 2 && x <= ps.X + test_ps_x + sym_len / 2)
+                            test_ps_x = k > 0 ? (int)g.MeasureString(words[j].Substring(0, k), font).Width : 0;
+                            if (x >= ps.X + test_ps_x - space_width * 3 / 2 && x <= ps.X + test_ps_x + space_width / 2)
                             {
                                 pos = i + k;
                                 test = true;
@@ -351,19 +350,19 @@ namespace BelreRex
                     }
                     else
                     {
-                        if (y >= ps.Y && y <= ps.Y + space_len)
+                        if (y >= ps.Y && y <= ps.Y + line_height)
                             pos = i + words[j].Length;
                     }
                     ps.X += (int)size.Width;
                     if (ps.X > max_width)
                         max_width = ps.X;
-                    ps.X += sym_len;
+                    ps.X += space_width;
                     i += words[j].Length + 1;
                 }
                 else
                 {
                     ps.X = 0;
-                    ps.Y += space_len;
+                    ps.Y += line_height;
                 }
             }
             return pos;
@@ -377,7 +376,7 @@ namespace BelreRex
         //ширина рисунка
         protected int width;
         //высота рисунка
-        protected int hieght;
+        protected int height;
         //Equation в рамке (рамка допускает только вывод line)
         protected string text;
         //графика для написания текста
@@ -392,8 +391,8 @@ namespace BelreRex
         public int tw;
         public int X;
         public int Y;
-        //кнопка нажата - X,Y меняются
-        public int down;
+        //на сколько сдвигаются элементы ниже свёрнутой рамки
+        public int collapsedHeight;
         //координаты запуска курсора
         public Point[] els;
         //цвета
@@ -408,8 +407,8 @@ namespace BelreRex
         public int FontHeight = 10;
         //true - рамка с вершиной
         public bool top = false;
-        //если в равенстве плюсы
-        public bool plus = false;
+        //рамка свёрнута (на вершине знак +)
+        public bool collapsed = false;
 
 
         public AreaControl()
@@ -427,19 +426,18 @@ namespace BelreRex
             pen = new Pen[2] { new Pen(clr[0]), new Pen(clr[1]) };
             brush = new SolidBrush[4] {new SolidBrush(clr[0]),new SolidBrush(clr[2]),
                    new SolidBrush(clr[3]),new SolidBrush(clr[1])};
-            int i = 0;
             bmp = new Bitmap(width, 9);
             g = Graphics.FromImage(bmp);
             g.FillRectangle(brush[1], 0, 0, bmp.Width, bmp.Height);
             if (top)
             {
-                g.DrawLine(pen[i], 10, 4, bmp.Width, 4);
-                if (plus)
-                    g.DrawLine(pen[i], 4, 2, 4, 6);
-                g.DrawLine(pen[i], 2, 4, 6, 4);
-                g.DrawRectangle(pen[i], 0, 0, 8, 8);
+                g.DrawLine(pen[0], 10, 4, bmp.Width, 4);
+                if (collapsed)
+                    g.DrawLine(pen[0], 4, 2, 4, 6);
+                g.DrawLine(pen[0], 2, 4, 6, 4);
+                g.DrawRectangle(pen[0], 0, 0, 8, 8);
             }
-            else g.DrawLine(pen[i], 0, 4, bmp.Width, 4);
+            else g.DrawLine(pen[0], 0, 4, bmp.Width, 4);
             return bmp;
         }
     }
@@ -458,7 +456,7 @@ namespace BelreRex
 
         protected Bitmap bmp;
         protected int width;
-        protected int hieght;
+        protected int height;
         //Equation в картинке (картинка допускает только вывод line)
         protected string text;
         //графика для написания текста
@@ -541,8 +539,7 @@ namespace BelreRex
             }
             else
             {
-                LineToDraw Line;
-                Line = new LineToDraw();
+                LineToDraw Line = new LineToDraw();
                 Line.StartX = LastMouseCoordinates.X;
                 Line.StartY = LastMouseCoordinates.Y;
                 Line.EndX = x;

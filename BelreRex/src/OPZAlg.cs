@@ -193,8 +193,7 @@ namespace BelreRex
 							else if((value[i-1].num!=null || value[i-1].num!=null)
 								&& (value[i-2].num!=null || value[i-2].num!=null))
 							{
-								Equ equ=new Equ();
-								EquImage[] str_=equ.EquDecisionEI(new EquImage[3]{
+								EquImage[] str_=new Equ().EquDecisionEI(new EquImage[3]{
 									value[i-2],
 									value[i-1],
 									value[i]});
@@ -266,8 +265,7 @@ namespace BelreRex
 						}
 						else if(Num2==1 && Num1-Num2==1 && value[i-1].num!=null && value[i-2].num!=null)
 						{
-							Equ equ=new Equ();
-							EquImage[] str_=equ.EquDecisionEI(new EquImage[3]{
+							EquImage[] str_=new Equ().EquDecisionEI(new EquImage[3]{
 								value[i-2],
 								value[i-1],
 								value[i]});
@@ -390,8 +388,7 @@ namespace BelreRex
 
 						if(Num2==1 && Num1-Num2==1 && value[i-1].num!=null && value[i-2].num!=null)
 						{
-							Equ equ=new Equ();
-							EquImage[] str_=equ.EquDecisionEI(new EquImage[3]{
+							EquImage[] str_=new Equ().EquDecisionEI(new EquImage[3]{
 								value[i-2],
 								value[i-1],
 								value[i]});
@@ -453,8 +450,7 @@ namespace BelreRex
 						}
 						else if(Num2==1 && Num1-Num2==1 && value[i-1].num!=null && value[i-2].num!=null)
 						{
-							Equ equ=new Equ();
-							EquImage[] str_=equ.EquDecisionEI(new EquImage[3]{
+							EquImage[] str_=new Equ().EquDecisionEI(new EquImage[3]{
 								value[i-2],
 								value[i-1],
 								value[i]});
@@ -584,8 +580,7 @@ namespace BelreRex
 
 						if(value[i-1].num!=null && value[i-2].num!=null)
 						{
-							Equ equ=new Equ();
-							EquImage[] str_=equ.EquDecisionEI(new EquImage[3]{
+							EquImage[] str_=new Equ().EquDecisionEI(new EquImage[3]{
 								value[i-2],
 								value[i-1],
 								value[i]});
@@ -637,7 +632,7 @@ namespace BelreRex
 						EquFinImage decis=new EquFinImage(new EquArr[0],new EquArr[0]);
 						decis.Add(CanvasControl.Localize(value,i),null);
 
-						int ilenght=decis.FullLength();
+						int ilength=decis.FullLength();
 
 						// убираем скобки
 						for(int j=0; j<decis.fin1.Length; j++)
@@ -670,10 +665,9 @@ namespace BelreRex
 								if(j1!=j)
 								{
 									if(decis.fin1[j].ea.Length==1 && decis.fin1[j1].ea.Length==1
-										&& IsNumber.WII(decis.fin1[j].ea[0].equ) && IsNumber.WII(decis.fin1[j1].ea[0].equ))
+										&& IsNumber.IsNumeral(decis.fin1[j].ea[0].equ) && IsNumber.IsNumeral(decis.fin1[j1].ea[0].equ))
 									{
-										Equ equ=new Equ();
-										EquImage[] result=equ.EquDecisionEI(new EquImage[]{decis.fin1[j].ea[0],decis.fin1[j1].ea[0],new EquImage("*",EquType.Operator,2)});
+										EquImage[] result=new Equ().EquDecisionEI(new EquImage[]{decis.fin1[j].ea[0],decis.fin1[j1].ea[0],new EquImage("*",EquType.Operator,2)});
 
 										if(result.Length!=3 ||
 											!(decis.fin1[j].ea[0].equ==result[0].equ) ||
@@ -706,15 +700,15 @@ namespace BelreRex
 						EquImage[] value_;
 
 						if(decis.FullLength()>0)
-						{value_=decis.TOEI(new EquImage("*",EquType.Operator,2),new EquImage("/",EquType.Operator,2));}
+						{value_=decis.ToEI(new EquImage("*",EquType.Operator,2),new EquImage("/",EquType.Operator,2));}
 
 						else
 						{value_=new EquImage[1]{new EquImage((TNumber)1,EquType.Operand,0)};}
 
-						EquImage[] valueTmp=new EquImage[value.Length-ilenght+value_.Length];
+						EquImage[] valueTmp=new EquImage[value.Length-ilength+value_.Length];
 
 						int z1=0;
-						for(int z=0; z<i-ilenght+1; z++)
+						for(int z=0; z<i-ilength+1; z++)
 						{valueTmp[z1++]=value[z];}
 						for(int z=0; z<value_.Length; z++)
 						{valueTmp[z1++]=value_[z];}
@@ -735,7 +729,7 @@ namespace BelreRex
 
 						EquFinImage decis1=CanvasControl.Localize(value,i);
 
-						int ilenght=decis1.FullLength();
+						int ilength=decis1.FullLength();
 
 						// раскрываем /
 						for(int j=0; j<decis1.fin1.Length; j++)
@@ -806,8 +800,7 @@ namespace BelreRex
 									&& decis1.fin1[j].ea[0].num!=null && decis1.fin2[j1].ea[0].num!=null
 									&& decis1.fin2[j1].ea[0].num!=1)
 								{
-									Equ equ=new Equ();
-									EquImage[] result=equ.EquDecisionEI(new EquImage[]{decis1.fin1[j].ea[0],decis1.fin2[j1].ea[0],new EquImage("/",EquType.Operator,2)});
+									EquImage[] result=new Equ().EquDecisionEI(new EquImage[]{decis1.fin1[j].ea[0],decis1.fin2[j1].ea[0],new EquImage("/",EquType.Operator,2)});
 
 									if(result.Length!=3 ||
 										!(decis1.fin1[j].ea[0].equ==result[0].equ) ||
@@ -835,15 +828,15 @@ namespace BelreRex
 						EquImage[] value_;
 
 						if(decis1.FullLength()>0)
-						{value_=decis1.TOEI(new EquImage("*",EquType.Operator,2),new EquImage("/",EquType.Operator,2));}
+						{value_=decis1.ToEI(new EquImage("*",EquType.Operator,2),new EquImage("/",EquType.Operator,2));}
 
 						else
 						{value_=new EquImage[1]{new EquImage((TNumber)1,EquType.Operand,0)};}
 
-						EquImage[] valueTmp=new EquImage[value.Length-ilenght+value_.Length];
+						EquImage[] valueTmp=new EquImage[value.Length-ilength+value_.Length];
 
 						int z1=0;
-						for(int z=0; z<i-ilenght+1; z++)
+						for(int z=0; z<i-ilength+1; z++)
 						{valueTmp[z1++]=value[z];}
 						for(int z=0; z<value_.Length; z++)
 						{valueTmp[z1++]=value_[z];}
@@ -862,7 +855,7 @@ namespace BelreRex
 			return value;
 		}
 
-		public void FinFin(EquImage value)
+		public void ToStringPostfix(EquImage value)
 		{
 			if(value.type==EquType.Operator)
 			{
@@ -969,7 +962,7 @@ namespace BelreRex
 
 			for(int i=0;i<value.Length;i++)
 			{
-				if(arr[i].equ!=null && IsNumber.WII(arr[i].equ))
+				if(arr[i].equ!=null && IsNumber.IsNumeral(arr[i].equ))
 				{value[i]=new EquImage(Decis.Number(new EquImage[]{arr[i]}),arr[i].type,arr[i].rev);}
 				else
 				{
@@ -994,14 +987,14 @@ namespace BelreRex
 			{
 				if(value[i].type==EquType.Operand)
 				{
-					if((string)value[i].equ=="#")
+					if(value[i].equ=="#")
 					{throw new Exception(LangSelection.LanguageCanvas[0]);}
 					else
 					{finish[finishNum++]=new FinImage(value[i].equ,value[i].num,value[i].type,value[i].rev,false);}
 				}
 				else
 				{
-					FinFin(value[i]);
+					ToStringPostfix(value[i]);
 					finishNum-=value[i].rev-1;
 				}
 			}
