@@ -12,7 +12,7 @@ namespace Tests
 		class Editor : Visual
 		{
 			public MemEqu[] Records { get { return this.equ; } }
-			public string Corner { get { return this.inside; } }
+			public string Corner { get { return this.corner; } }
 		}
 
 		public Layout()

@@ -55,7 +55,7 @@ namespace BelreRex
 		protected int finishNum;		// количество готовых графических элементов
 		public string strng = "";			// строка с выражением
 		protected string select = "";	// выражения для вычисления истинного выбора пользователя выраженное в строчном тексте для более простой работы
-		protected string inside = "";	// если клик в нижнем правом краю, происходит манипуляция с шаблонами, это нижний правый терминал записанный в строчном эквиваленте
+		protected string corner = "";	// если клик в нижнем правом краю, происходит манипуляция с шаблонами, это нижний правый терминал записанный в строчном эквиваленте
 		protected int prior;			// приоритет для определения необходимости добавления или необходимости выполнения очереди стека
 		protected int i;				// индекс текущего элемента, примерено самомодифицирующийся
 		protected int maxC = 0;			// расстояние от основания знака(напрмиер, умножения), для выглядывающего символа за пределы фрейма
@@ -69,8 +69,8 @@ namespace BelreRex
 		protected Font font = new Font("Courier New", 10, FontStyle.Regular); //стиль текста
 		protected bool undo = false;			// необходмость выполнения UndoRedo
 		protected Undos[] undoredo = new Undos[1000];	//массив истории
-		protected int ur = 0, ur2 = 0, rk1 = 0, rk2 = 0;
-		private System.Collections.Stack stk = new System.Collections.Stack(); private bool can = false; //fun
+		protected int undoPos = 0, undoEnd = 0, dragRows = 0, dragCols = 0;
+		private System.Collections.Stack argCounts = new System.Collections.Stack(); private bool asFunction = false; // число аргументов функций; шаблон рисуется как функция
 
 		public Visual()
 		{
@@ -79,13 +79,13 @@ namespace BelreRex
 		private void UndoRedo()
 		{
 			if (!this.undo)
-				if (ur - 1 < 0 || undoredo[ur - 1] == null || undoredo[ur - 1].equ != strng) // !=
+				if (undoPos - 1 < 0 || undoredo[undoPos - 1] == null || undoredo[undoPos - 1].equ != strng)
 				{
-					if (ur >= this.undoredo.Length)
-						ur = ur2 = 0;
-					this.undoredo[ur] = new Undos(strng, new int[]{this.watch[0], this.watch[1]});
-					ur++;
-					ur2 = ur; undo = false;
+					if (undoPos >= this.undoredo.Length)
+						undoPos = undoEnd = 0;
+					this.undoredo[undoPos] = new Undos(strng, new int[]{this.watch[0], this.watch[1]});
+					undoPos++;
+					undoEnd = undoPos; undo = false;
 				}
 		}
 
@@ -94,52 +94,52 @@ namespace BelreRex
 			if (watch[0] < equation.Length && watch[0] != -1)
 				if (x < this.X - 2 || x > this.X + 2 || y < this.Y - 2 || y > this.Y + 2)
 				{
-					if (inside == LangSelection.Functions[40]) // Matrix
+					if (corner == LangSelection.Functions[40]) // Matrix
 					{
-						int RowMX = (1 + y - equ[watch[0]].absY) / 14;
-						int StlMX = (5 + x - equ[watch[0]].absX) / 10;
-						if (RowMX < 1) RowMX = 1;
-						if (StlMX < 1) StlMX = 1;
-						if (rk1 == RowMX && rk2 == StlMX) return new EndVision(this.finish[0].bmp, this.strng);
-						rk1 = RowMX; rk2 = StlMX;
+						int rows = (1 + y - equ[watch[0]].absY) / 14;
+						int cols = (5 + x - equ[watch[0]].absX) / 10;
+						if (rows < 1) rows = 1;
+						if (cols < 1) cols = 1;
+						if (dragRows == rows && dragCols == cols) return new EndVision(this.finish[0].bmp, this.strng);
+						dragRows = rows; dragCols = cols;
 						drag = true;
 							
 						string nstr = LangSelection.Functions[40] + "{";
-						for (int k = 0; k < StlMX; k ++)
-							for (int h = 0; h < RowMX; h ++)
+						for (int k = 0; k < cols; k ++)
+							for (int h = 0; h < rows; h ++)
 								nstr += "#;";
-						nstr += RowMX + ";" + StlMX + "}";
+						nstr += rows + ";" + cols + "}";
 						return this.Action(str, nstr);
 					} 
 					else
-						if (inside == LangSelection.Functions[41] || inside == LangSelection.Functions[74]) // [] {}
+						if (corner == LangSelection.Functions[41] || corner == LangSelection.Functions[74]) // [] {}
 						{
-							int NMLX = (1 + y - equ[watch[0]].absY) / 14;
-							if (NMLX < 1) NMLX = 1;
-							if (rk1 == NMLX) return new EndVision(this.finish[0].bmp, this.strng);
-							rk1 = NMLX;
+							int rows = (1 + y - equ[watch[0]].absY) / 14;
+							if (rows < 1) rows = 1;
+							if (dragRows == rows) return new EndVision(this.finish[0].bmp, this.strng);
+							dragRows = rows;
 							drag = true;
-							string nstr = inside + "{";
-							for (int k = 0; k < NMLX; k ++)
+							string nstr = corner + "{";
+							for (int k = 0; k < rows; k ++)
 									nstr += "#;";
-							nstr += NMLX + ";1}";
+							nstr += rows + ";1}";
 							return this.Action(str, nstr);
 						} 
 						else
-							if (inside == LangSelection.Functions[1]) // Graphic
+							if (corner == LangSelection.Functions[1]) // Graphic
 							{
 								int HH = (y - equ[watch[0]].absY) / 9;
 								int HW = (x - equ[watch[0]].absX) / 9;
 								if (HH < 7) HH = 7; 
 								if (HW < 7) HW = 7;
-								if (rk1 == HH && rk2 == HW) return new EndVision(this.finish[0].bmp, this.strng);
-								rk1 = HH; rk2 = HW;
+								if (dragRows == HH && dragCols == HW) return new EndVision(this.finish[0].bmp, this.strng);
+								dragRows = HH; dragCols = HW;
 								drag = true;
 								string nstr = "";
 								string[] s = this.strng.Split(';');
 								for (int k = 0; k < s.Length - 4; k ++)
 									nstr += s[k] + ";";
-								return this.Action(str, nstr + Convert.ToString(HW * 9) + ";" + Convert.ToString(HH * 9) + ";0;1}");
+								return this.Action(str, nstr + HW * 9 + ";" + HH * 9 + ";0;1}");
 							}
 			this.select = "_" + equ[watch[0]].top;
 			int el = MousePlace(x, y)[0];
@@ -173,7 +173,7 @@ namespace BelreRex
 			num = 1;
 			while ((_sel[0] - num) >= 0 && equ[_sel[0] - num] != null && equ[_sel[0] - num].type == EquType.Function)
 				_sel[0] = _sel[0] - num;
-			sel = _sel as int[];
+			sel = _sel;
 
 			return this.Action(str, "");
 				}
@@ -192,28 +192,28 @@ namespace BelreRex
 						_watch[0] = equ[i].num;
 						int k = 0;
 						string sym = "";
-						bool task = false;
+						bool found = false;
 						for (; k < equ[i].equ.Length; k++)
 						{
 							sym += equ[i].equ[k];
-							float symH = g.MeasureString(sym, this.font).Width;
-							float symW = g.MeasureString(sym[k].ToString(), this.font).Width / 2;
+							float prefixWidth = g.MeasureString(sym, this.font).Width;
+							float halfWidth = g.MeasureString(sym[k].ToString(), this.font).Width / 2;
 							if (equ[i].mono)
 							{
-								symH = equ[i].width;
-								symW = equ[i].width / 2;
+								prefixWidth = equ[i].width;
+								halfWidth = equ[i].width / 2;
 							}
-							if (x > equ[i].absX + symH - symW - 2 - equ[i].sin && x < equ[i].absX + symH + symW - 2 - equ[i].sin)
+							if (x > equ[i].absX + prefixWidth - halfWidth - 2 - equ[i].sin && x < equ[i].absX + prefixWidth + halfWidth - 2 - equ[i].sin)
 							{
 								_watch[1] = k;
-								task = true;
+								found = true;
 								break;
 							}
 						}
-						if (!task) _watch[1] = -1;
+						if (!found) _watch[1] = -1;
 					}
 				}
-			return new int[] {_watch[0], _watch[1]};
+			return _watch;
 		}	// определяет положение курсора относительно выбранного элемента
 
 		public Bitmap Click(string str, int x, int y)
@@ -224,7 +224,7 @@ namespace BelreRex
 			this.X = x; 
 			this.Y = y; 
 			drag = false;
-			inside = "";
+			corner = "";
 			if (watch[0] < equation.Length && watch[0] != -1)
 				{
 					int xAbs = equ[watch[0]].absX + equ[watch[0]].width;
@@ -235,7 +235,7 @@ namespace BelreRex
 						equ[watch[0]].equ == LangSelection.Functions[1])
 						if (x >= xAbs - 6 && x <= xAbs && y >= yAbs - 6 && y <= yAbs)
 						{
-							inside = equ[watch[0]].equ;
+							corner = equ[watch[0]].equ;
 							return this.Action(str, "").bmp;
 						}
 				}	
@@ -254,7 +254,7 @@ namespace BelreRex
 			return chc;
 		}
 
-		private void Sort(int action)
+		private void Shunt(int action)
 		{
 			switch (action)
 			{
@@ -273,7 +273,7 @@ namespace BelreRex
 					if (stackNum > 0)
 						if (stack[stackNum - 1].type == EquType.Function)
 							if (stack[stackNum].equ == "{" || stack[stackNum].equ == "(")
-								stack[stackNum - 1].rev = (int)stk.Pop();
+								stack[stackNum - 1].rev = (int)argCounts.Pop();
 					if (imageNeed > stack[stackNum].num)
 						if (stack[stackNum].type == EquType.Function)
 							image[imageNum++] = new EquImage(stack[stackNum].equ, stack[stackNum].type, stack[stackNum].rev);
@@ -331,7 +331,7 @@ namespace BelreRex
 		private string[] StringModifier(string value)
 		{
 			string str = Convert.ToString(0.5), num;
-			num = Convert.ToString(("\t" + value).Replace("\t+", "").Replace("\t%", "@%").Replace("\t±", "@±").Replace("\t-", "@-")).TrimStart('\t');
+			num = ("\t" + value).Replace("\t+", "").Replace("\t%", "@%").Replace("\t±", "@±").Replace("\t-", "@-").TrimStart('\t');
 			num = num.Replace("←-", "←@-").Replace("←%", "←@%").Replace("←±", "←@±").Replace("←+", "←@+");
 			num = num.Replace("≡-", "≡@-").Replace("≡%", "≡@%").Replace("≡±", "≡@±").Replace("≡+", "≡@+");
 			num = num.Replace("~-", "~@-").Replace("~%", "~@%").Replace("~±", "~@±").Replace("~+", "~@+");
@@ -377,7 +377,7 @@ namespace BelreRex
 			this.brush = new SolidBrush[] {new SolidBrush(this.clr[0]), new SolidBrush(this.clr[2]), 
 											  new SolidBrush(LangSelection.clr[3]), new SolidBrush(LangSelection.clr[1])};
 			this.prior = 0; this.stackNum = 0; this.finishNum = 0; this.imageNum = 0;
-			this.i = 0; this.stk.Clear();
+			this.i = 0; this.argCounts.Clear();
 
 			this.equation = StringModifier(str); // определяем строку (выражение) как массив
 			if (insert != "" || str.StartsWith(LangSelection.Functions[1]))
@@ -393,25 +393,25 @@ namespace BelreRex
 			for (i = 0; i < equation.Length; i++)
 				switch (equation[i])
 				{
-					case "~": eType[i] = EquType.Operator; while (prior > 10) Sort(3); Sort(2); break;
-					case "/": case "^": case "!": eType[i] = EquType.Operator; while (prior >= 9) Sort(3); Sort(2); break;
-					case "*": case "†": eType[i] = EquType.Operator; while (prior >= 8) Sort(3); Sort(2); break;
-					case "%": case "±": case "$": case "+": case "-": eType[i] = EquType.Operator; while (prior >= 7) Sort(3); Sort(2); break;
-					case "<": case ">": case "≤": case "≥": eType[i] = EquType.Operator; while (prior >= 6) Sort(3); Sort(2); break;
-					case "≡": case "≠": case "←": case ":": eType[i] = EquType.Operator; while (prior >= 5) Sort(3); Sort(2); break;
-					case "&": eType[i] = EquType.Operator; while (prior >= 4) Sort(3); Sort(2); break;
-					case "¤": eType[i] = EquType.Operator; while (prior >= 3) Sort(3); Sort(2); break;
-					case "|": eType[i] = EquType.Operator; while (prior >= 2) Sort(3); Sort(2); break;
-					case "=": case "—": this.imageNeed = i; eType[i] = EquType.Operator; while (prior >= 1) Sort(3); Sort(2); break;
-					case "(": case "{": eType[i] = EquType.Bracket; Sort(2); break;
-					case ")": case "}": eType[i] = EquType.Bracket; while (prior > 1) Sort(3); Sort(3); Sort(2); Sort(3); break;
-					case ";": if (stk.Count > 0) stk.Push((int)stk.Pop() + 1); eType[i] = EquType.Other;  while (prior > 1) Sort(3); break; // (fun)
+					case "~": eType[i] = EquType.Operator; while (prior > 10) Shunt(3); Shunt(2); break;
+					case "/": case "^": case "!": eType[i] = EquType.Operator; while (prior >= 9) Shunt(3); Shunt(2); break;
+					case "*": case "†": eType[i] = EquType.Operator; while (prior >= 8) Shunt(3); Shunt(2); break;
+					case "%": case "±": case "$": case "+": case "-": eType[i] = EquType.Operator; while (prior >= 7) Shunt(3); Shunt(2); break;
+					case "<": case ">": case "≤": case "≥": eType[i] = EquType.Operator; while (prior >= 6) Shunt(3); Shunt(2); break;
+					case "≡": case "≠": case "←": case ":": eType[i] = EquType.Operator; while (prior >= 5) Shunt(3); Shunt(2); break;
+					case "&": eType[i] = EquType.Operator; while (prior >= 4) Shunt(3); Shunt(2); break;
+					case "¤": eType[i] = EquType.Operator; while (prior >= 3) Shunt(3); Shunt(2); break;
+					case "|": eType[i] = EquType.Operator; while (prior >= 2) Shunt(3); Shunt(2); break;
+					case "=": case "—": this.imageNeed = i; eType[i] = EquType.Operator; while (prior >= 1) Shunt(3); Shunt(2); break;
+					case "(": case "{": eType[i] = EquType.Bracket; Shunt(2); break;
+					case ")": case "}": eType[i] = EquType.Bracket; while (prior > 1) Shunt(3); Shunt(3); Shunt(2); Shunt(3); break;
+					case ";": if (argCounts.Count > 0) argCounts.Push((int)argCounts.Pop() + 1); eType[i] = EquType.Other;  while (prior > 1) Shunt(3); break; // (fun)
 					default: if (i + 1 < equation.Length) if (equation[i + 1] == "(" || equation[i + 1] == "{")
-					{stk.Push(1); eType[i] = EquType.Function; while (prior >= 11) Sort(3); Sort(2);} 
-							else {eType[i] = EquType.Operand; Sort(1);} else {eType[i] = EquType.Operand; Sort(1);} break; // остальная часть
+					{argCounts.Push(1); eType[i] = EquType.Function; while (prior >= 11) Shunt(3); Shunt(2);} 
+							else {eType[i] = EquType.Operand; Shunt(1);} else {eType[i] = EquType.Operand; Shunt(1);} break; // остальная часть
 				}
 			while (this.stackNum > 0)
-				Sort(3); // если стек еще имеет что-то
+				Shunt(3); // если стек еще имеет что-то
 			return new EndVision(finish[0].bmp, this.strng);
 		}	// кропотливый метод разбора выражения и правильного представления его
 
@@ -443,7 +443,7 @@ namespace BelreRex
 						g.DrawLine(this.pen[pen], 0, 2, 0, page.Height - 2);
 				} catch {}
 			}
-			this.equ[this.i] = new MemEqu(value, 0, 0, page.Height, page.Width, this.i, this.i + "_", EquType.Operand, this.i + "_", (value == "@") ? false : true, null, null, -1, -1, 1, false, 0, 0);
+			this.equ[this.i] = new MemEqu(value, 0, 0, page.Height, page.Width, this.i, this.i + "_", EquType.Operand, this.i + "_", value != "@", null, null, -1, -1, 1, false, 0, 0);
 			return new VisEqu(page, value, (int)g.MeasureString(value, this.font).Height / 2, this.i + "_", 1, this.i);
 		}
 
@@ -455,7 +455,7 @@ namespace BelreRex
 				pen = 1; brush = 2; circle = 3;
 			}
 
-			int COUNT = bmp.Length;
+			int count = bmp.Length;
 			if (value.equ == LangSelection.Functions[1] && value.rev == 9) this.finishNum -= 4;
 			this.page = new Bitmap(pageWidth, pageHeight);
 			if (this.g != null) this.g.Dispose();
@@ -463,10 +463,10 @@ namespace BelreRex
 
 			this.g.FillRectangle(this.brush[brush], 0, 0, this.page.Width, this.page.Height);	// цвета выполненного и невыполненного выражения разные
 			
-			for (int i = 0; i < COUNT; i ++)
+			for (int i = 0; i < count; i ++)
 			{
-				this.g.DrawImage(this.finish[this.finishNum - (COUNT - i)].bmp, bmp[i].X, bmp[i].Y);
-				string[] px = this.finish[this.finishNum - (COUNT - i)].els.Split('_'); // перерисовка элементов, при сдвиге
+				this.g.DrawImage(this.finish[this.finishNum - (count - i)].bmp, bmp[i].X, bmp[i].Y);
+				string[] px = this.finish[this.finishNum - (count - i)].els.Split('_'); // перерисовка элементов, при сдвиге
 				for (int j = 0; j < px.Length - 1; j ++)
 				{
 					this.equ[Convert.ToInt16(px[j])].absX += bmp[i].X;
@@ -625,13 +625,13 @@ namespace BelreRex
 			} // корень n-й степени
 			else if (value.equ == "!")
 				this.g.DrawString(value.equ, this.font, this.brush[circle], this.finish[this.finishNum - 1].bmp.Width - 2, maxC - (int)g.MeasureString(value.equ, this.font).Height / 2);	// факториал !
-			else if (!can && value.equ == LangSelection.Functions[40] && value.rev >= 3)
+			else if (!asFunction && value.equ == LangSelection.Functions[40] && value.rev >= 3)
 			{
 				add = this.page.Height;
 				brackets = true;
 				chn = true;
 			}	// матрица
-			else if (!can && value.equ == LangSelection.Functions[41] && value.rev >= 3)
+			else if (!asFunction && value.equ == LangSelection.Functions[41] && value.rev >= 3)
 			{
 				this.g.DrawLine(this.pen[pen], 6, 1, 5, 2);
 				this.g.DrawLine(this.pen[pen], 5, 2, 4,	5);
@@ -643,7 +643,7 @@ namespace BelreRex
 				this.g.DrawLine(this.pen[pen], 5, this.page.Height - 3, 6,	this.page.Height - 2);
 				chn = true;
 			} // []
-			else if (!can && value.equ == LangSelection.Functions[74] && value.rev >= 3)
+			else if (!asFunction && value.equ == LangSelection.Functions[74] && value.rev >= 3)
 			{
 				this.g.DrawLine(this.pen[pen], 2,	2,	2,	this.page.Height - 2);
 				this.g.DrawLine(this.pen[pen], 3,	2,	3,	this.page.Height - 2);// {}
@@ -659,13 +659,13 @@ namespace BelreRex
 			}
 			else if (value.equ == LangSelection.Functions[1] && value.rev == 9)
 			{
-				int v1 = Convert.ToInt16(this.finish[finishNum + 1].equ);
-				int v2 = Convert.ToInt16(this.finish[finishNum].equ);
-				Pen irrup = (circle == 0) ? Pens.Gray : this.pen[pen];
-				Pen[] srt;
+				int plotHeight = Convert.ToInt16(this.finish[finishNum + 1].equ);
+				int plotWidth = Convert.ToInt16(this.finish[finishNum].equ);
+				Pen axisPen = (circle == 0) ? Pens.Gray : this.pen[pen];
+				Pen[] curvePens;
 				if (circle != 0)
 				{
-					srt = new Pen[10] {
+					curvePens = new Pen[10] {
 										  this.pen[pen],
 										  this.pen[pen],
 										  this.pen[pen],
@@ -678,7 +678,7 @@ namespace BelreRex
 										  this.pen[pen]};
 				}
 				else
-					srt = new Pen[10] 
+					curvePens = new Pen[10] 
 										{
 										  Pens.Red,
 										  Pens.Blue,
@@ -691,22 +691,21 @@ namespace BelreRex
 										  Pens.Khaki,
 										  Pens.Violet
 									  };
-				g.DrawLine(irrup, 1, v1 / 2 + 1, v2 + 3, v1 / 2 + 1);
-				g.DrawLine(irrup, v2 / 2 + 2, 1, v2 / 2 + 2, v1);
+				g.DrawLine(axisPen, 1, plotHeight / 2 + 1, plotWidth + 3, plotHeight / 2 + 1);
+				g.DrawLine(axisPen, plotWidth / 2 + 2, 1, plotWidth / 2 + 2, plotHeight);
 				string[] dig = this.finish[this.finishNum + 2].equ.Split('|', '_');
-				int hgt = dig.Length;
-				string[,] crf = new string[hgt, dig[0].Split('¦').Length];
-				for (int j = 0; j < crf.GetLength(1); j ++)
-					for (int i = 0; i < crf.GetLength(0); i ++)
-						crf[i, j] = dig[i].Split('¦')[j];
-				for (int j = 0; j < crf.GetLength(1); j ++)
-					for (int i = 1; i < crf.GetLength(0); i ++)
-					if (crf[i - 1, j] != "NaN" && crf[i, j] != "NaN" && Math.Abs(Convert.ToInt32(crf[i - 1, j]) - Convert.ToInt32(crf[i, j])) != v1)
-							this.g.DrawLine(srt[(j > 9) ? 1 : j], i - 1 + 2, Convert.ToInt32(crf[i - 1, j]) + 1, i + 2, Convert.ToInt32(crf[i, j]) + 1);
-				this.g.DrawLine(this.pen[pen], 1, 1, 1, v1);
-				this.g.DrawLine(this.pen[pen], 1, 1, v2 + 3, 1);
-				this.g.DrawLine(this.pen[pen], v2 + 3, 1, v2 + 3, v1);
-				this.g.DrawLine(this.pen[pen], 1, v1 + 1, v2 + 3, v1 + 1);
+				string[,] curveY = new string[dig.Length, dig[0].Split('¦').Length];
+				for (int j = 0; j < curveY.GetLength(1); j ++)
+					for (int i = 0; i < curveY.GetLength(0); i ++)
+						curveY[i, j] = dig[i].Split('¦')[j];
+				for (int j = 0; j < curveY.GetLength(1); j ++)
+					for (int i = 1; i < curveY.GetLength(0); i ++)
+					if (curveY[i - 1, j] != "NaN" && curveY[i, j] != "NaN" && Math.Abs(Convert.ToInt32(curveY[i - 1, j]) - Convert.ToInt32(curveY[i, j])) != plotHeight)
+							this.g.DrawLine(curvePens[(j > 9) ? 1 : j], i - 1 + 2, Convert.ToInt32(curveY[i - 1, j]) + 1, i + 2, Convert.ToInt32(curveY[i, j]) + 1);
+				this.g.DrawLine(this.pen[pen], 1, 1, 1, plotHeight);
+				this.g.DrawLine(this.pen[pen], 1, 1, plotWidth + 3, 1);
+				this.g.DrawLine(this.pen[pen], plotWidth + 3, 1, plotWidth + 3, plotHeight);
+				this.g.DrawLine(this.pen[pen], 1, plotHeight + 1, plotWidth + 3, plotHeight + 1);
 				chn = true;
 			}	// matplot
 			else if (value.equ == LangSelection.Functions[26] && value.rev == 2)
@@ -715,11 +714,11 @@ namespace BelreRex
 				rev = (int)this.g.MeasureString(value.equ, this.font).Width + this.finish[this.finishNum - 1].bmp.Width;
 				add = this.finish[this.finishNum - 2].bmp.Height + 2;
 				brackets = true;
-				chn = true; // int_
+				chn = true; // log
 			}
 			else if (value.equ == LangSelection.Functions[44] && value.rev == 4)
 			{
-				int x = System.Math.Max(this.finish[finishNum - 2].bmp.Width, finish[finishNum - 1].bmp.Width) / 2;
+				int x = Math.Max(this.finish[finishNum - 2].bmp.Width, finish[finishNum - 1].bmp.Width) / 2;
 				int y = bmp[3].Y + finish[finishNum - 1].bmp.Height;
 				this.g.DrawLine(this.pen[pen], x + 3, y, x + 4, y + 2);
 				this.g.DrawLine(this.pen[pen], x + 1, y, x + 3, y);
@@ -729,13 +728,13 @@ namespace BelreRex
 				this.g.DrawLine(this.pen[pen], x - 1, y + 25, x - 3, y + 25);
 				this.g.DrawLine(this.pen[pen], x - 3, y + 25, x - 4, y + 23);
 				this.g.DrawString("d", this.font, this.brush[circle], bmp[1].X - (int)this.g.MeasureString("d", this.font).Width, bmp[1].Y + this.finish[this.finishNum - 3].center - (int)this.g.MeasureString("d", this.font).Height / 2);
-				chn = true; // dlim
+				chn = true; // int definite
 			}
 			else if (value.equ == LangSelection.Functions[73] && value.rev == 2)
 			{
 				int hd = (int)g.MeasureString(value.equ, this.font).Height;
 				this.g.DrawString(value.equ, this.font, this.brush[circle], 0, this.finish[this.finishNum - 2].center - hd / 2);
-				chn = true; // skip
+				chn = true; // while
 			}
 			else if (value.equ == LangSelection.Functions[68] && value.rev == 3)
 			{
@@ -764,7 +763,7 @@ namespace BelreRex
 				this.g.DrawLine(this.pen[pen], x - 1, y + 25, x - 3, y + 25);
 				this.g.DrawLine(this.pen[pen], x - 3, y + 25, x - 4, y + 23);
 				this.g.DrawString("d", this.font, this.brush[circle], bmp[1].X - (int)this.g.MeasureString("d", this.font).Width, bmp[1].Y + this.finish[this.finishNum - 1].center - (int)this.g.MeasureString("d", this.font).Height / 2);
-				chn = true; // plim
+				chn = true; // int indefinite
 			}
 			else if (value.equ == LangSelection.Functions[53] && value.rev == 4)
 			{
@@ -812,7 +811,7 @@ namespace BelreRex
 			else if (value.equ == LangSelection.Functions[48] && value.rev == 3)
 			{
 				chn = true;
-			}	// while
+			}	// el
 			else if ((value.equ == LangSelection.Functions[31] || value.equ == LangSelection.Functions[32]) && value.rev == 1)
 			{
 				this.g.DrawLine(this.pen[pen], 2, 1, 2, page.Height - 2);
@@ -851,16 +850,16 @@ namespace BelreRex
 				for (int j = num + 2; j < this.equ[num + 1].close; j++)
 					if (this.equ[j] == null) 
 						this.equ[j] = new MemEqu("", 0, 0, 0, 0, j, "", EquType.Other, "", false, null, null, num + 1, equ[num + 1].close, -1, false, 0, 0);
-			this.finish[this.finishNum - COUNT].els = elements; 
-			this.finish[this.finishNum - COUNT].equ = this.finish[this.finishNum - 1].equ;
-			this.finish[this.finishNum - COUNT].center = center;
+			this.finish[this.finishNum - count].els = elements; 
+			this.finish[this.finishNum - count].equ = this.finish[this.finishNum - 1].equ;
+			this.finish[this.finishNum - count].center = center;
 			if (!(value.equ == LangSelection.Functions[40] || 
 				value.equ == LangSelection.Functions[41] || 
 				value.equ == LangSelection.Functions[74] || 
 				value.equ == LangSelection.Functions[1]))
-				for (int j = 0; j < COUNT; j ++)
+				for (int j = 0; j < count; j ++)
 					layer = Math.Max(layer, finish[this.finishNum - j - 1].layer); // слой выше вложенных элементов
-			this.finish[this.finishNum - COUNT].layer = layer + 1;
+			this.finish[this.finishNum - count].layer = layer + 1;
 			if (this.watch[0] == num)
 			{
 				if (visible)
@@ -877,9 +876,9 @@ namespace BelreRex
 					this.g.FillRectangle(this.brush[circle], this.page.Width - 5, this.page.Height - 5, page.Width, page.Height);
 				}
 			}
-			this.equ[num] = new MemEqu(value.equ, 0, 0, this.page.Height, this.page.Width, num, num + "_", this.eType[num], this.finish[this.finishNum - COUNT].els, true, null, null, open, close, this.finish[this.finishNum - COUNT].layer, true, 0, value.rev); // The Main Equ 
-			this.finish[this.finishNum - COUNT].bmp = this.page;
-			this.finishNum -= COUNT - 1;
+			this.equ[num] = new MemEqu(value.equ, 0, 0, this.page.Height, this.page.Width, num, num + "_", this.eType[num], this.finish[this.finishNum - count].els, true, null, null, open, close, this.finish[this.finishNum - count].layer, true, 0, value.rev); // The Main Equ 
+			this.finish[this.finishNum - count].bmp = this.page;
+			this.finishNum -= count - 1;
 		}	// отрисовка выражений
 	}
 }

@@ -6,7 +6,7 @@ namespace BelreRex
 	public partial class Visual
 	{
 		private const string binary = "+-*/^=—:←≡≠<>≤≥&|¤±%†$";	// двуместные операторы
-		private const string unary = "=—←≡≠<>≤≥&|¤~({;";	// после них StringModifier ставит @ перед минусом
+		private const string beforeSign = "=—←≡≠<>≤≥&|¤~({;";	// после них StringModifier ставит @ перед минусом
 
 		// правка выражения клавишей insert: меняет equation и strng, курсор watch следует за правкой.
 		// Внутри правка идёт по тексту: c - позиция курсора в strng (без скрытых @)
@@ -19,16 +19,16 @@ namespace BelreRex
 
 			if (insert == "UNDO" || insert == "REDO")
 			{
-				if (insert == "UNDO" && this.ur > 1)
-					this.ur--;
-				else if (insert == "REDO" && this.ur < this.ur2)
-					this.ur++;
+				if (insert == "UNDO" && this.undoPos > 1)
+					this.undoPos--;
+				else if (insert == "REDO" && this.undoPos < this.undoEnd)
+					this.undoPos++;
 				else
 				{
 					this.strng = text;
 					return;
 				}
-				Undos back = this.undoredo[this.ur - 1];
+				Undos back = this.undoredo[this.undoPos - 1];
 				this.strng = back.equ;
 				this.equation = this.StringModifier(back.equ);
 				this.watch = new int[] {back.watch[0], back.watch[1]};
@@ -187,7 +187,7 @@ namespace BelreRex
 			if (h > -1 && (op == "-" && insert.Length == 1 || op == "~"))
 			{	// одноместный минус или отрицание на пустом месте
 				int p = this.Prev(t, w[0]);
-				string tpl = (op == "~" || p == -1 || unary.IndexOf(t[p]) > -1) ? op + "#" : "{" + op + "#}";
+				string tpl = (op == "~" || p == -1 || beforeSign.IndexOf(t[p]) > -1) ? op + "#" : "{" + op + "#}";
 				c = h + tpl.IndexOf('#') + 1;
 				return text.Remove(h, 1).Insert(h, tpl);
 			}
@@ -212,7 +212,7 @@ namespace BelreRex
 				}
 				bool left = this.Ends(t, start, c), right = this.Starts(t, start, c);
 				int p = this.Prev(t, this.Right(t, start, c));
-				string pre = (left || op == "~" || op == "-" && (p == -1 || unary.IndexOf(t[p]) > -1)) ? "" : "#";
+				string pre = (left || op == "~" || op == "-" && (p == -1 || beforeSign.IndexOf(t[p]) > -1)) ? "" : "#";
 				string ins = pre + insert;
 				if (insert.Length == 1 && !right && (op == "^" || op == "/"))
 					ins += "{#}";
@@ -402,7 +402,7 @@ namespace BelreRex
 				if (s == ")" || s == "}" || s == ";" || s == "!")
 					add = expect ? "#" : "";
 				else if (binary.IndexOf(s) > -1)
-					add = (expect && !(s == "-" && (prev == "" || unary.IndexOf(prev) > -1))) ? "#" : "";
+					add = (expect && !(s == "-" && (prev == "" || beforeSign.IndexOf(prev) > -1))) ? "#" : "";
 				else
 					add = expect ? "" : "$";
 				res += add + s;
@@ -510,7 +510,7 @@ namespace BelreRex
 			vhi[vn++] = b;
 		}
 
-		// приоритеты операторов, как в Sort
+		// приоритеты операторов, как в Shunt
 		private static int Priority(string s)
 		{
 			switch (s)

@@ -26,9 +26,9 @@ namespace BelreRex
 				a[k] = this.finish[this.finishNum - all + k];
 			Point[] p = new Point[all];
 			int w = 0, h = 0, maxC = 0, center = 0, open = num, layer = 0;
-			bool tmp = false;	// шаблон mat/sys/line/graph
+			bool template = false;	// шаблон mat/sys/line/graph
 			string els = "";
-			this.can = false;
+			this.asFunction = false;
 
 			if (value.type == EquType.Function)
 			{
@@ -40,11 +40,11 @@ namespace BelreRex
 			if (value.type == EquType.Function && (v == F[40] || v == F[41] || v == F[74]) && value.rev >= 3)
 			{
 				int r = 0, c = 0;
-				tmp = Int(a[all - 2], ref r) && Int(a[all - 1], ref c) && r > 0 && c > 0 && ((v == F[40]) ? r * c : r) == all - 2;
-				this.can = !tmp; // не сходится с размерами - рисуется как функция
+				template = Int(a[all - 2], ref r) && Int(a[all - 1], ref c) && r > 0 && c > 0 && ((v == F[40]) ? r * c : r) == all - 2;
+				this.asFunction = !template; // не сходится с размерами - рисуется как функция
 			}
 			else if (value.type == EquType.Function && v == F[1] && value.rev == 9)
-				tmp = true;
+				template = true;
 
 			if (value.type == EquType.Operator && v != "/" && v != "^" && v != "!" && v != "~")
 			{
@@ -102,7 +102,7 @@ namespace BelreRex
 				w = p[0].X + a[0].bmp.Width + 3;
 				center = maxC = p[0].Y + a[0].center;
 			}
-			else if (tmp && v == F[40]) // матрица, элементы по строкам; последние два - строки и столбцы
+			else if (template && v == F[40]) // матрица, элементы по строкам; последние два - строки и столбцы
 			{
 				int r = 0, c = 0;
 				Int(a[all - 2], ref r);
@@ -133,7 +133,7 @@ namespace BelreRex
 				h += 1;
 				center = maxC = h / 2;
 			}
-			else if (tmp && (v == F[41] || v == F[74])) // система со скобкой, программный блок с двойной чертой: столбец
+			else if (template && (v == F[41] || v == F[74])) // система со скобкой, программный блок с двойной чертой: столбец
 			{
 				n = all - 2;
 				h = 1;
@@ -145,7 +145,7 @@ namespace BelreRex
 				h += 1;
 				center = maxC = h / 2;
 			}
-			else if (tmp) // график: f, x0, x1, y0, y1; ширина, высота, точки, 1 - скрыты
+			else if (template) // график: f, x0, x1, y0, y1; ширина, высота, точки, 1 - скрыты
 			{
 				n = 5;
 				int pw = Convert.ToInt16(a[5].equ) + 5, ph = Convert.ToInt16(a[6].equ) + 3;
@@ -313,7 +313,7 @@ namespace BelreRex
 				if (this.equ[r].close == -1)
 					this.equ[r].close = Span(a[1].els)[1];
 			}
-			if (tmp && v != F[1])
+			if (template && v != F[1])
 				this.finishNum -= all - n; // график сдвигает сам DrawWizard
 
 			Point[] bmp = new Point[n];
