@@ -340,6 +340,15 @@ namespace Tests
 			this.Click("menuItem16");
 			Assert.False(this.form.IsDisposed);
 			Assert.Same(sheet, Form1.canvasControl[Form1.canvasControl.Length - 1]);
+			// with two edited sheets, Cancel at the first prompt asks nothing more and keeps both
+			this.Click("menuItem59");
+			this.form.Insert("INSERTTEXT");
+			Type("b");
+			Answer(Caption, "Cancel");
+			Form[] more = Answer(Caption, "No");
+			this.Click("menuItem16");
+			Assert.Null(more[0]);
+			Assert.Equal(2, Form1.canvasControl.Length);
 			Answer(Caption, "No");
 			this.Click("menuItem16");
 			Assert.True(this.form.IsDisposed);

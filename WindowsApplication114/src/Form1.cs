@@ -1177,7 +1177,8 @@ namespace WindowsApplication114
 		/// </summary>
 		private void canv_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			if (!del)
+			// On exit the sheets share one e, so a Cancel that an earlier sheet set stands.
+			if (!del && !e.Cancel)
 			{
 				canvasNum = ((canv) sender).posit;
 				int count=canvasControl.Length;
